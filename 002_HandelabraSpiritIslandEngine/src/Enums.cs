@@ -60,7 +60,8 @@ namespace Handelabra.SpiritIsland.Engine
         FinishedPhase,
         FinishedMovingPieces,
         FinishedUsingPowers,
-        FinishedPlayingPowerCards
+        FinishedPlayingPowerCards,
+        None
     }
     
 	/// <summary>
@@ -236,7 +237,11 @@ namespace Handelabra.SpiritIsland.Engine
         MovePresence,
         InnerLand,
         Defend,
-        MovePieceToLegalPosition
+        MovePieceToLegalPosition,
+        AddTown,
+        Explore,
+        ChooseRevealLocation,
+        RemovePieces
     }
 
     public enum SelectPieceReason
@@ -250,7 +255,9 @@ namespace Handelabra.SpiritIsland.Engine
         DealDamage,
         MovePresence,
         DestroyToPreventBuild,
-        DestroyToPreventRavage
+        DestroyToPreventRavage,
+        BuildingPreventedByTheWildsUnstoppableWill,
+        RavagingPreventedByTheWildsUnstoppableWill
     }
 
     public enum SelectSpiritReason
@@ -284,7 +291,8 @@ namespace Handelabra.SpiritIsland.Engine
         SlowPower,
         TimePasses,
         HighImmigration,
-        SpiritPhase
+        SpiritPhase,
+        None
     }
     
     public enum StatusEffectType

@@ -2,10 +2,7 @@ namespace Handelabra.SpiritIsland.Engine
 {
 	using System.Collections.Generic;
 	using Handelabra.SpiritIsland.Engine.Model;
-	using Handelabra.SpiritIsland.Engine.Model.Containers;
 	using Handelabra.SpiritIsland.Engine.Model.Definitions;
-	using Handelabra.SpiritIsland.Engine.Model.Enums;
-	using Handelabra.SpiritIsland.Engine.Model.Interfaces;
 
 	[System.Serializable]
 	public class Land : Location, DamageTarget, PowerTarget

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 
-using Handelabra.Sentinels.Engine.Controller;
-using Handelabra.Sentinels.Engine.Model;
 using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Utilities;
 using System.Collections;
 
 namespace Handelabra.SpiritIsland.Engine.Controller

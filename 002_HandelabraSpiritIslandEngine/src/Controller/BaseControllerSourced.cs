@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Handelabra.Sentinels.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller

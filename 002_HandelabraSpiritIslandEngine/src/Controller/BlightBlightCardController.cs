@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Handelabra.SpiritIsland.Engine.Model;
-using static Handelabra.SpiritIsland.Engine.StandardGameText;
 using static Handelabra.SpiritIsland.Engine.Constants;
 
 namespace Handelabra.SpiritIsland.Engine.Controller

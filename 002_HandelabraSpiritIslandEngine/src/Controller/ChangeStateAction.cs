@@ -1,3 +1,4 @@
+using Handelabra.SpiritIsland.Engine.Model;
 using System.Collections;
 
 namespace Handelabra.SpiritIsland.Engine.Controller

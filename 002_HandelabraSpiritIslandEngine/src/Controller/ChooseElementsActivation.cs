@@ -1,5 +1,4 @@
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Model;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -20,7 +20,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 				{
 					foreach (var go in gg.GrowthOptionControllers)
 					{
-						go.GrowthOption.SetUsedThisTurn();
+						go.GrowthOption.SetUsedThisTurn(true);
 					}
 				}
 			}

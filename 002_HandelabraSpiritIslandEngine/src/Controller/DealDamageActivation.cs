@@ -216,7 +216,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
             // Execute the DealDamageAction
             DealDamageAction = GameController.DealDamage(sources, DamageSources, DamageDistribution, setDamageInstead: SetDamageInstead);
-            IEnumerator coroutine = GameController.DoAction(DealDamageAction, recordIfMemoryAction: true, dealtAsyncSpeed: true, decisionMakerDecidesDealtSpeed: false);
+            IEnumerator coroutine = GameController.DoAction(DealDamageAction);
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }

@@ -1,5 +1,3 @@
-using Handelabra.Sentinels.Engine.Controller;
-using Handelabra.Sentinels.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {

@@ -1,6 +1,4 @@
 using Handelabra;
-using Handelabra.Sentinels.Engine.Controller;
-using Handelabra.Sentinels.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {

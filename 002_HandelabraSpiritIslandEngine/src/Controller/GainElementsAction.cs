@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Handelabra.Sentinels.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.Sentinels.Engine.Model;
 using Handelabra;
 namespace Handelabra.SpiritIsland.Engine.Controller
 {

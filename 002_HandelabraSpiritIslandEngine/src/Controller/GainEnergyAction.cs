@@ -1,4 +1,3 @@
-using Handelabra.Sentinels.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller

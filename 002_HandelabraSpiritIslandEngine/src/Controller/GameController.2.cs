@@ -1,11 +1,8 @@
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.Application;
-using Handelabra.SpiritIsland.Engine.Prompts.Application;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using System;
-using Handelabra.SpiritIsland.Engine.Prompts;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {

@@ -78,7 +78,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             // The state change runs as an action before the new state is run, so the action's
             // extras and triggers see the change first.
             ChangeStateAction changeStateAction = ChangeState(null, nextStateController);
-            IEnumerator changeStateRoutine = DoAction(changeStateAction, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator changeStateRoutine = DoAction(changeStateAction);
             ExhaustCoroutine(changeStateRoutine);
             yield return StartCoroutine(changeStateRoutine);
 
@@ -94,7 +94,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 IEnumerator runStateRoutine = null;
                 if (StateController.ShouldRunStateViaAction)
                 {
-                    RunStateAction runStateAction = new RunStateAction(this, null, StateController, continuingGame: continuingGame);
+                    RunStateAction runStateAction = new RunStateAction(this, null, StateController, fromSavedGame: continuingGame);
                     runStateRoutine = DoAction(runStateAction, true, true, false);
                 }
                 else if (StateController.DoesHaveExclusiveActivationsInRunState)
@@ -102,12 +102,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                     // If the state's run would show exclusive activations, it is queued until the
                     // start-of-game coroutines finish, because those activations need
                     // HasStartGameCompleted to be true.
-                    IEnumerator scheduledRunState = StateController.RunState(continuingGame: continuingGame);
+                    IEnumerator scheduledRunState = StateController.RunState(fromSavedGame: continuingGame);
                     runStateRoutine = AddOrExecuteStartOfGameCoroutine(scheduledRunState);
                 }
                 else
                 {
-                    runStateRoutine = StateController.RunState(continuingGame: continuingGame);
+                    runStateRoutine = StateController.RunState(fromSavedGame: continuingGame);
                 }
 
                 ExhaustCoroutine(runStateRoutine);
@@ -164,7 +164,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             RepeatPowerStatusEffectController repeatPowerStatusEffect = StatusEffectControllerFactory.CreateRepeatPowerStatusEffectController(this, source, spiritToRepeatPower, numberOfUses, payCostToRepeat, maxPowerCost, specificPower, powerCardOnly, allowedTargets, onlyAllowRepeats);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, repeatPowerStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -174,7 +174,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             SkipInvaderActionsStatusEffectController skipInvaderActionStatusEffect = StatusEffectControllerFactory.CreateSkipInvaderActionsStatusEffectController(this, source, landToSkip, numberOfUses, statesToSkip);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, skipInvaderActionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -184,27 +184,27 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             ChooseElementsStatusEffectController chooseElementsStatusEffect = StatusEffectControllerFactory.CreateChooseElementsStatusEffectController(this, source, presenceTrackNodeController);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, chooseElementsStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
 
         public IEnumerator CreateCancelExploreStatusEffect(BaseController source, IEnumerable<TargetType> targetTypesCancelled = null, int? minimumNumberOfDahan = null)
         {
-            CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.Explore, targetTypesCancelled: targetTypesCancelled, minimumNumberOfDahan: minimumNumberOfDahan);
+            CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.Explore, targetTypes: targetTypesCancelled, minimumNumberOfDahan: minimumNumberOfDahan);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, cancelActionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
 
         public IEnumerator CreateCancelBuildStatusEffect(BaseController source, IEnumerable<IslandPieceType> buildTypesCancelled = null, IEnumerable<TargetType> targetTypesCancelled = null, bool dahanOutnumberTownsAndCities = false)
         {
-            CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.Build, pieceTypes: buildTypesCancelled, targetTypesCancelled: targetTypesCancelled, dahanOutnumberTownsAndCities: dahanOutnumberTownsAndCities);
+            CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.Build, islandPieceTypes: buildTypesCancelled, targetTypes: targetTypesCancelled, dahanOutnumberTownsAndCities: dahanOutnumberTownsAndCities);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, cancelActionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -214,7 +214,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.DamageToPiece, pieceTypes, targetLand: targetLand, damageFromRavage: damageFromRavage);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, cancelActionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -223,7 +223,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.DestroyPiece, pieceTypes, targetLand: targetLand);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, cancelActionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -232,7 +232,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             CancelActionStatusEffectController cancelActionStatusEffect = StatusEffectControllerFactory.CreateCancelActionStatusEffectController(this, source, CancelActionType.AddBlight, targetLand: targetLand);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, cancelActionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -242,7 +242,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             ModifyPowerSpeedStatusEffectController modifyPowerSpeedEffect = StatusEffectControllerFactory.CreateModifyPowerSpeedStatusEffectController(this, source, spirit, newPowerSpeed, numberOfUses);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, modifyPowerSpeedEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -252,7 +252,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             ReflectionStatusEffectController reflectionStatusEffect = StatusEffectControllerFactory.CreateReflectionStatusEffectController(this, source, power, spiritWithPower, beforeOrAfter, powerTarget, useElements);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, reflectionStatusEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -262,7 +262,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             DahanSimultaneousDamageStatusEffectController dahanSimultaneousDamageEffect = StatusEffectControllerFactory.CreateDahanSimultaneousDamageStatusEffectController(this, source, specificLand);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, dahanSimultaneousDamageEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -272,7 +272,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             SharePresenceStatusEffectController sharePresenceEffect = StatusEffectControllerFactory.CreateSharePresenceStatusEffectController(this, source, spirits, forPowerOnly);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, sharePresenceEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -281,7 +281,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             ModifyRangeStatusEffectController modifyRangeEffect = StatusEffectControllerFactory.CreateModifyRangeStatusEffectController(this, source, spirits, rangeModifier);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, modifyRangeEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }
@@ -290,7 +290,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             AdjustHealthStatusEffectController adjustHealthEffect = StatusEffectControllerFactory.CreateAdjustHealthStatusEffectController(this, source, healthModifier, pieceType, landsToAffect);
             AddStatusEffectAction addStatusEffect = AddStatusEffect(source, adjustHealthEffect);
 
-            IEnumerator routine = DoAction(addStatusEffect, shouldPerformDoExtras: true, shouldHandleStartAndEndingExtras: true, shouldPerformRipple: false);
+            IEnumerator routine = DoAction(addStatusEffect);
             ExhaustCoroutine(routine);
             yield return StartCoroutine(routine);
         }

@@ -18,7 +18,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         /// </summary>
         public IEnumerator ActivateSelectPiece(BaseController source, IEnumerable<SpiritController> decisionMakers, IEnumerable<PieceController> pieceChoices, SelectPieceReason reason, List<SelectPieceActivation> storedResults, bool isOptional = true)
         {
-            SelectPieceActivation selectActivation = new SelectPieceActivation(this, source, decisionMakers, pieceChoices, reason, isOptional);
+            SelectPieceActivation selectActivation = new SelectPieceActivation(this, source, decisionMakers, pieceChoices, reason, isOptional, null);
             if (storedResults != null)
             {
                 storedResults.Add(selectActivation);
@@ -338,7 +338,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                 storedMessage = new List<MessageAction>();
                             }
                             // use DidSelectLocation here rather than ! isOptional, because the selection may not have been optional, which would result in a cancel rather than a null selection
-                            if (skipToAutoResolve && eliminateOptions && i > 0 && (locationChoices.Count() == storedResultsSelection.Count() || (storedResultsSelection.All(s => DidSelectLocation(s.StoredResults, 0)))) && (locationChoices.Count() <= 1 || (!locationChoices.Any(l => storedResultsSelection.Count(s => DidSelectLocation(s.StoredResults, 0) && s.SelectedLocation == l) == 0))))
+                            if (skipToAutoResolve && eliminateOptions && i > 0 && (locationChoices.Count() == storedResultsSelection.Count() || (storedResultsSelection.All(s => DidSelectLocation(s.ToEnumerable(), 0)))) && (locationChoices.Count() <= 1 || (!locationChoices.Any(l => storedResultsSelection.Count(s => DidSelectLocation(s.ToEnumerable(), 0) && s.SelectedLocation == l) == 0))))
                             {
                                 // When the stored selections already match the choice count, every
                                 // location has been used, so the round is skipped with a message.
@@ -371,7 +371,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                             // was already sent, so it is not sent again.
                             if (! storedMessage.Any(m => m != null))
                             {
-                                if (skipToAutoResolve && eliminateOptions && i > 0 && (locationChoices.Count() == storedResultsSelection.Count() || (storedResultsSelection.All(s => DidSelectLocation(s.StoredResults, 0)))) && (locationChoices.Count() <= 1 || (!locationChoices.Any(l => storedResultsSelection.Count(s => DidSelectLocation(s.StoredResults, 0) && s.SelectedLocation == l) == 0))))
+                                if (skipToAutoResolve && eliminateOptions && i > 0 && (locationChoices.Count() == storedResultsSelection.Count() || (storedResultsSelection.All(s => DidSelectLocation(s.ToEnumerable(), 0)))) && (locationChoices.Count() <= 1 || (!locationChoices.Any(l => storedResultsSelection.Count(s => DidSelectLocation(s.ToEnumerable(), 0) && s.SelectedLocation == l) == 0))))
                                 {
                                     if (storedResultsSelection.Count == locationChoices.Count())
                                     {
@@ -677,7 +677,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             // Wraps the typed response to fit the base Activation delegate. A null response stays
             // null.
             Func<Activation, IEnumerator> responseAdded = response != null ? (Activation a) => response(a as SelectCardActivation) : (Func<Activation, IEnumerator>)null;
-            return new SelectCardActivation(this, source, decisionMakers, cardChoices, reason: reason, amount: amount, response: responseAdded);
+            return new SelectCardActivation(this, source, decisionMakers, cardChoices, reason: reason, isOptional: false, amount: amount, response: responseAdded);
         }
 
         /// <summary>

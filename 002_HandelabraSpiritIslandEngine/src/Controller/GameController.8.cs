@@ -102,8 +102,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 bool shouldCreateStatusEffect = true;
                 if (shouldAllowElementChoiceImmediately)
                 {
-                    var chooseAct = CreateChooseElementsActivation(elementNode, spirit, 1,
-                        hasLimit: true);
+                    var chooseAct = CreateChooseElementsActivation(elementNode, spirit, 1);
 
                     var coroutine = ActivateExclusive(elementNode, chooseAct.ToEnumerable());
 
@@ -266,12 +265,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
             if (disabledActivations.Any())
             {
-                SetActivationsEnabled(null, disabledActivations, true);
+                SetActivationsEnabled(null, disabledActivations, true, false);
             }
 
             if (enabledActivations.Any())
             {
-                SetActivationsEnabled(null, enabledActivations, false);
+                SetActivationsEnabled(null, enabledActivations, false, false);
             }
         }
 

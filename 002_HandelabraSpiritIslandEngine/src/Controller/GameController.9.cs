@@ -6,7 +6,6 @@ namespace Handelabra.SpiritIsland.Engine.Controller
     using System.Linq;
     using Handelabra.SpiritIsland.Engine;
     using Handelabra.SpiritIsland.Engine.Model;
-    using Handelabra.SpiritIsland.Engine.Model.RepositoryType;
 
     public partial class GameController
     {

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.DI;
-using Handelabra.SpiritIsland.Logs;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {
@@ -512,7 +510,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
 			// Runs on every call, including when the game had already started, so the
 			// start-of-game activation is always offered.
-			Activate(null, new StartOfGameActivation(this, null, null, false, false, true, false, false).ToEnumerable<Activation>());
+			Activate(null, new StartOfGameActivation(this, (BaseController)null, null, false, false, true, false, false).ToEnumerable<Activation>());
 		}
 
 		private IEnumerator CheckForResumingMidCascade()

@@ -1,9 +1,8 @@
+using Handelabra.SpiritIsland.Engine.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using Handelabra.SpiritIsland.Engine.Journal;
-using Handelabra.SpiritIsland.Engine.Model.Helpers;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {
@@ -20,7 +19,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 			IEnumerable<PieceController> piecesThatCanBeGathered,
 			int? minNumberToGather,
 			int? maxNumberToGather)
-			: base(gameController, source, decisionMakers, decisionIsMandatory: false, canBeRepeated: true, allowAutoDecide: !minNumberToGather.HasValue, canBeCancelled: false, cancelDeactivateRemovesAction: false)
+			: base(gameController, source, decisionMakers)
 		{
 			this.LandToGatherInto = landToGatherInto;
 			this.PieceChoices = piecesThatCanBeGathered;

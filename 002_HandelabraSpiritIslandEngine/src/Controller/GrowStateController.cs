@@ -155,7 +155,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                             growthOptionPerformed = true;
                             break;
                         case GrowthType.CardPlayThisTurn:
-                            routine = GameController.DoAction(GameController.AdjustCardPlays(group, spirit, growth.Number.Value, forThisTurnOnly: true));
+                            routine = GameController.DoAction(GameController.AdjustCardPlays(group, spirit, growth.Number.Value));
                             GameController.ExhaustCoroutine(routine);
                             yield return GameController.StartCoroutine(routine);
 
@@ -173,14 +173,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                         spirit.Discard.CardControllers.ToList(),
                                         (BaseController bc, CardController cc) => GameController.DoAction(GameController.MoveCards(bc, cc.ToEnumerable(), spirit.Hand)),
                                         SelectCardReason.ReclaimCard,
-                                        numberRequired: 1,
-                                        identifier: "cards");
+                                        numberOfCards: 1,
+                                        criteriaDescription: "cards");
                                     routine = GameController.AddOrExecuteStartOfGameCoroutine(routine);
                                 }
                                 else // Otherwise move them all
                                 {
                                     var action = GameController.MoveCards(group, spirit.Discard.CardControllers, spirit.Hand);
-                                    routine = GameController.DoAction(action, showMessage: true);
+                                    routine = GameController.DoAction(action);
                                 }
                                 GameController.ExhaustCoroutine(routine);
                                 yield return GameController.StartCoroutine(routine);
@@ -202,7 +202,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                     spirit,
                                     spirit.PowerProgressionDeck.TopCard as PowerCardController,
                                     null,
-                                    fromDeck: spirit.PowerProgressionDeck);
+                                    powerDeckLocation: spirit.PowerProgressionDeck);
                                 GameController.ExhaustCoroutine(routine);
                                 yield return GameController.StartCoroutine(routine);
 
@@ -230,9 +230,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                     routine = GameController.SelectPowerCardToGain(group,
                                         spirit,
                                         spirit.RevealLocation.PowerCardControllers,
-                                        spirit.RevealLocation,
-                                        optionalSelect: false,
-                                        forceDisplay: true);
+                                        spirit.RevealLocation);
                                     GameController.ExhaustCoroutine(routine);
                                     yield return GameController.StartCoroutine(routine);
 
@@ -379,51 +377,38 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 case GrowthType.AddPresence:
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
-                        growth.Number.Value,
-                        returnOnOneLand: true,
-                        mayPlacePresenceFromOutOfPlay: false));
+                        growth.Number.Value));
                     break;
                 case GrowthType.AddPresenceJungleWetland:
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
                         growth.Number.Value,
-                        (LandController l) => l.IsJungle || l.IsWetland,
-                        returnOnOneLand: true,
-                        mayPlacePresenceFromOutOfPlay: false));
+                        (LandController l) => l.IsJungle || l.IsWetland));
                     break;
                 case GrowthType.AddPresenceDahanInvaders:
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
                         growth.Number.Value,
-                        (LandController l) => l.HasDahan || l.HasInvaders(),
-                        returnOnOneLand: true,
-                        mayPlacePresenceFromOutOfPlay: false));
+                        (LandController l) => l.HasDahan || l.HasInvaders()));
                     break;
                 case GrowthType.AddPresenceDahan:
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
                         growth.Number.Value,
-                        (LandController l) => l.HasDahan,
-                        returnOnOneLand: true,
-                        mayPlacePresenceFromOutOfPlay: false));
+                        (LandController l) => l.HasDahan));
                     break;
                 case GrowthType.AddPresenceOcean:
-                    // Unlike the other presence options, this passes no count and may place
-                    // presence from out of play.
+                    // Unlike the other presence options, this passes no count.
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
                         null,
-                        (LandController lc) => lc.IsOcean,
-                        returnOnOneLand: true,
-                        mayPlacePresenceFromOutOfPlay: true));
+                        (LandController lc) => lc.IsOcean));
                     break;
                 case GrowthType.AddPresenceCoastal:
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
                         growth.Number.Value,
-                        (LandController lc) => lc.IsCoastal(this),
-                        returnOnOneLand: true,
-                        mayPlacePresenceFromOutOfPlay: false));
+                        (LandController lc) => lc.IsCoastal(this)));
                     break;
                 case GrowthType.GainPowerCard:
                     // Save which action we do initially, so we don't swap into Power Progression mid-growth group and force the spirit spend 2 select card activations
@@ -461,9 +446,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                                 spirit,
                                                 spirit.RevealLocation.CardControllers,
                                                 spirit.RevealLocation,
-                                                optionalSelect: true,
-                                                forceDisplay: true,
-                                                postActivationResponse: responses);
+                                                true,
+                                                false,
+                                                null,
+                                                selectCardResponses: responses);
                                             activations.Add(selectRevealActivation);
                                         }
                                         else
@@ -492,10 +478,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
                                 var selectFromDeckActivation = GameController.CreateSelectPowerDeckAndSelectPowerCardToGain(growth,
                                     spirit,
-                                    excludeMajorDecks: false,
-                                    excludeMinorDecks: true,
-                                    forceDisplay: true,
-                                    postActivationResponse: postSelectCardResponses);
+                                    selectCardResponses: postSelectCardResponses);
 
                                 // Sometimes in Growth Option 2 (for AZ:NG), we start with reveal 1 card or gather. When we add a power deck activation to that, make sure it comes first.
                                 if (startedFromDeckActivation.Any())
@@ -535,9 +518,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                             GatherPiecesActivation pushActivation = GameController.CreateGatherPiecesActivation(growth,
                                 spirit.ToEnumerable(),
                                 ocean,
-                                amount: 1,
-                                numberOfTargets: 1,
-                                filter: (PieceController p) => p.IsPresence && (p.ToPresence().OwnerSpiritController == spirit));
+                                minNumberToGather: 1,
+                                maxNumberToGather: 1,
+                                gatherCriteria: (PieceController p) => p.IsPresence && (p.ToPresence().OwnerSpiritController == spirit));
 
                             activations.Add(pushActivation);
 
@@ -560,9 +543,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                             PushPiecesActivation pushActivation = GameController.CreatePushPiecesActivation(growth,
                                 spirit.ToEnumerable(),
                                 ocean,
-                                amount: 1,
-                                numberOfTargets: 1,
-                                filter: (PieceController p) => p.IsPresence && (p.ToPresence().OwnerSpiritController == spirit));
+                                minNumberToPush: 1,
+                                maxNumberToPush: 1,
+                                pushCriteria: (PieceController p) => p.IsPresence && (p.ToPresence().OwnerSpiritController == spirit));
 
                             activations.Add(pushActivation);
 

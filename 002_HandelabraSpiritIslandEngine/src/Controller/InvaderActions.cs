@@ -1,9 +1,7 @@
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.Engine.Controller;
 using System.Collections.Generic;
-using Handelabra.Sentinels.Engine.Controller;
 using Handelabra;
-using Handelabra.Sentinels.Engine.Model;
 using System.Collections;
 
 namespace Handelabra.SpiritIsland.Engine.Controller

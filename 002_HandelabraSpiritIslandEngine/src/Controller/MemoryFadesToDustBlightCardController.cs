@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Handelabra.SpiritIsland.Engine.Model;
-using static Handelabra.SpiritIsland.Engine.StandardGameText;
 using static Handelabra.SpiritIsland.Engine.Constants;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
@@ -19,7 +18,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             // The filter accepts every spirit and the count is NumberOfSpirits, so the selection
             // covers all spirits.
             var forgetDestroy = GameController.SelectSpiritsAndDoAction(this, sc => true, 
-                ForgetOrDestroyForSpirit, SelectSpiritReason.ForgetPowerOrDestroyPresence, count: NumberOfSpirits);
+                ForgetOrDestroyForSpirit, SelectSpiritReason.ForgetPowerOrDestroyPresence, numberOfSpirits: NumberOfSpirits);
             GameController.ExhaustCoroutine(forgetDestroy);
             yield return GameController.StartCoroutine(forgetDestroy);
         }
@@ -34,7 +33,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                     () => GameController.SelectAndDestroyPresence(source, spirit, pc => pc.IsOnIsland, false,
                         SelectPieceReason.DestroyPresence));
 
-            var coroutine = GameController.ActivateSelectEffect(source, spirit, forget, destroy);
+            var coroutine = GameController.ActivateSelectEffect(source, spirit, new[] { forget, destroy });
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }

@@ -1,4 +1,5 @@
 using Handelabra.SpiritIsland;
+using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.Extensions;
 namespace Handelabra.SpiritIsland.Engine.Controller
 {
 	public class PresenceTrackNodeController: LocationController

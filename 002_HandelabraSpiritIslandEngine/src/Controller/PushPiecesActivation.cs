@@ -145,9 +145,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             // Once used, this activation should not be used again
             DeactivateSelf();
 
-            // skipDisableDestinationCheck lets pieces go to destinations that would otherwise be
-            // disabled.
-            MovePiecesAction pushPiecesAction = GameController.MovePieces(SourceController, PushDistribution, cancelable: false, skipDisableDestinationCheck: true);
+            MovePiecesAction pushPiecesAction = GameController.MovePieces(SourceController, PushDistribution);
             IEnumerator coroutine = GameController.DoAction(pushPiecesAction);
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);

@@ -1,4 +1,4 @@
-using Handelabra.SpiritIsland.Model;
+using Handelabra.SpiritIsland.Engine.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -125,7 +125,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 if (!SkipToResolveFearCards)
                 {
                     // Activate "Destroy a presence from the targetLand"
-                    routine = GameController.SelectPiecesAndDoAction(this, p => p.IsPresence && p.OwnerLandController == targetLand, (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)), SelectPieceReason.DestroyPiece, requiredTargets: 3, decisionText: "{Presence}");
+                    routine = GameController.SelectPiecesAndDoAction(this, p => p.IsPresence && p.OwnerLandController == targetLand, (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)), SelectPieceReason.DestroyPiece, numberOfPieces: 3, criteriaDescription: "{Presence}");
                     GameController.ExhaustCoroutine(routine);
                     yield return GameController.StartCoroutine(routine);
 
@@ -140,8 +140,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                     var gameOverResult = GameController.CheckForGameOver();
                     if (gameOverResult != null)
                     {
-                        raiseTerrorAction = GameController.GameOver(this, gameOverResult.Value);
-                        routine = GameController.DoAction(raiseTerrorAction);
+                        var gameOverAction = GameController.GameOver(this, gameOverResult.Value);
+                        routine = GameController.DoAction(gameOverAction);
                         GameController.ExhaustCoroutine(routine);
                         yield return GameController.StartCoroutine(routine);
                     }

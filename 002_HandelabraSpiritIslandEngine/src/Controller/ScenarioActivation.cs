@@ -46,7 +46,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
             ScenarioUniqueAction action = GameController.DoScenarioUniqueAction(SourceController);
 
-            IEnumerator routine = GameController.DoAction(action, recordIfMemoryAction: true, dealtAsyncSpeed: true, decisionMakerDecidesDealtSpeed: false);
+            IEnumerator routine = GameController.DoAction(action);
             GameController.ExhaustCoroutine(routine);
             yield return GameController.StartCoroutine(routine);
 

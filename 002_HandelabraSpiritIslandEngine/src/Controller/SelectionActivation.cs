@@ -173,7 +173,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             }
             // The full choice list is stored so a replay can tell whether the same choices are
             // offered.
-            RecordUseActivationJournalEntry(selectedIndex: SelectedIndex, location: selectedLocation, allChoices: Choices.Cast<BaseController>().ToList());
+            RecordUseActivationJournalEntry(selectionIndex: SelectedIndex, location: selectedLocation, selectionChoices: Choices.Cast<BaseController>().ToList());
 
             if (!HasSelectionBeenMade)
             {

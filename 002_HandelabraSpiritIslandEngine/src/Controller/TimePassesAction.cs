@@ -97,11 +97,11 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 // this turn.
                 if (spiritController.AlwaysGrowthGroupController != null)
                     foreach (var growthOption in spiritController.AlwaysGrowthGroupController.GrowthOptionControllers)
-                        growthOption.GrowthOption.SetUsedThisTurn();
+                        growthOption.GrowthOption.SetUsedThisTurn(true);
 
                 foreach (var growthGroup in spiritController.GrowthGroupControllers)
                     foreach (var growthOption in growthGroup.GrowthOptionControllers)
-                        growthOption.GrowthOption.SetUsedThisTurn();
+                        growthOption.GrowthOption.SetUsedThisTurn(true);
             }
 
             // Persistent activations are deactivated only after all spirits are processed.

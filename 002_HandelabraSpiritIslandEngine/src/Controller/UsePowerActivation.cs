@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Handelabra.SpiritIsland.Engine.Journal;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.Helpers;
 
 namespace Handelabra.SpiritIsland.Engine.Controller
 {
@@ -22,7 +20,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 		public List<Tuple<PowerTargetController, int?, BaseController>> ExtraPowerTargets;
 
 		public UsePowerActivation(GameController gameController, BaseController source, PowerController powerToUse, bool payCostToRepeat = false)
-			: base(gameController, source, new SpiritController[] { powerToUse.OwnerSpiritController }, decisionIsMandatory: false, canBeRepeated: false, allowAutoDecide: true, canBeCancelled: false, cancelDeactivateRemovesAction: false)
+			: base(gameController, source, new SpiritController[] { powerToUse.OwnerSpiritController })
 		{
 			PowerToUse = powerToUse;
 			PayCostToRepeat = payCostToRepeat;
@@ -41,7 +39,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 		}
 
 		public UsePowerActivation(GameController gameController, BaseController source, PowerCardController powerCardToUse, bool payCostToRepeat = false)
-			: base(gameController, source, new SpiritController[] { powerCardToUse.OwnerSpiritController }, decisionIsMandatory: false, canBeRepeated: false, allowAutoDecide: true, canBeCancelled: false, cancelDeactivateRemovesAction: false)
+			: base(gameController, source, new SpiritController[] { powerCardToUse.OwnerSpiritController })
 		{
 			PowerCardWithPower = powerCardToUse;
 			PowerToUse = PowerCardWithPower.PowerController;

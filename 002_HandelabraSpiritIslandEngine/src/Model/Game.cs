@@ -764,7 +764,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
             _states.Remove(state);
         }
         
-        public void SetGameOverEndingResult(Model.EndingResult ending)
+        public void SetGameOverEndingResult(EndingResult ending)
         {
             EndingResult = ending;
         }

@@ -3,8 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine.Model.Definitions;
-using Handelabra.SpiritIsland.Engine.Model.ReferenceConstants;
-using Handelabra.SpiritIsland.Engine.Model.SpecializedJournalEntries;
 using System;
 
 #endregion

@@ -1,8 +1,6 @@
 #region
 
 using Handelabra.SpiritIsland.Engine.Model.Definitions;
-using Handelabra.SpiritIsland.Engine.Model.Pieces.Locations.Spirit;
-using Handelabra.SpiritIsland.Engine.Model.Pieces.Locations.Spirit.Innates;
 using System.Collections.Generic;
 
 #endregion

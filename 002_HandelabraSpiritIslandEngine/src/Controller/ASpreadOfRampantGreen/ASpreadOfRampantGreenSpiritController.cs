@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.Engine.Controller;
-using Handelabra.SpiritIsland.Engine.Controller.Enumerator;
-using Handelabra.SpiritIsland.Engine.Game;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.ASpreadOfRampantGreen
 {

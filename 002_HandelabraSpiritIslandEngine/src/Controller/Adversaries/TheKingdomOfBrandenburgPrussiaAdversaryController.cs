@@ -29,8 +29,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Adversaries
                         (LocationController l) => landsWithoutTown.Contains(l),
                         (BaseController bc, LocationController l) => GameController.DoAction(GameController.AddIslandPieces(bc, IslandPieceType.Town, l.ToEnumerable(), 1), true, true, false),
                         SelectLocationReason.AddingTown,
-                        minNumLocations: 1,
-                        additionalText: "lands without {Town}");
+                        numberOfLocations: 1,
+                        criteriaDescription: "lands without {Town}");
                     GameController.ExhaustCoroutine(coroutine);
                     yield return GameController.StartCoroutine(coroutine);
                 }

@@ -1,3 +1,4 @@
+using Handelabra.SpiritIsland.Engine.Model;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -204,12 +205,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.BringerOfDreamsAndNightmares
                     null,
                     lands.Count(),
                     this.ToEnumerable(),
-                    allowAutoDecide: true,
-                    storedResults: null as List<PushPiecesActivation>,
-                    cardSource: null,
-                    requireLand: false,
-                    limitLand: null,
-                    selectText: locationText);
+                    criteriaDescription: locationText);
             }
 
             if (pieceRoutine != null)

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.FearCards;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
 {

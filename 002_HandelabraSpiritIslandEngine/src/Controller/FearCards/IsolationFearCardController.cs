@@ -27,9 +27,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown,
                 1,
-                targetFilter: (SpiritController s, LandController l) => l.NumberOfInvaders == 1,
-                additionalText: "lands with {Explorer}/{Town} as the only Invader",
-                specificToken: "{Explorer}/{Town}");
+                landCriteria: (SpiritController s, LandController l) => l.NumberOfInvaders == 1,
+                landCriteriaDescription: "lands with {Explorer}/{Town} as the only Invader",
+                pieceCriteriaDescription: "{Explorer}/{Town}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }
@@ -41,9 +41,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown,
                 1,
-                targetFilter: (SpiritController s, LandController l) => l.NumberOfInvaders <= 2,
-                additionalText: "lands with {Explorer}/{Town} and 2 or fewer Invaders",
-                specificToken: "{Explorer}/{Town}");
+                landCriteria: (SpiritController s, LandController l) => l.NumberOfInvaders <= 2,
+                landCriteriaDescription: "lands with {Explorer}/{Town} and 2 or fewer Invaders",
+                pieceCriteriaDescription: "{Explorer}/{Town}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }
@@ -55,9 +55,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsInvader,
                 1,
-                targetFilter: (SpiritController s, LandController l) => l.NumberOfInvaders <= 2,
-                additionalText: "lands with 2 or fewer Invaders",
-                specificToken: "Invaders");
+                landCriteria: (SpiritController s, LandController l) => l.NumberOfInvaders <= 2,
+                landCriteriaDescription: "lands with 2 or fewer Invaders",
+                pieceCriteriaDescription: "Invaders");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }

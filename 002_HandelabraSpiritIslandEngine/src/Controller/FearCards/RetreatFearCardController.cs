@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.FearCards;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
 {

@@ -23,9 +23,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer,
                 1,
-                targetFilter: (SpiritController s, LandController l) => l.HasDahan,
-                additionalText: "lands with {Explorer} and {Dahan}",
-                specificToken: "{Explorer}");
+                landCriteria: (SpiritController s, LandController l) => l.HasDahan,
+                landCriteriaDescription: "lands with {Explorer} and {Dahan}",
+                pieceCriteriaDescription: "{Explorer}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }
@@ -36,14 +36,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             // the other levels use.
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown,
-                additionalPieces: new Dictionary<IslandPieceType, int>()
+                null, numbersOfTypesToRemove: new Dictionary<IslandPieceType, int>()
                 {
                     { IslandPieceType.Explorer, 2 },
                     { IslandPieceType.Town, 1 }
                 },
-                targetFilter: (SpiritController s, LandController l) => l.HasDahan,
-                additionalText: "lands with {Explorer}/{Town} {Dahan}",
-                specificToken: "{Explorer}/{Town}");
+                landCriteria: (SpiritController s, LandController l) => l.HasDahan,
+                landCriteriaDescription: "lands with {Explorer}/{Town} {Dahan}",
+                pieceCriteriaDescription: "{Explorer}/{Town}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }
@@ -85,9 +85,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
                 (PieceController pc) => pc.IsInLand(land) && (pc.IsExplorer || pc.IsTown),
                 (BaseController bc, PieceController p) => GameController.DoAction(GameController.RemoveIslandPieces(bc, p.ToEnumerable()), true, true, false),
                 SelectPieceReason.RemovePiece,
-                numPieces: 1,
+                numberOfPieces: 1,
                 storedResultsPieces: storedResultsPieces,
-                additionalText: "{Explorer}/{Town}");
+                criteriaDescription: "{Explorer}/{Town}");
             GameController.ExhaustCoroutine(storedResults);
             yield return GameController.StartCoroutine(storedResults);
 

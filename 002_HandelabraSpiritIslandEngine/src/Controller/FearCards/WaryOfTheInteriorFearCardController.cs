@@ -22,9 +22,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer,
                 1,
-                targetFilter: (SpiritController s, LandController l) => l.IsInland(source),
-                additionalText: "inland lands with {Explorer}",
-                specificToken: "{Explorer}");
+                landCriteria: (SpiritController s, LandController l) => l.IsInland(source),
+                landCriteriaDescription: "inland lands with {Explorer}",
+                pieceCriteriaDescription: "{Explorer}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }
@@ -35,9 +35,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown,
                 1,
-                targetFilter: (SpiritController s, LandController l) => l.IsInland(source),
-                additionalText: "inland lands with {Explorer}/{Town}",
-                specificToken: "{Explorer}/{Town}");
+                landCriteria: (SpiritController s, LandController l) => l.IsInland(source),
+                landCriteriaDescription: "inland lands with {Explorer}/{Town}",
+                pieceCriteriaDescription: "{Explorer}/{Town}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }
@@ -49,8 +49,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             var coroutine = GameController.EachPlayerRemovesIslandPieces(source,
                 (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown,
                 1,
-                additionalText: "lands with {Explorer}/{Town}",
-                specificToken: "{Explorer}/{Town}");
+                landCriteriaDescription: "lands with {Explorer}/{Town}",
+                pieceCriteriaDescription: "{Explorer}/{Town}");
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }

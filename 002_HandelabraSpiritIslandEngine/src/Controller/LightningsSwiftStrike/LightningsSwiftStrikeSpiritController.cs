@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using System.Linq;
 
-using Handelabra.SpiritIsland.Engine.Game;
 
 using Handelabra.SpiritIsland.Engine.Model;
 

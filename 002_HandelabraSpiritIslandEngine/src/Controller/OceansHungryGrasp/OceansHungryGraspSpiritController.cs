@@ -48,7 +48,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.OceansHungryGrasp
             var setupLocationSelection = GameController.SelectLocationsAndDoAction(this, l => coastal.Contains(l),
                                                                                                   (bc, l) => GameController.DoAction(GameController.MovePresence(bc, OutOfGame.AllPresenceControllers.Take(1), l)),
                                                                                                   SelectLocationReason.AddingPresence,
-                                                                                                  null, 1, additionalInstructions:"coastal lands");
+                                                                                                  null, 1, criteriaDescription:"coastal lands");
             var setupLocationCoroutine = GameController.AddOrExecuteStartOfGameCoroutine(setupLocationSelection);
             GameController.ExhaustCoroutine(setupLocationCoroutine);
             yield return GameController.StartCoroutine(setupLocationCoroutine);

@@ -32,7 +32,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.OceansHungryGrasp
                             GameController.DoAction(
                                 GameController.DoSpiritUniqueAction(bc, ocean, GenericObjectExtensions.ToEnumerable<PieceController>(pc))),
                     SelectPieceReason.DrownPiece,
-                    selectionType: "{Explorer}"
+                    criteriaDescription: "{Explorer}"
             );
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
@@ -48,7 +48,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.OceansHungryGrasp
                             GameController.DoAction(
                                 GameController.DoSpiritUniqueAction(bc, ocean, GenericObjectExtensions.ToEnumerable<PieceController>(pc))),
                     SelectPieceReason.DrownPiece,
-                    selectionType:"{Town}"
+                    criteriaDescription: "{Town}"
             );
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
@@ -64,7 +64,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.OceansHungryGrasp
                             GameController.DoAction(
                                 GameController.DoSpiritUniqueAction(bc, ocean, GenericObjectExtensions.ToEnumerable<PieceController>(pc))),
                     SelectPieceReason.DrownPiece,
-                    selectionType: "{Dahan}"
+                    criteriaDescription: "{Dahan}"
             );
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);

@@ -45,9 +45,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.OceansHungryGrasp
                         (l) => spiritLands.Contains(l),
                         (bc, l) => PushLandsAndDahan(bc,targetSpirit, l.ToLand()),
                         SelectLocationReason.Push,
-                        clearNumeralsAfter: true,
-                        selectionType: "lands",
-                        numeralAfter: ""
+                        criteriaDescription: "lands"
                     );
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);

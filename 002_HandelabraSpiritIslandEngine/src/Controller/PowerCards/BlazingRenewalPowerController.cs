@@ -51,7 +51,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 					storedResults,
 					1,
 					targetSpirit.ToEnumerable(),
-					storedResultsNonDecisionAsCard: "lands");
+					criteriaDescription: "lands");
 				GameController.ExhaustCoroutine(coroutine);
 				yield return GameController.StartCoroutine(coroutine);
 				

@@ -32,7 +32,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 
             var gainCardResults = new List<GainPowerCardAction>();
             // Cards not gained are kept out of the discard so the owner can pick from them below.
-            var findCardsCoroutine = GameController.CreateSelectPowerDeckAndSelectPowerCardToGain(source, targetSpirit, addCardsNotGainedToDiscard: false, storedResults: gainCardResults);
+            var findCardsCoroutine = GameController.CreateSelectPowerDeckAndSelectPowerCardToGain(source, targetSpirit, storedResultsGainPower: gainCardResults);
             coroutine = GameController.ActivateExclusive(source, new[] { findCardsCoroutine });
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
@@ -40,7 +40,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             // This expects the gain step to have stored a result. First throws on an empty list.
             var gainAction = gainCardResults.First();
             // The owner chooses from the cards the target left and puts that card into hand.
-            coroutine = GameController.RevealPowerCardsAndSelectOneToGain(this, storedResults: null, destination: ownerSpirit, isPutIntoHand: true, revealCards: false, cardsToGain: gainAction.PowerCardsNotGained.ToList(), showCards: true);
+            coroutine = GameController.RevealPowerCardsAndSelectOneToGain(this, null, ownerSpirit, powerCardsToSelectFrom: gainAction.PowerCardsNotGained.ToList());
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
 
@@ -63,13 +63,13 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
                 // offers up to one card from hand to the other.
                 if (ownerSpirit != targetSpirit)
                 {
-                    var selectAndTransfer = GameController.SelectCardsAndDoAction(source, ownerSpirit.Hand.CardControllers.ToList(), (bc, cc) => GameController.GainPowerCard(bc, targetSpirit, cc.ToPowerCard(), sourcePile: cc.OwnerLocationController), SelectCardReason.GiftPower, null, 1, new[] { ownerSpirit }, true, "power cards in hand");
+                    var selectAndTransfer = GameController.SelectCardsAndDoAction(source, ownerSpirit.Hand.CardControllers.ToList(), (bc, cc) => GameController.GainPowerCard(bc, targetSpirit, cc.ToPowerCard(), null, powerDeckLocation: cc.OwnerLocationController), SelectCardReason.GiftPower, null, 1, new[] { ownerSpirit }, true, "power cards in hand");
                     GameController.ExhaustCoroutine(selectAndTransfer);
                     yield return GameController.StartCoroutine(selectAndTransfer);
 
                     // The target's hand is read only after the first transfer finishes, so this
                     // list reflects the hand at that point.
-                    selectAndTransfer = GameController.SelectCardsAndDoAction(source, targetSpirit.Hand.CardControllers.ToList(), (bc, cc) => GameController.GainPowerCard(bc, OwnerSpiritController, cc.ToPowerCard(), sourcePile: cc.OwnerLocationController), SelectCardReason.GiftPower, null, 1, new [] { targetSpirit }, true, "power cards in hand");
+                    selectAndTransfer = GameController.SelectCardsAndDoAction(source, targetSpirit.Hand.CardControllers.ToList(), (bc, cc) => GameController.GainPowerCard(bc, OwnerSpiritController, cc.ToPowerCard(), null, powerDeckLocation: cc.OwnerLocationController), SelectCardReason.GiftPower, null, 1, new [] { targetSpirit }, true, "power cards in hand");
                     GameController.ExhaustCoroutine(selectAndTransfer);
                     yield return GameController.StartCoroutine(selectAndTransfer);
                 }

@@ -22,8 +22,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 			// The target spirit gains the card, not the owner; it draws from the Minor Power deck.
 			IEnumerator coroutine = GameController.RevealPowerCardsAndSelectOneToGain(source,
 				GameController.MinorPowerDeck,
-				targetSpirit,
-				specialAction: false);
+				targetSpirit);
 			GameController.ExhaustCoroutine(coroutine);
 			yield return GameController.StartCoroutine(coroutine);
 		}

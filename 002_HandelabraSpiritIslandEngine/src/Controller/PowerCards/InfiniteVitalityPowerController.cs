@@ -53,12 +53,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 				viableLands.Add(targetLand);
 				viableLands.AddRange(targetLand.GetAdjacentLands(this));
 				IEnumerator coroutine = GameController.SelectLocationsAndDoAction(source,
-					l => l.HasBlight && viableLands.Contains(l),
+					l => l.HasBlight && viableLands.Contains(l as LandController),
 					(bc, l) => GameController.DoAction(GameController.RemoveBlight(bc, l.ToLand(), 1)),
 					SelectLocationReason.RemoveBlight,
 					null,
 					1,
-					storedResultsNonDecisionAsCard: "adjacent lands with {Blight}");
+					criteriaDescription: "adjacent lands with {Blight}");
 				GameController.ExhaustCoroutine(coroutine);
 				yield return GameController.StartCoroutine(coroutine);
 			}

@@ -36,7 +36,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             // is gained either way.
             if (!Power.RepeatList.Any())
             {
-                coroutine = GameController.CreateRepeatPowerStatusEffect(this, targetSpirit, maximumRepeatableCards: repeatPowerAmount);
+                coroutine = GameController.CreateRepeatPowerStatusEffect(this, targetSpirit, numberOfUses: repeatPowerAmount);
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
             }

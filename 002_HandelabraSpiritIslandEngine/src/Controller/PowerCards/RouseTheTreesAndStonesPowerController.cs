@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Handelabra.SpiritIsland.Common.Extensions;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
@@ -19,7 +18,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
         public override IEnumerator UsePower(BaseController source, PowerTargetController target, Dictionary<ElementType, int> elementsInUse)
         {
             var targetLand = target as LandController;
-            var coroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<BaseController>(), 2, targetLand);
+            var coroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<DamageSource>(), 2, targetLand);
             this.GameController.ExhaustCoroutine(coroutine);
             yield return this.GameController.StartCoroutine(coroutine);
 

@@ -24,8 +24,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 		{
 			var land = target as LandController;
 			DefendAction defendAction = GameController.DefendLand(source, land, 5);
-			// Mandatory with overkill, and exhausted before being yielded.
-			IEnumerator defendEnumerator = GameController.DoAction(defendAction, isMandatory: true, overkill: true);
+			// Exhausted before being yielded.
+			IEnumerator defendEnumerator = GameController.DoAction(defendAction);
 			GameController.ExhaustCoroutine(defendEnumerator);
 			yield return GameController.StartCoroutine(defendEnumerator);
 		}

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Handelabra.SpiritIsland.Common.Extensions;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
@@ -40,7 +39,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             // Skipped when nothing accrued, for example sands with only 2 Animal.
             if (damageAmount > 0)
             {
-                coroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<BaseController>(), damageAmount, targetLand);
+                coroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<DamageSource>(), damageAmount, targetLand);
                 this.GameController.ExhaustCoroutine(coroutine);
                 yield return this.GameController.StartCoroutine(coroutine);
             }

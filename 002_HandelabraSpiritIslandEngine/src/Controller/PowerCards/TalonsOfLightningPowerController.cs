@@ -1,7 +1,4 @@
-using Handelabra.SpiritIsland.Engine.Controller.Piece;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.Interfaces;
-using Handelabra.SpiritIsland.Engine.Utility;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -103,7 +100,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
                         int? managedRange = GameController.GetPowerRange(this) - 2;
 
 
-                        return GetPowerTargetChoices(range: managedRange).Contains(target);
+                        return GetPowerTargetChoices(overrideRange: managedRange).Contains(target);
                     }
             }
             return base.DoesPowerHaveRequiredElements(target, elementsInUse);

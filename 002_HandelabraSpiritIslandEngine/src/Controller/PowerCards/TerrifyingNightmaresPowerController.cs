@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Handelabra.SpiritIsland.Engine.StatusEffects;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.StatusEffects;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 {

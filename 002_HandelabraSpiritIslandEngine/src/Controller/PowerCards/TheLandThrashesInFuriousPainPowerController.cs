@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Handelabra.SpiritIsland.Engine.StatusEffects;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
@@ -42,7 +41,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
                 // The repeat is queued only while the power's RepeatList is empty. Its targets are
                 // the same adjacent lands used for the Blight count.
                 coroutine = GameController.CreateRepeatPowerStatusEffect(this, this.OwnerSpiritController, 1,
-                    blightOnly: false, usedPower: this.Power, targetLands: adjacentLands);
+                    specificPower: this.Power, allowedTargets: adjacentLands);
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
             }

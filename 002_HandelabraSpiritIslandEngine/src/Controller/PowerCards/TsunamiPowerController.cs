@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.StatusEffects;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 {
@@ -36,7 +35,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             {
                 coroutine = GameController.SelectPiecesAndDoAction(source, p => dahanList.Contains(p), 
                     (bc, d) => GameController.DoAction(GameController.DestroyPiece(bc, d)), SelectPieceReason.DestroyPiece,
-                    requiredNumberOfTargets: 2, pieceType: "{Dahan}");
+                    numberOfPieces: 2, criteriaDescription: "{Dahan}");
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
             }
@@ -51,8 +50,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
                 IEnumerable<LandController> coastalLands = FindLandControllers(l => l.OwnerBoard == targetBoard && l.IsCoastal(this) && l != targetLand);
                 // Each chosen land runs PerformElementsActionsInLand.
                 coroutine = this.GameController.SelectLocationsAndDoAction(source, l => coastalLands.Contains(l),
-                    (bc, l) => PerformElementsActionsInLand(bc, l), SelectLocationReason.PerformPower, serializeResults: false,
-                    locationName: "coastal lands");
+                    (bc, l) => PerformElementsActionsInLand(bc, l), SelectLocationReason.PerformPower,
+                    criteriaDescription: "coastal lands");
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
             }
@@ -80,7 +79,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             {
                 coroutine = GameController.SelectPiecesAndDoAction(source, p => dahanList.Contains(p),
                     (bc, d) => GameController.DoAction(GameController.DestroyPiece(bc, d)), SelectPieceReason.DestroyPiece,
-                    requiredNumberOfTargets: 1, pieceType: "{Dahan}");
+                    numberOfPieces: 1, criteriaDescription: "{Dahan}");
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
             }

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.StatusEffects;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 {

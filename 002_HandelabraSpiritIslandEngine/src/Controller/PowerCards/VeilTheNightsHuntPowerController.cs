@@ -55,7 +55,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 					null,
 					maxDamages,
 					OwnerSpiritController.ToEnumerable(),
-					storedResultsNonDecisionAsCard: "Invaders");
+					criteriaDescription: "Invaders");
 				GameController.ExhaustCoroutine(coroutine);
 				yield return GameController.StartCoroutine(coroutine);
 			}

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Handelabra.SpiritIsland.Common.Extensions;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
@@ -26,7 +25,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             var healCoroutine = default(IEnumerator);
             if (damageAmount > 0)
             {
-                healCoroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<BaseController>(), damageAmount, land);
+                healCoroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<DamageSource>(), damageAmount, land);
                 this.GameController.ExhaustCoroutine(healCoroutine);
                 yield return this.GameController.StartCoroutine(healCoroutine);
             }
@@ -53,7 +52,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
                         numberOfDahan = pushedLand.NumberOfDahan;
                         damageAmount = numberOfDahan * 2;
 
-                        healCoroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<BaseController>(), damageAmount, pushedLand);
+                        healCoroutine = this.GameController.DistributeDamage(source, this.ToEnumerable<DamageSource>(), damageAmount, pushedLand);
                         this.GameController.ExhaustCoroutine(healCoroutine);
                         yield return this.GameController.StartCoroutine(healCoroutine);
                     }

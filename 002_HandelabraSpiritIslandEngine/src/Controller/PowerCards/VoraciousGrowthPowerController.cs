@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Handelabra.SpiritIsland.Common.Extensions;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
@@ -28,7 +27,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             effectList.Add(new Effect(
                 this.GameController, 
                 "2 Damage", 
-                () => this.GameController.DistributeDamage(source, this.ToEnumerable<BaseController>(), 2, targetLand), 
+                () => this.GameController.DistributeDamage(source, this.ToEnumerable<DamageSource>(), 2, targetLand), 
                 () => targetLand.HasInvaders()));
 
             effectList.Add(new Effect(

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Handelabra.SpiritIsland.Common.Extensions;
 using Handelabra.SpiritIsland.Engine.Model;
 
 namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
@@ -65,12 +64,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             if (airCount >= 3 && waterCount >= 3 && animalCount >= 2 && !Power.RepeatList.Any())
             {
                 coroutine = this.GameController.CreateRepeatPowerStatusEffect(
-                    power: this, 
-                    targetSpirit: this.OwnerSpiritController,
-                    numberOfRepeats: 1,
-                    isOptional: false,
-                    targetPower: this.Power,
-                    canBeRepeatedEndlessly: true);
+                    source: this, 
+                    spiritToRepeatPower: this.OwnerSpiritController,
+                    numberOfUses: 1,
+                    specificPower: this.Power);
                 this.GameController.ExhaustCoroutine(coroutine);
                 yield return this.GameController.StartCoroutine(coroutine);
             }

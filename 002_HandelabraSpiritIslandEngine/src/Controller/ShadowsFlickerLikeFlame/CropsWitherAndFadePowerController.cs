@@ -34,7 +34,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.ShadowsFlickerLikeFlame
                 // a Town.
                 IslandPieceType replacement = chosenPiece.IsTown ? IslandPieceType.Explorer : IslandPieceType.Town;
                 ReplacePieceAction replacePiece = GameController.ReplacePieces(source, chosenPiece, replacement, 1);
-                IEnumerator replaceCoroutine = GameController.DoAction(replacePiece, allowOutOfPlayMove: true);
+                IEnumerator replaceCoroutine = GameController.DoAction(replacePiece);
                 GameController.ExhaustCoroutine(replaceCoroutine);
                 yield return GameController.StartCoroutine(replaceCoroutine);
             }

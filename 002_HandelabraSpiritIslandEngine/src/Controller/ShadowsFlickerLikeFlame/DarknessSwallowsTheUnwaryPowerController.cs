@@ -40,16 +40,15 @@ namespace Handelabra.SpiritIsland.Engine.Controller.ShadowsFlickerLikeFlame
                     {
                         DestroyPiecesAction destroy = GameController.DestroyPiece(bc, pc);
                         storedResults.Add(destroy);
-                        return GameController.DoAction(destroy, allowOutOfPlayMove: true);
+                        return GameController.DoAction(destroy);
                     };
 
                     IEnumerator destroyExplorer = GameController.SelectPiecesAndDoAction(source,
                         (PieceController p) => explorers.Contains(p),
                         destroyAction,
                         SelectPieceReason.DestroyPiece,
-                        numberOfPiecesToSelect: 2,
-                        highlight: true,
-                        activationTitle: "{Explorer}");
+                        numberOfPieces: 2,
+                        criteriaDescription: "{Explorer}");
                     GameController.ExhaustCoroutine(destroyExplorer);
                     yield return GameController.StartCoroutine(destroyExplorer);
 
@@ -67,7 +66,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.ShadowsFlickerLikeFlame
                         List<DealDamageAction> storedDamage = new List<DealDamageAction>();
 
                         // 3 damage is distributed by the player among any pieces in the land.
-                        IEnumerator distributeDamage = GameController.DistributeDamage(source, this.ToEnumerable(), 3, targetLand, (IslandPieceController p) => true, storedDamage: storedDamage);
+                        IEnumerator distributeDamage = GameController.DistributeDamage(source, this.ToEnumerable(), 3, targetLand, (IslandPieceController p) => true, storedResults: storedDamage);
                         GameController.ExhaustCoroutine(distributeDamage);
                         yield return GameController.StartCoroutine(distributeDamage);
 

@@ -18,7 +18,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.ShadowsFlickerLikeFlame
         {
             // Fear is generated before any land is chosen, so the 2 fear happens even when no land
             // qualifies or nothing is pushed.
-            IEnumerator switchCoroutine = GameController.GenerateFear(source, 2);
+            IEnumerator switchCoroutine = GameController.GenerateFear(source, 2, null);
             GameController.ExhaustCoroutine(switchCoroutine);
             yield return GameController.StartCoroutine(switchCoroutine);
 

@@ -55,7 +55,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
                     {
                         // The player may pick fewer pieces than the maximum. Only pieces currently
                         // in the land's Towns can be chosen.
-                        var coroutine = GameController.SelectPiecesAndDoAction(source, p => targetLand.Towns.Contains(p), (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)), SelectPieceReason.DestroyPiece, maximumPieces: towns, additionalContext: "{Town}");
+                        var coroutine = GameController.SelectPiecesAndDoAction(source, p => targetLand.Towns.Contains(p), (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)), SelectPieceReason.DestroyPiece, numberOfPieces: towns, criteriaDescription: "{Town}");
                         GameController.ExhaustCoroutine(coroutine);
                         yield return GameController.StartCoroutine(coroutine);
                     }
@@ -71,7 +71,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
                     {
                         if (targetLand.HasInvaders(null, null, true))
                         {
-                            var coroutine = GameController.SelectPiecesAndDoAction(source, p => targetLand.Cities.Contains(p), (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)), SelectPieceReason.DestroyPiece, maximumPieces: cities, additionalContext: "{City}");
+                            var coroutine = GameController.SelectPiecesAndDoAction(source, p => targetLand.Cities.Contains(p), (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)), SelectPieceReason.DestroyPiece, numberOfPieces: cities, criteriaDescription: "{City}");
                             GameController.ExhaustCoroutine(coroutine);
                             yield return GameController.StartCoroutine(coroutine);
                         }

@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.Boards.Base.Model;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

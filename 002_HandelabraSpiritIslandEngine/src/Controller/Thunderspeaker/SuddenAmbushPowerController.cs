@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.Boards.Base.Model;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +17,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
 
             // Up to 1 Dahan is gathered first, so a gathered Dahan counts toward the explorers
             // destroyed below.
-            var coroutine = GameController.ActivateGather(source, OwnerSpiritController, targetLand, (IslandPieceController p) => p.IsDahan, minimum: 0, maximum: 1);
+            var coroutine = GameController.ActivateGather(source, OwnerSpiritController, targetLand, (IslandPieceController p) => p.IsDahan, minNumberToGather: 0, maxNumberToGather: 1);
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
 
@@ -31,7 +30,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
                 {   
                     //destroy (numberOfDahan) explorers
                     coroutine = GameController.SelectPiecesAndDoAction(source, p => targetLand.Explorers.Contains(p), (bc, p) => GameController.DoAction(GameController.DestroyPiece(bc, p)),
-                        SelectPieceReason.DestroyPiece, null, targetLand.NumberOfDahan, additionalCriteria: "{Explorer}");
+                        SelectPieceReason.DestroyPiece, null, targetLand.NumberOfDahan, criteriaDescription: "{Explorer}");
 
                     GameController.ExhaustCoroutine(coroutine);
                     yield return GameController.StartCoroutine(coroutine);

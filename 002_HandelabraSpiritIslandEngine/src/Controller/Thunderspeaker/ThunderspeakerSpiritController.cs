@@ -32,11 +32,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
                 // Takes one Presence from the out-of-game pool and places it in the chosen land.
                 IEnumerator chooseLocation = GameController.SelectLocationsAndDoAction(this,
                     (LocationController l) => landsWithHighestNumber.Contains(l),
-                    (BaseController bc, LocationController l) => GameController.DoAction(GameController.MovePresence(bc, OutOfGame.AllPresenceControllers.Take(1), l, isPlaceFromPool: false), allowOutOfPlayMove: true),
+                    (BaseController bc, LocationController l) => GameController.DoAction(GameController.MovePresence(bc, OutOfGame.AllPresenceControllers.Take(1), l)),
                     SelectLocationReason.AddingPresence,
-                    storedResults: storedResults,
-                    cancellable: true,
-                    activationTitle: "lands with the most {Dahan}");
+                    storedResultsSelection: storedResults,
+                    criteriaDescription: "lands with the most {Dahan}");
                 IEnumerator healthCheckCoroutine = GameController.AddOrExecuteStartOfGameCoroutine(chooseLocation);
                 GameController.ExhaustCoroutine(healthCheckCoroutine);
                 yield return GameController.StartCoroutine(healthCheckCoroutine);
@@ -49,7 +48,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             {
                 LocationController landOne = landsWithHighestNumber.First();
                 MovePresenceAction movePresence = GameController.MovePresence(this, OutOfGame.AllPresenceControllers.Take(1), landOne);
-                IEnumerator doPresenceMove = GameController.DoAction(movePresence, allowOutOfPlayMove: true);
+                IEnumerator doPresenceMove = GameController.DoAction(movePresence);
                 GameController.ExhaustCoroutine(doPresenceMove);
                 yield return GameController.StartCoroutine(doPresenceMove);
                 landsWithHighestNumber.Remove(landOne);
@@ -58,7 +57,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             {
                 LocationController landToChoose = landsWithHighestNumber.First();
                 MovePresenceAction movePresence = GameController.MovePresence(this, OutOfGame.AllPresenceControllers.Take(1), landToChoose);
-                IEnumerator doPresenceMove = GameController.DoAction(movePresence, allowOutOfPlayMove: true);
+                IEnumerator doPresenceMove = GameController.DoAction(movePresence);
                 GameController.ExhaustCoroutine(doPresenceMove);
                 yield return GameController.StartCoroutine(doPresenceMove);
                 // ElementAtOrDefault gives 0 when every land shares one Dahan count.
@@ -72,10 +71,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             {
                 IEnumerator chooseLocation = GameController.SelectLocationsAndDoAction(this,
                     (LocationController l) => landsWithHighestNumber.Contains(l),
-                    (BaseController bc, LocationController l) => GameController.DoAction(GameController.MovePresence(bc, OutOfGame.AllPresenceControllers.Take(1), l, isPlaceFromPool: false), allowOutOfPlayMove: true),
+                    (BaseController bc, LocationController l) => GameController.DoAction(GameController.MovePresence(bc, OutOfGame.AllPresenceControllers.Take(1), l)),
                     SelectLocationReason.AddingPresence,
-                    cancellable: true,
-                    activationTitle: "lands with the most {Dahan}");
+                    criteriaDescription: "lands with the most {Dahan}");
                 IEnumerator healthCheckCoroutine = GameController.AddOrExecuteStartOfGameCoroutine(chooseLocation);
                 GameController.ExhaustCoroutine(healthCheckCoroutine);
                 yield return GameController.StartCoroutine(healthCheckCoroutine);
@@ -85,7 +83,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
                 // Exactly one candidate is left, so it is placed there without a prompt.
                 LocationController chosenLocation = landsWithHighestNumber.First();
                 MovePresenceAction movePresence = GameController.MovePresence(this, OutOfGame.AllPresenceControllers.Take(1), chosenLocation);
-                IEnumerator doPresenceMove = GameController.DoAction(movePresence, allowOutOfPlayMove: true);
+                IEnumerator doPresenceMove = GameController.DoAction(movePresence);
                 GameController.ExhaustCoroutine(doPresenceMove);
                 yield return GameController.StartCoroutine(doPresenceMove);
             }
@@ -100,10 +98,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             // A single Dahan leaving a land that holds this spirit's Presence for another land.
             // Moves caused by this spirit are ignored, so its own Presence moves do not retrigger
             // the response.
-            AddTrigger((MovePieceAction mp) => !mp.SourceChain.Contains(this) && mp.PieceBeingMoved.IsDahan && mp.FromLocationController.PresenceOfSpirit(this, ignoreDiscards: true) > 0 && mp.ToLocationController.IsLand, MovePresenceWithDahanResponse, TriggerTiming.After);
+            AddTrigger((MovePieceAction mp) => !mp.SourceChain.Contains(this) && mp.PieceBeingMoved.IsDahan && mp.FromLocationController.PresenceOfSpirit(this) > 0 && mp.ToLocationController.IsLand, MovePresenceWithDahanResponse, TriggerTiming.After);
             // Batch version of the rule above. Origin and destination are null-checked because
             // movements may lack either one.
-            AddTrigger((MovePiecesAction mp) => !mp.SourceChain.Contains(this) && mp.PieceMovements.Any(p => p.Item1.IsDahan && p.Item2 != null && p.Item2.PresenceOfSpirit(this, ignoreDiscards: true) > 0 && p.Item3 != null && p.Item3.IsLand), MovePresenceWithDahanResponse, TriggerTiming.After);
+            AddTrigger((MovePiecesAction mp) => !mp.SourceChain.Contains(this) && mp.PieceMovements.Any(p => p.Item1.IsDahan && p.Item2 != null && p.Item2.PresenceOfSpirit(this) > 0 && p.Item3 != null && p.Item3.IsLand), MovePresenceWithDahanResponse, TriggerTiming.After);
         }
 
         IEnumerator DestroyPresenceResponse(RavageAction r)
@@ -111,7 +109,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             LandController land = r.LandBeingRavaged;
             // Presence is lost in the ravaged land and its neighbours. Only lands holding this
             // spirit's Presence are included.
-            IEnumerable<LandController> lands = GameController.GetLandsWithinRange(this, land.ToEnumerable(), 1, (l) => l.PresenceOfSpirit(this, ignoreDiscards: true) > 0);
+            IEnumerable<LandController> lands = GameController.GetLandsWithinRange(this, land.ToEnumerable(), 1, (l) => l.PresenceOfSpirit(this) > 0);
             IEnumerable<PresenceController> presenceToDestroy = lands.SelectMany(l => l.PresenceControllersInPlay.Where(p => p.OwnerSpiritController == this));
             int numberOfDahanDestroyed = r.NumberOfDahanDestroyed;
             // One Presence is destroyed per Dahan destroyed. If there is no more Presence than
@@ -124,10 +122,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
                 {
                     IEnumerator selectPresence = GameController.SelectPiecesAndDoAction(this,
                         (PieceController p) => presenceToDestroy.Contains(p),
-                         (BaseController bc, PieceController p) => GameController.DoAction(GameController.DestroyPiece(bc, p), allowOutOfPlayMove: true),
+                         (BaseController bc, PieceController p) => GameController.DoAction(GameController.DestroyPiece(bc, p)),
                          SelectPieceReason.DestroyPiece,
-                         numberOfPiecesToSelect: numberOfDahanDestroyed,
-                         activationTitle: "{Presence}");
+                         numberOfPieces: numberOfDahanDestroyed,
+                         criteriaDescription: "{Presence}");
 
                     GameController.ExhaustCoroutine(selectPresence);
                     yield return GameController.StartCoroutine(selectPresence);

@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.Boards.Base.Model;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -19,7 +18,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             // 2 fear, gated on it having invaders.
             var effects = new List<Effect>();
 
-            effects.Add(new Effect(GameController, "Push up to 4 {Dahan}", () => GameController.ActivatePush(source, OwnerSpiritController, targetLand, (IslandPieceController p) => p.IsDahan, maximum: 4), () => targetLand.HasDahan));
+            effects.Add(new Effect(GameController, "Push up to 4 {Dahan}", () => GameController.ActivatePush(source, OwnerSpiritController, targetLand, (IslandPieceController p) => p.IsDahan, maxNumberToPush: 4), () => targetLand.HasDahan));
             effects.Add(new Effect(GameController, "2 {Fear}", () => GameController.GenerateFear(source, 2, targetLand), () => targetLand.HasInvaders()));
 
             // Each effect is built as a deferred call, so only the chosen one runs.

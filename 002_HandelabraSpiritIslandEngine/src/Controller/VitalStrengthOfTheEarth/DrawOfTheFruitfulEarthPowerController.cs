@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.Boards.Base.Model;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -16,13 +15,13 @@ namespace Handelabra.SpiritIsland.Engine.Controller.VitalStrengthOfTheEarth
             var land = target as LandController;
 
             // Gathers up to 2 explorers into the land; minimum 0 lets the player gather none.
-            var coroutine = GameController.ActivateGather(source, OwnerSpiritController, land, (IslandPieceController p) => p.IsExplorer, minimum: 0, maximum: 2);
+            var coroutine = GameController.ActivateGather(source, OwnerSpiritController, land, (IslandPieceController p) => p.IsExplorer, minNumberToGather: 0, maxNumberToGather: 2);
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
 
             // A separate second gather of up to 2 Dahan, run after the explorers have arrived and
             // with its own limit of 2.
-            coroutine = GameController.ActivateGather(source, OwnerSpiritController, land, (IslandPieceController p) => p.IsDahan, minimum: 0, maximum: 2);
+            coroutine = GameController.ActivateGather(source, OwnerSpiritController, land, (IslandPieceController p) => p.IsDahan, minNumberToGather: 0, maxNumberToGather: 2);
             GameController.ExhaustCoroutine(coroutine);
             yield return GameController.StartCoroutine(coroutine);
         }

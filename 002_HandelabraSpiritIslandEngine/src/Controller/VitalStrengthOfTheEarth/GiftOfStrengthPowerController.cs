@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.Boards.Base.Model;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +41,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.VitalStrengthOfTheEarth
                 //only allow one of these cards in play at a time
                 if (!Power.RepeatList.Any())
                 {
-                    var coroutine = GameController.CreateRepeatPowerStatusEffect(this, spiritTarget, 1, false, powerAmount, makePermanent: true);
+                    var coroutine = GameController.CreateRepeatPowerStatusEffect(this, spiritTarget, 1, false, powerAmount);
                     GameController.ExhaustCoroutine(coroutine);
                     yield return GameController.StartCoroutine(coroutine);
                 }

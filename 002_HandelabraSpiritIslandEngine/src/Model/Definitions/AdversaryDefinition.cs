@@ -49,7 +49,7 @@ namespace Handelabra.SpiritIsland.Engine.Model.Definitions
 
             // Levels come from the nested "levels" array, parsed as AdversaryLevelDefinition
             // objects, which is why that class has no file or base object name of its own.
-            AdversaryLevelDefinitions = GetArrayDefinition<AdversaryLevelDefinition>(jsonObject, "levels");
+            AdversaryLevelDefinitions = GetArrayDefinition<AdversaryLevelDefinition>(jsonObject, "levels", false);
 
             base.LoadJSON(jsonObject);
         }

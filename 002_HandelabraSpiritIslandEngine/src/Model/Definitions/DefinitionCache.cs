@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.Engine.Definitions;
 using System;
 using System.Collections.Generic;
 

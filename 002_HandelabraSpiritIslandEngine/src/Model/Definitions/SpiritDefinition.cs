@@ -1,5 +1,4 @@
 using Boomlagoon.JSON;
-using Handelabra.SpiritIsland.Engine.Definitions;
 using Handelabra.SpiritIsland.Engine.Model;
 using System.Collections.Generic;
 using System.Linq;
