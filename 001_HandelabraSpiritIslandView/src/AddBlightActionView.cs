@@ -35,7 +35,7 @@ namespace Handelabra.SpiritIsland.View
                     // i-th from the end; this throws if the land holds fewer pieces than
                     // AmountOfBlight.
                     BlightPieceController pieceController = abp.LandDestination.AllBlightPieceControllers.Reverse().Skip(i).First();
-                    PieceView pieceView = landView.AddPiece(pieceController);
+                    PieceView pieceView = landView.AddPiece(pieceController, true);
 
                     EffectsHelper.PlayEffect("Blight-Add");
 

@@ -38,7 +38,7 @@ namespace Handelabra.SpiritIsland.View
                     if (toLoc.IsLand)
                     {
                         LandController to = toLoc.ToLand();
-                        PieceView pieceView = IslandView.AddPiece(piece, to);
+                        PieceView pieceView = IslandView.AddPiece(piece, to, false);
                         Debug.Log($"Added piece at {pieceView.transform.position}", pieceView);
 
                         if(action.SourceGameAction is ExploreAction explore)
@@ -64,7 +64,7 @@ namespace Handelabra.SpiritIsland.View
                                 // at the source early.
                                 pieceView.gameObject.SetActive(false);
 
-                                yield return StartCoroutine(IslandView.ZoomToObject(pieceView.transform));
+                                yield return StartCoroutine(IslandView.ZoomToObject(pieceView.transform, true));
 
                                 pieceView.gameObject.SetActive(true);
                                 pieceView.SetInFront(true);
@@ -74,10 +74,10 @@ namespace Handelabra.SpiritIsland.View
 
                                 float emergeDuration = GameConstants.PieceEmergeDuration;
 
-                                // From an inland source, a 3D piece rises up out of the land
+                                // From an ocean source, a 3D piece rises up out of the land
                                 // surface. Otherwise it grows from 1% while moving a tenth of the
                                 // way toward the target.
-                                if(explore.SourceLand.LandType == LandType.Inland && pieceView.MeshRenderer != null)
+                                if(explore.SourceLand.LandType == LandType.Ocean && pieceView.MeshRenderer != null)
                                 {
                                     pieceView.transform.localPosition = sourceLocalPos + Vector3.back * .5f; 
                                     Vector3 landMeshPos = sourceLocalPos;
@@ -160,7 +160,7 @@ namespace Handelabra.SpiritIsland.View
                             // only once the camera is there.
                             pieceView.gameObject.SetActive(false);
 
-                            yield return StartCoroutine(IslandView.ZoomToObject(pieceView.transform));
+                            yield return StartCoroutine(IslandView.ZoomToObject(pieceView.transform, true));
 
                             IslandView.EnableFollowing(false);
                             pieceView.gameObject.SetActive(true);
@@ -228,7 +228,7 @@ namespace Handelabra.SpiritIsland.View
                                 pieceView.transform.localPosition = sourceLocalPos;
                                 pieceView.gameObject.SetActive(false);
 
-                                yield return StartCoroutine(IslandView.ZoomToObject(pieceView.transform));
+                                yield return StartCoroutine(IslandView.ZoomToObject(pieceView.transform, true));
 
                                 pieceView.gameObject.SetActive(true);
                                 pieceView.SetInFront(true);

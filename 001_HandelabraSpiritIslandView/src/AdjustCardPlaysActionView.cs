@@ -19,7 +19,7 @@ namespace Handelabra.SpiritIsland.View
             AdjustCardPlaysAction adjustCardPlaysAction = action as AdjustCardPlaysAction;
             // Passing the action as valueChanged lets the spirit view show the change. The spirit
             // must have a view or this throws.
-            this.GameViewController.FindSpiritView(adjustCardPlaysAction.SpiritAdjustingCardPlays).UpdateCardPlays(valueChanged: adjustCardPlaysAction);
+            this.GameViewController.FindSpiritView(adjustCardPlaysAction.SpiritAdjustingCardPlays).UpdateCardPlays(null, adjustCardPlaysAction, true);
             yield return null;
         }
     }

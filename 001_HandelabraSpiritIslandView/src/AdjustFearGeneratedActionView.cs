@@ -89,7 +89,7 @@ namespace Handelabra.SpiritIsland.View
                 yield return new WaitForSeconds(duration);
             }
 
-            HUDView.UpdateFear(valueChanged: adjust);
+            HUDView.UpdateFear(null, adjust, true);
 
             SISocialHelper.CheckAdjustFearGeneratedAction(adjust);
         }

@@ -1,7 +1,6 @@
 using ClockStone;
 using UnityEngine;
 
-using AudioController = global::AudioController;
 
 public class AudioHelper
 {

@@ -18,11 +18,11 @@ namespace Handelabra.SpiritIsland.View
             {
                 string identifier = "";
                 string invaderStage = "";
-                // Spirit powers use the owning spirit's back. Other power types use the back named
+                // Unique powers use the owning spirit's back. Other power types use the back named
                 // after their type, such as "DeckBack-" plus the type name.
                 if (card is PowerCardController powerCard)
                 {
-                    if (powerCard.PowerType == PowerType.SpiritPower)
+                    if (powerCard.PowerType == PowerType.Unique)
                     {
                         identifier = powerCard.OwnerSpiritController.Identifier;
                     }

@@ -133,7 +133,7 @@ namespace Handelabra.SpiritIsland.View
             }
             var controller = new GameController(new Game(balancedBoard, null, spirits, null, progressiveSpirits)).SpiritControllers.First();
             NavigationBar.SetTitle(controller.Title);
-            SpiritView.Configure(controller, FullCardPanel);
+            SpiritView.Configure(controller, FullCardPanel, null);
         }
 
         private void ShowPowerCards()
@@ -235,7 +235,7 @@ namespace Handelabra.SpiritIsland.View
                     cardViewType = CardViewFactory.CardViewType.SmallCardBack;
                 }
 
-                locationView.CreateCardView(cc, cardViewType, _ => cards, clickable: false);
+                locationView.CreateCardView(cc, cardViewType, _ => cards);
                 yield return null;
             }
         }

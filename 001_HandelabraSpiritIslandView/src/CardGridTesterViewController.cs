@@ -91,14 +91,14 @@ namespace Handelabra.SpiritIsland.View
             RectOffset padding = Grid.padding;
             switch (cardViewType)
             {
-                case CardViewFactory.CardViewType.FrontSide:
-                case CardViewFactory.CardViewType.BackSide:
+                case CardViewFactory.CardViewType.FullCardFront:
+                case CardViewFactory.CardViewType.FullCardBack:
                     cellSize = new Vector2(500, 700);
                     spacing = new Vector2(5, 5);
                     padding = new RectOffset(5, 5, 5, 5);
                     break;
-                case CardViewFactory.CardViewType.FrontSideSmall:
-                case CardViewFactory.CardViewType.BackSideSmall:
+                case CardViewFactory.CardViewType.SmallCardFront:
+                case CardViewFactory.CardViewType.SmallCardBack:
                     cellSize = new Vector2(100, 100);
                     spacing = new Vector2(15, 15);
                     // Padding order is left, right, top, bottom, so small cells get 15 on the left

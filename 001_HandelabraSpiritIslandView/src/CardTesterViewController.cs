@@ -113,7 +113,7 @@ namespace Handelabra.SpiritIsland.View
             SpiritController spiritController = gc.FindSpiritController(identifier);
 
             // CardViewType
-            CardViewFactory.CardViewType cardViewType = FrontSideToggle.isOn ? CardViewFactory.CardViewType.FrontSide : CardViewFactory.CardViewType.BackSide;
+            CardViewFactory.CardViewType cardViewType = FrontSideToggle.isOn ? CardViewFactory.CardViewType.FullCardFront : CardViewFactory.CardViewType.FullCardBack;
 
             bool shouldSavePreferences = false;
 
@@ -127,7 +127,7 @@ namespace Handelabra.SpiritIsland.View
                 // Scenarios get only a full size view; every other card also gets a small one.
                 if (!(cardController is ScenarioController))
                 {
-                    CardViewFactory.CardViewType smallCardViewType = FrontSideToggle.isOn ? CardViewFactory.CardViewType.FrontSideSmall : CardViewFactory.CardViewType.BackSideSmall;
+                    CardViewFactory.CardViewType smallCardViewType = FrontSideToggle.isOn ? CardViewFactory.CardViewType.SmallCardFront : CardViewFactory.CardViewType.SmallCardBack;
                     _smallCardView = CardViewFactory.CreateCardView(cardController, smallCardViewType, SmallCardViewParent);
                 }
             }

@@ -195,25 +195,25 @@ namespace Handelabra.SpiritIsland.View
                 bool showButton = true;
                 switch (activation.SelectCardReason)
                 {
-                    case SelectCardReason.Flip:
+                    case SelectCardReason.FlipCard:
                         buttonText = "Flip Card";
                         break;
-                    case SelectCardReason.Forget:
+                    case SelectCardReason.ForgetPower:
                         buttonText = "Forget Card";
                         break;
-                    case SelectCardReason.Gain:
+                    case SelectCardReason.GainPower:
                         buttonText = "Gain Card";
                         // The selection panel shows the Gain action, so no activation button is
                         // configured here. The view is still added to the click set.
                         showButton = false; // CardSelectionPanel handles this
                         break;
-                    case SelectCardReason.Gift:
+                    case SelectCardReason.GiftPower:
                         buttonText = "Gift Card";
                         break;
-                    case SelectCardReason.Reclaim:
+                    case SelectCardReason.ReclaimCard:
                         buttonText = "Reclaim Card";
                         break;
-                    case SelectCardReason.Repeat:
+                    case SelectCardReason.RepeatPower:
                         buttonText = "Repeat Card";
                         break;
                     default:
@@ -224,7 +224,7 @@ namespace Handelabra.SpiritIsland.View
                 }
                 if (showButton)
                 {
-                    ActivationButton.Configure(activation, buttonText, completionHandler: completionHandler);
+                    ActivationButton.Configure(activation, buttonText, true, completionHandler: completionHandler);
                 }
             }
 
@@ -260,7 +260,7 @@ namespace Handelabra.SpiritIsland.View
                 {
                     // hide the select card activation button when on the hand or trap selection panel
                     // the card select panel handles that
-                    if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation?.SelectCardReason == SelectCardReason.Gain)
+                    if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation?.SelectCardReason == SelectCardReason.GainPower)
                     {
                         // Button is used without a null check here, unlike at the top of this
                         // method, so a view with an ActivationButton needs a Button too.
@@ -282,17 +282,17 @@ namespace Handelabra.SpiritIsland.View
             // Only one special highlight applies. Forget wins over Gift, Gift over Reclaim, and
             // Reclaim over Unplay. Any other case keeps MainHighlightIndex when something can
             // respond.
-            if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation.SelectCardReason == SelectCardReason.Forget)
+            if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation.SelectCardReason == SelectCardReason.ForgetPower)
             {
                 // make sure to highlight the card with the break background in the hand
                 highlightIndex = ForgetHighlightIndex;
             }
-            else if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation.SelectCardReason == SelectCardReason.Gift)
+            else if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation.SelectCardReason == SelectCardReason.GiftPower)
             {
                 // make sure to highlight the card with the hamper background in the hand
                 highlightIndex = GiftHighlightIndex;
             }
-            else if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation.SelectCardReason == SelectCardReason.Reclaim)
+            else if (_selectCardActivation?.CanBeUsedByView == true && _selectCardActivation.SelectCardReason == SelectCardReason.ReclaimCard)
             {
                 // make sure to highlight the card with the reclaim background in the discard
                 highlightIndex = ReclaimHighlightIndex;

@@ -224,8 +224,8 @@ namespace Handelabra.SpiritIsland.View
                 LocationController locationController = card.OwnerLocationController;
                 if (locationController != null)
                 {
-                    // if it is in an illness bag, deck or discard
-                    if (locationController.LocationType == LocationType.IllnessBag ||
+                    // if it is in a progression deck, deck or discard
+                    if (locationController.LocationType == LocationType.ProgressionDeck ||
                         locationController.LocationType == LocationType.Deck ||
                         locationController.LocationType == LocationType.Discard)
                     {

@@ -26,8 +26,8 @@ namespace Handelabra.SpiritIsland.View
         {
             ChangeStateAction csa = action as ChangeStateAction;
 
-            // Music is not reconfigured when entering StartTurn.
-            if(csa.ToStateController.StateType != StateType.StartTurn)
+            // Music is not reconfigured when entering a None state.
+            if(csa.ToStateController.StateType != StateType.None)
             {
                 GameViewController.MusicSwitchPoints.ResetSpiritActivity();
                 GameViewController.MusicSwitchPoints.ConfigureForState(csa.ToStateController);
@@ -48,14 +48,14 @@ namespace Handelabra.SpiritIsland.View
         public override IEnumerator DidPerformAction(GameAction action)
         {
             ChangeStateAction csa = action as ChangeStateAction;
-            HUDView.UpdateState(valueChanged: csa);
+            HUDView.UpdateState(csa, true);
 
-            // Energy per turn is redrawn for every spirit when the IncreaseFear state is entered.
-            if (csa.ToStateController.StateType == StateType.IncreaseFear)
+            // Energy per turn is redrawn for every spirit when the SpiritPhase state is entered.
+            if (csa.ToStateController.StateType == StateType.SpiritPhase)
             {
                 foreach (var spiritController in action.GameController.SpiritControllers)
                 {
-                    GameViewController.FindSpiritView(spiritController).UpdateEnergyPerTurn();
+                    GameViewController.FindSpiritView(spiritController).UpdateEnergyPerTurn(null, true);
                 }
             }
 

@@ -59,10 +59,10 @@ namespace Handelabra.SpiritIsland.View
 						warning = "Warning: You can use more Powers!";
 					}
 					break;
-				case ContinueReason.FinishedPlayingCards:
-					// Leftover playable cards only trigger the warning in the fast invader state;
+				case ContinueReason.FinishedPlayingPowerCards:
+					// Leftover playable cards only trigger the warning in the spirit phase state;
 					// in other states this reason ends without confirmation.
-					if (gameController.StateController.StateType == StateType.Invader_Fast) {
+					if (gameController.StateController.StateType == StateType.SpiritPhase) {
 						if (allUsableActivations.Any(a => a is PlayPowerCardActivation)) {
 							warning = "Warning: You can play more Power cards!";
 						}
@@ -162,13 +162,13 @@ namespace Handelabra.SpiritIsland.View
 		{
 			string label;
 			switch (ca.ContinueReason) {
-				case ContinueReason.MustMoveAllPieces:
+				case ContinueReason.FinishedMovingPieces:
 					label = "Finish Moving Pieces";
 					break;
 				case ContinueReason.FinishedPhase:
 					label = "Finish Phase";
 					break;
-				case ContinueReason.FinishedPlayingCards:
+				case ContinueReason.FinishedPlayingPowerCards:
 					label = "Finish Playing Cards";
 					break;
 				case ContinueReason.FinishedUsingPowers:

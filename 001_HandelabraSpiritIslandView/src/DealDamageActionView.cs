@@ -48,7 +48,7 @@ namespace Handelabra.SpiritIsland.View
 
                         if (pieceView != null)
                         {
-                            pieceView.ShowDamage();
+                            pieceView.ShowDamage(true);
                         }
                     }
                 }

@@ -83,7 +83,7 @@ namespace Handelabra.SpiritIsland.View
 			}
 
 			// During the power card state the camera is left where it is rather than reset.
-			if (activation.GameController.StateController.StateType != StateType.Power_Card)
+			if (!activation.GameController.StateController.IsPowerState)
 			{
 				StartCoroutine(IslandView.ResetCamera(false));
 			}

@@ -142,7 +142,7 @@ namespace Handelabra.SpiritIsland.View
 			// for a win.
 			if (!Enum.TryParse<EndingResult>(DebugInput.text, out EndingResult endingResult))
 			{
-				endingResult = EndingResult.AchievedObjective;
+				endingResult = EndingResult.WinScenario;
 			}
 
 			GameViewController.StartCoroutine(GameOverCoroutine(endingResult));
@@ -153,7 +153,7 @@ namespace Handelabra.SpiritIsland.View
 			// Same rule as Win, with the default for a loss.
 			if (!Enum.TryParse<EndingResult>(DebugInput.text, out EndingResult endingResult))
 			{
-				endingResult = EndingResult.FailedObjective;
+				endingResult = EndingResult.LoseScenario;
 			}
 
 			GameViewController.StartCoroutine(GameOverCoroutine(endingResult));
@@ -261,7 +261,7 @@ namespace Handelabra.SpiritIsland.View
 			{
 				case LandType.Jungle: landColor = Color.green; break;
 				case LandType.Mountain: landColor = Color.gray; break;
-				case LandType.Sand: landColor = Color.white; break;
+				case LandType.Sands: landColor = Color.white; break;
 				case LandType.Wetland: landColor = Color.red; break;
 				case LandType.Ocean: landColor = Color.blue; break;
 			}

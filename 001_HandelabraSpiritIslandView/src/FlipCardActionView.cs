@@ -62,10 +62,10 @@ namespace Handelabra.SpiritIsland.View
                 // throws here.
                 LocationView locationView = GameViewController.FindLocationView(flip.CardBeingFlipped.OwnerLocationController);
                 var cardView = locationView.FindCardView(flip.CardBeingFlipped);
-                yield return StartCoroutine(locationView.FlipCardView(cardView, CardViewFactory.CardViewType.SmallCardFront));
+                yield return StartCoroutine(locationView.FlipCardView(cardView, CardViewFactory.CardViewType.SmallCardFront, true));
                 // The null-conditional operator lets this check pass quietly when there is no
                 // current state controller.
-                if (action.GameController.StateController?.StateType == StateType.StartingExplore)
+                if (action.GameController.StateController?.StateType == StateType.InvadersStartingAction)
                 {
                     GameViewController.StatePanel.Prepare();
                     yield return StartCoroutine(GameViewController.StatePanel.ShowForStartingExplore(invaderCard));

@@ -94,7 +94,7 @@ namespace Handelabra.SpiritIsland.View
 
             Clear();
 
-            var cardViewType = showFront ? CardViewFactory.CardViewType.Front : CardViewFactory.CardViewType.Back;
+            var cardViewType = showFront ? CardViewFactory.CardViewType.FullCardFront : CardViewFactory.CardViewType.FullCardBack;
             FullCardView = CreateCardView(card, cardViewType);
             _showingFront = showFront;
             _contextCards = contextCards;
@@ -116,7 +116,7 @@ namespace Handelabra.SpiritIsland.View
 
             Clear();
 
-            var cardViewType = showFront ? CardViewFactory.CardViewType.Front : CardViewFactory.CardViewType.Back;
+            var cardViewType = showFront ? CardViewFactory.CardViewType.FullCardFront : CardViewFactory.CardViewType.FullCardBack;
             FullSpiritView = CreateSpiritView(tt, cardViewType);
             // The spirit view starts at the panel offset; ToggleShowingHand tweens between this
             // and the hand-mode offset.
@@ -153,7 +153,7 @@ namespace Handelabra.SpiritIsland.View
         {
             Clear();
 
-            var cardViewType = showFront ? CardViewFactory.CardViewType.Front : CardViewFactory.CardViewType.Back;
+            var cardViewType = showFront ? CardViewFactory.CardViewType.FullCardFront : CardViewFactory.CardViewType.FullCardBack;
             FullIslandBoardView = CreateIslandBoardView(board, cardViewType);
             _showingFront    = showFront;
             _contextIslandBoards = contextBoards;
@@ -422,7 +422,7 @@ namespace Handelabra.SpiritIsland.View
             var halfDuration = duration / 2f;
             var dimmedAmount = 0.5f;
             var midScale = 0.9f;
-            var flippedType = _showingFront ? CardViewFactory.CardViewType.Back : CardViewFactory.CardViewType.Front;
+            var flippedType = _showingFront ? CardViewFactory.CardViewType.FullCardBack : CardViewFactory.CardViewType.FullCardFront;
 
             BaseView oldView;
             BaseView newView;

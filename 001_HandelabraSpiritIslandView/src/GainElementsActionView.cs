@@ -15,7 +15,7 @@ namespace Handelabra.SpiritIsland.View
             Engine.Controller.GainElementsAction gain = action as Engine.Controller.GainElementsAction;
             Engine.Controller.SpiritController spirit = gain.SpiritGainingElements;
             SpiritView spiritView = GameViewController.FindSpiritView(spirit);
-            spiritView.UpdateElements(gain.ElementsToGain, showCardGain: true);
+            spiritView.UpdateElements(gain.ElementsToGain, true);
             // An open full card panel is refreshed at once so it matches the new elements before
             // the animated update.
             if (GameViewController.FullCardPanel.isActiveAndEnabled)

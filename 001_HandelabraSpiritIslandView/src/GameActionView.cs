@@ -94,7 +94,7 @@ namespace Handelabra.SpiritIsland.View
                             // If we're pushing or gathering, we'll adjust the count label when we perform the action.
                             // Otherwise, we've already performed the action, so adjust the label now.
                             Debug.Log("Adjusting count label", pieceView);
-                            pieceView.AdjustCountLabel(-1);
+                            pieceView.AdjustCountLabel(-1, false);
                         }
                         targetSlot.AddPieceView(pieceView, false);
                         EffectsHelper.PlayEffect("IslandPiece-Move-Long");
@@ -114,7 +114,7 @@ namespace Handelabra.SpiritIsland.View
                         // whole slide it still counts as in the source land.
                         fromLandView.RemovePieceView(pieceView);
                         toLandView.AddPieceView(pieceView);
-                        pieceView.AdjustCountLabel(1);
+                        pieceView.AdjustCountLabel(1, false);
                     }
                     else
                     {
@@ -179,7 +179,7 @@ namespace Handelabra.SpiritIsland.View
             }
             else if (toView == null)
             {
-                if (toLocation.LocationType == LocationType.Destructible)
+                if (toLocation.LocationType == LocationType.OutOfGame)
                 {
                     if (fromView is LandView fromLandView)
                     {
@@ -226,7 +226,7 @@ namespace Handelabra.SpiritIsland.View
                 // is read.
                 yield return null;
                 cardView.IgnoreLayout(true);
-                cardView.SetInFront(true, allowReordering: false);
+                cardView.SetInFront(true);
                 float duration = .5f;
                 cardView.transform.DOMove(newView.transform.position, duration);
                 // The old view is destroyed and the new one shown when the rotation finishes,
@@ -314,7 +314,7 @@ namespace Handelabra.SpiritIsland.View
         protected IEnumerator AnimateShowingTemporaryFullCardFromSmallCard(CardController card, CardViewFactory.CardViewType smallType, LocationView fromLocationView, LocationView toLocationView, Vector3 initialOffset, float initialScale)
         {
             var smallView = fromLocationView.CreateCardView(card, smallType, null, true);
-            var fullView = TemporaryFullCardPanel.ShowSingleFullCard(card, woundAfterReveal: true);
+            var fullView = TemporaryFullCardPanel.ShowSingleFullCard(card);
             Vector3 fullScale = fullView.transform.localScale;
             fullView.Fade(0, 0, 0);
             smallView.Fade(0, 0, 0);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Handelabra.SpiritIsland.UnityExtensions;
 using System.Collections.Generic;
 using Handelabra.SpiritIsland.Engine;
 
@@ -170,10 +169,10 @@ namespace Handelabra.SpiritIsland.View
         {
             { LandType.Coastal, "Coastal Lands" },
             { LandType.Jungle, "Jungle" },
-            { LandType.Mountains, "Mountains" },
+            { LandType.Mountain, "Mountains" },
             { LandType.Ocean, "Ocean" },
             { LandType.Sands, "Sands" },
-            { LandType.Wetlands, "Wetlands" }
+            { LandType.Wetland, "Wetlands" }
         };
 
         /// <summary>
@@ -182,18 +181,22 @@ namespace Handelabra.SpiritIsland.View
         /// </summary>
         public static StateType[] StateOrdering = new StateType[]
         {
-            StateType.IncreaseInvaderFear,
-            StateType.GrowthSummaryPanel,
-            StateType.IncreaseTerrorLevel,
-            StateType.FearTokenPanel,
-            StateType.FearCardPanel,
-            StateType.BlightPanel,
-            StateType.ProgressionPowerPanel,
-            StateType.StartOfTurnTimePasses,
-            StateType.TerrorLevelPanel,
-            StateType.StartOfTurnAdversaryTurn,
-            StateType.EndOfTurnSpiritActionResolution,
-            StateType.EndOfTurnPowerCardsDrawn
+            StateType.PlayerSetup,
+            StateType.InvadersStartingAction,
+            StateType.SpiritPhase,
+            StateType.Grow,
+            StateType.GainEnergy,
+            StateType.PlayPayPower,
+            StateType.FastPower,
+            StateType.BlightedIsland,
+            StateType.Fear,
+            StateType.HighImmigration,
+            StateType.Ravage,
+            StateType.Build,
+            StateType.Explore,
+            StateType.AdvanceInvaderCards,
+            StateType.SlowPower,
+            StateType.TimePasses
         };
 
         /// <summary>
@@ -290,7 +293,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Mountains,
+                LandType.Mountain,
                 new Color[]
                 {
                         HexColor.HexToRGB("edd7f9"),
@@ -326,7 +329,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Wetlands,
+                LandType.Wetland,
                 new Color[]
                 {
                         HexColor.HexToRGB("aad2cf"),
@@ -357,7 +360,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Mountains,
+                LandType.Mountain,
                 new Color[]
                 {
                         HexColor.HexToRGB("f6e6ff"),
@@ -393,7 +396,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Wetlands,
+                LandType.Wetland,
                 new Color[]
                 {
                         HexColor.HexToRGB("86fff5"),
@@ -436,7 +439,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Mountains,
+                LandType.Mountain,
                 new Color[]
                 {
                         HexColor.HexToRGB("edd7f9"),
@@ -472,7 +475,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Wetlands,
+                LandType.Wetland,
                 new Color[]
                 {
                         HexColor.HexToRGB("aad2cf"),
@@ -503,7 +506,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Mountains,
+                LandType.Mountain,
                 new Color[]
                 {
                         HexColor.HexToRGB("d0c8d5"),
@@ -539,7 +542,7 @@ namespace Handelabra.SpiritIsland.View
                 }
             },
             {
-                LandType.Wetlands,
+                LandType.Wetland,
                 new Color[]
                 {
                         HexColor.HexToRGB("87d7bc"),
@@ -794,10 +797,10 @@ namespace Handelabra.SpiritIsland.View
         public static int[] MaxSpiritsByExperienceLevel =
             new int[] { 2, 3, 4 };
         /// <summary>
-        /// Caps the complexity by level. The last entry, NoCap, lifts the limit entirely.
+        /// Caps the complexity by level. The last entry, High, lifts the limit entirely.
         /// </summary>
         public static Complexity[] MaxComplexityByExperienceLevel =
-            new Complexity[] { Complexity.Base, Complexity.L1_Adversary, Complexity.NoCap };
+            new Complexity[] { Complexity.Low, Complexity.Moderate, Complexity.High };
         /// <summary>
         /// Minimum and maximum are paired by index. For example, index 1 allows difficulty 1 to 4,
         /// and the first level is fixed at difficulty 0.

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Controller.Scenarios;
 using Handelabra.SpiritIsland.Engine.Model;
@@ -870,7 +871,7 @@ namespace Handelabra.SpiritIsland.View
                             var cardToForceReorder = cardsToMove.First();
                             cardsToMove.RemoveAt(0);
                             location.RemoveCard(cardToForceReorder);
-                            location.AddCard(cardToForceReorder, position: location.Cards.IndexOf(cardController.Card));
+                            location.AddCard(cardToForceReorder, toIndex: location.Cards.IndexOf(cardController.Card));
                             location.SetTopCard(cardController.Card);
                         }
                         else
@@ -886,8 +887,8 @@ namespace Handelabra.SpiritIsland.View
                             }
                         }
 
-                        // If it is a power card in a spirit deck, also set its owning spirit.
-                        if (cardController is PowerCardController && location.LocationType == LocationType.SpiritDeck)
+                        // If it is a power card in a spirit's hand, also set its owning spirit.
+                        if (cardController is PowerCardController && location.LocationType == LocationType.Hand)
                         {
                             (cardController as PowerCardController).PowerCard.SetOwnerSpirit(location.Owner as Spirit);
                         }
@@ -1226,7 +1227,7 @@ namespace Handelabra.SpiritIsland.View
             // Tell music player this spirit is inactive, if it is.
             if (action.SourceSpiritController != null)
             {
-                MusicSwitchPoints.DecreaseSpiritActivity(new string[] { action.SourceSpiritController.Identifier });
+                MusicSwitchPoints.DecreaseSpiritActivity(new string[] { action.SourceSpiritController.Identifier }, 1);
             }
 
             // Tutorial manager may have something to say about this.

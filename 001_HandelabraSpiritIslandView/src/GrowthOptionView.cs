@@ -37,21 +37,20 @@ namespace Handelabra.SpiritIsland.View
             bool showAddPresenceLabel = false;
             switch (growthOption.GrowthType)
             {
-                case GrowthType.Reclaim:
-                case GrowthType.Gather:
-                case GrowthType.Discard:
-                case GrowthType.EachPower:
+                case GrowthType.ReclaimCards:
+                case GrowthType.GatherPresenceEachOcean:
+                case GrowthType.PushPresenceEachOcean:
                     showMainIcon = true;
                     break;
                 case GrowthType.GainEnergy:
-                case GrowthType.Draw:
-                case GrowthType.Defend:
+                case GrowthType.GainPowerCard:
+                case GrowthType.CardPlayThisTurn:
                     showMainIcon = true;
                     showMainIconLabel = true;
                     break;
                 case GrowthType.AddPresenceJungleWetland:
                 case GrowthType.AddPresenceDahan:
-                case GrowthType.AddPresenceInvaders:
+                case GrowthType.AddPresenceDahanInvaders:
                 case GrowthType.AddPresence:
                     showAddPresenceLabel = true;
                     break;
@@ -72,7 +71,7 @@ namespace Handelabra.SpiritIsland.View
                 string value = growthOption.GrowthType.ToString();
                 // Reclaim with Number 1 needs its own sprite; other Reclaim values use the plain
                 // type name.
-                if(growthOption.GrowthType == GrowthType.Reclaim && growthOption.Number == 1)
+                if(growthOption.GrowthType == GrowthType.ReclaimCards && growthOption.Number == 1)
                 {
                     value = "ReclaimOne";
                 }
@@ -83,8 +82,9 @@ namespace Handelabra.SpiritIsland.View
             if (showMainIconLabel)
             {
                 string prefix = "";
-                // Only energy and draw get "+", so GainEnergy 2 reads "+2" and Defend 3 reads "3".
-                if(growthOption.GrowthType == GrowthType.GainEnergy || growthOption.GrowthType == GrowthType.Draw)
+                // Only energy and power cards get "+", so GainEnergy 2 reads "+2" and
+                // CardPlayThisTurn 1 reads "1".
+                if(growthOption.GrowthType == GrowthType.GainEnergy || growthOption.GrowthType == GrowthType.GainPowerCard)
                 {
                     prefix = "+";
                 }
@@ -100,7 +100,7 @@ namespace Handelabra.SpiritIsland.View
                     case GrowthType.AddPresenceDahan:
                         addPresenceText += "{Dahan}{BR}";
                         break;
-                    case GrowthType.AddPresenceInvaders:
+                    case GrowthType.AddPresenceDahanInvaders:
                         addPresenceText += "{Dahan} <i>or</i> INVADERS{BR}";
                         break;
                     case GrowthType.AddPresenceJungleWetland:

@@ -95,7 +95,7 @@ namespace Handelabra.SpiritIsland.View
             if(CanShow())
             {
                 EffectsHelper.PlayEffect("GrowthPanel-Enter");
-                Show();
+                Show(true);
             }
             else
             {
@@ -163,7 +163,7 @@ namespace Handelabra.SpiritIsland.View
             if (any)
             {
                 Show(false);
-                toOtherView.Show();
+                toOtherView.Show(true);
             }
             AnimateShowHide = true;
             toOtherView.AnimateShowHide = true;

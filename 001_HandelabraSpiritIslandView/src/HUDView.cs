@@ -132,7 +132,7 @@ namespace Handelabra.SpiritIsland.View
             ScenarioLabel.gameObject.SetActive(scenarioActive);
             if (scenarioActive)
             {
-                ScenarioPanel.Configure(gc.ScenarioController, showFrontSide: true);
+                ScenarioPanel.Configure(gc.ScenarioController, frontSide: true);
 
                 // Scenario should always show here when available
                 ScenarioPanel.ShowFullCard.OverrideShowFrontSide = false;
@@ -143,7 +143,7 @@ namespace Handelabra.SpiritIsland.View
             AdversaryLabel.gameObject.SetActive(adversaryActive);
             if (adversaryActive)
             {
-                AdversaryPanel.Configure(gc.AdversaryController, showFrontSide: true);
+                AdversaryPanel.Configure(gc.AdversaryController, frontSide: true);
             }
         }
 
@@ -155,7 +155,7 @@ namespace Handelabra.SpiritIsland.View
         {
             // Each call also records the view, so a location configured twice keeps only the last
             // view.
-            view.Configure(location, filter: filter);
+            view.Configure(location, cardFilter: filter);
             _locationViews[location] = view;
         }
 
@@ -173,9 +173,9 @@ namespace Handelabra.SpiritIsland.View
             if (state != null)
             {
                 title = state.Title;
-                // In this practice mode the player phase is relabelled so it reads as extra
+                // In this practice mode the grow phase is relabelled so it reads as extra
                 // growth, not a normal turn.
-                if (state.StateType == StateType.Player && state.GameController.PracticeModeTypes.Contains(PracticeModeType.OnePlusAndInvaderPlay))
+                if (state.StateType == StateType.Grow && state.GameController.PracticeModeTypes.Contains(PracticeModeType.StartOfGameGrowth))
                 {
                     title = "Bonus Growth";
                 }
@@ -277,7 +277,7 @@ namespace Handelabra.SpiritIsland.View
                     if (specificView.gameObject.activeInHierarchy)
                     {
                         Debug.Log("Animating inspector card flip");
-                        yield return StartCoroutine(specificView.FlipCardView(cardView, CardViewFactory.CardViewType.SmallCardFront, showHighlightOnReveal: true));
+                        yield return StartCoroutine(specificView.FlipCardView(cardView, CardViewFactory.CardViewType.SmallCardFront, true));
                     }
                     else
                     {
@@ -410,7 +410,7 @@ namespace Handelabra.SpiritIsland.View
             smallView.transform.DOScale(1, halfDuration).SetEase(Ease.Linear);
 
             yield return new WaitForSeconds(halfDuration);
-            smallView.SetInFront(false, maxQueue: 1);
+            smallView.SetInFront(false);
             this.TemporaryFullCardPanel.HideCard();
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
-using Handelabra.SpiritIsland.Engine.Model.TurnTakers;
 using UnityEngine;
 
 namespace Handelabra.SpiritIsland.View

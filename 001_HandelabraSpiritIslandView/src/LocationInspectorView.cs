@@ -29,11 +29,11 @@ namespace Handelabra.SpiritIsland.View
 
       switch (view.Location.LocationType)
       {
-        case LocationType.DeckPower:
-        case LocationType.DeckMinor:
+        case LocationType.MajorPowerDeck:
+        case LocationType.MinorPowerDeck:
           subtitle = "Actual order of power cards not as shown.";
           break;
-        case LocationType.ForgottenPowers:
+        case LocationType.OutOfGame:
           subtitle = "Forgotten unique power cards are permanently removed from the game.";
           break;
       }

@@ -181,7 +181,7 @@ namespace Handelabra.SpiritIsland.View
                     }
                 }
 
-                cardView = CardViewFactory.CreateCardView(card, toggledViewType);
+                cardView = CardViewFactory.CreateCardView(card, toggledViewType, CardParent);
 
                 if (cardView != null)
                 {
@@ -455,10 +455,10 @@ namespace Handelabra.SpiritIsland.View
                             ButtonPanel.gameObject.SetActive(true);
                             ActivationButton button = Instantiate(ConfirmActivationButtonPrefab, ConfirmActivationButtonParent);
                             string message = "Confirm";
-                            if (activation.SelectLocationReason == SelectLocationReason.LocationOptions)
+                            if (activation.SelectLocationReason == SelectLocationReason.PowerDeckToDrawFrom)
                             {
                                 var spirit = activation.DecisionMakers.FirstOrDefault();
-                                string type = _location.LocationType == LocationType.Power_Minor ? "Minor" : "Major";
+                                string type = _location.LocationType == LocationType.MinorPowerDeck ? "Minor" : "Major";
                                 message = spirit?.Title + "," + Environment.NewLine + "Gain a <b>" + type + "</b> Power";
                             }
                             button.Configure(activation, message, true, () =>

@@ -425,7 +425,7 @@ namespace Handelabra.SpiritIsland.View
         {
             // The tutorial always uses the default map setting regardless of what the player chose
             // before.
-            NewGameDataContainer.CreateInstance(isTutorial: true).ConfigureForTutorial();
+            NewGameDataContainer.CreateInstance(true).ConfigureForTutorial();
             // Makes sure the tutorial is always done with the classic default map
             PlayerPrefsX.SetBool("UsingThematicMap", false);
 

@@ -1,5 +1,4 @@
 using Handelabra.SpiritIsland.Engine;
-using Handelabra.SpiritIsland.Engine.IO;
 using System.Collections;
 using System.Collections.Generic;
 using Handelabra.SpiritIsland.Engine.Controller;

@@ -45,7 +45,7 @@ namespace Handelabra.SpiritIsland.View
             {
                 if (toView != null)
                 {
-                    if (toType == LocationType.EarnedFear)
+                    if (toType == LocationType.FearEarned)
                     {
                         float duration = GameConstants.CardMoveDuration;
                         float halfDuration = duration / 2.0f;
@@ -92,7 +92,7 @@ namespace Handelabra.SpiritIsland.View
             }
             else if (move.CardBeingMoved.IsPowerCard)
             {
-                if (fromType == LocationType.CardRevealArea)
+                if (fromType == LocationType.Reveal)
                 {
                     cardView = RevealedCardsArea.FindCardView(move.CardBeingMoved);
                     if (cardView != null)
@@ -179,7 +179,7 @@ namespace Handelabra.SpiritIsland.View
                         GameViewController.InspectorPanel.Close();
                     }
                 }
-                else if (toType == LocationType.Destroyed || toType == LocationType.Trash)
+                else if (toType == LocationType.MajorPowerDiscard || toType == LocationType.MinorPowerDiscard)
                 {
                     cardView = fromView.FindCardView(move.CardBeingMoved) ?? GameViewController.FindCardView(move.CardBeingMoved);
                     GameViewController.FullCardPanel.RemoveCardView(move.CardBeingMoved);
@@ -208,7 +208,7 @@ namespace Handelabra.SpiritIsland.View
                         GameViewController.InspectorPanel.Close();
                     }
                 }
-                else if (fromType == LocationType.Hand && toType == LocationType.InPlay)
+                else if (fromType == LocationType.Hand && toType == LocationType.PlayArea)
                 {
                     EffectsHelper.PlayEffect("Power-Play");
 
@@ -254,7 +254,7 @@ namespace Handelabra.SpiritIsland.View
                     // Move one small card to another one
                     yield return StartCoroutine(AnimateMovingSmallPowerCard(move.CardBeingMoved, fromView, toView));
                 }
-                else if (fromType == LocationType.InPlay && toType == LocationType.Hand)
+                else if (fromType == LocationType.PlayArea && toType == LocationType.Hand)
                 {
                     yield return StartCoroutine(AnimateMovingSmallPowerCard(move.CardBeingMoved, fromView, toView));
                 }

@@ -43,7 +43,7 @@ namespace Handelabra.SpiritIsland.View
                     {
                         yield return StartCoroutine(AnimateMovingInvaderCard(card, fromView, toView));
                     }
-                    else if (fromLocationController.LocationType == LocationType.CardRevealArea || toLocationController.LocationType == LocationType.Discard)
+                    else if (fromLocationController.LocationType == LocationType.Reveal || toLocationController.LocationType == LocationType.Discard)
                     {
                         pauseDuration = GameConstants.DiscardCardDuration;
 
@@ -138,13 +138,13 @@ namespace Handelabra.SpiritIsland.View
 
             // The reveal area is cleared only when every card came from it. It is hidden only when
             // all the moved cards are major powers.
-            if (moveCards.CardOrigins.All(loc => loc.LocationType == LocationType.CardRevealArea))
+            if (moveCards.CardOrigins.All(loc => loc.LocationType == LocationType.Reveal))
             {
                 // Only the first origin is cleared, which assumes all the cards share one reveal
                 // location.
                 LocationController location = moveCards.CardOrigins.First();
 
-                RevealedCardsArea.ClearLocation(location);
+                RevealedCardsArea.ClearLocation(location, false);
 
                 if (moveCards.CardsBeingMoved.All(c => c.IsMajorPowerCard))
                 {

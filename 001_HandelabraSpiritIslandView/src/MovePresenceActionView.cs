@@ -50,7 +50,7 @@ namespace Handelabra.SpiritIsland.View
                     else
                     {
                         // add piece which is being placed on the board
-                        PieceView pieceView = this.IslandView.AddPiece(presence, land);
+                        PieceView pieceView = this.IslandView.AddPiece(presence, land, true);
 
                         // place the presence above the other pieces
                         if (spiritView.PresencePanel.gameObject.activeSelf)
@@ -126,7 +126,7 @@ namespace Handelabra.SpiritIsland.View
                 // one-frame wait.
                 spiritView.PresencePanel.UpdateDestroyedPresence();
                 spiritView.UpdateEnergyPerTurn(move, true);
-                spiritView.UpdateCardPlays(move);
+                spiritView.UpdateCardPlays(move, null, true);
             }
         }
     }

@@ -1,4 +1,3 @@
-using Handelabra.SpiritIsland.DataModel;
 using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using System;

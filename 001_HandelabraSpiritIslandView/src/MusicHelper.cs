@@ -1,5 +1,6 @@
 using UnityEngine;
 using ClockStone;
+using Handelabra;
 using System.Linq;
 using System;
 using System.Collections;

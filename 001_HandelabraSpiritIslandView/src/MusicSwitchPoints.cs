@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using TMPro;
 using UnityEngine;
@@ -424,7 +425,7 @@ namespace Handelabra.SpiritIsland.View
         {
             if (stateController != null)
             {
-                if (stateController.StateType == StateType.GameOver)
+                if (stateController.StateType == StateType.None)
                 {
                     ConfigureForOtherSituation();
                 }

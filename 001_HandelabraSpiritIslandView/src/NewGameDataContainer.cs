@@ -132,11 +132,6 @@ namespace Handelabra.SpiritIsland.View
                 maxDifficulty = GameConstants.MaxDifficultyByExperienceLevel[(int)level];
             }
 
-            if (level == PlayerExperienceLevel.Beginner)
-            {
-                PracticeModes.Add(PracticeModeType.PowerCardsStartActivated);
-            }
-
             int numSpirits = rng.Next(1, maxSpirits + 1);
 
             // A positive player count overrides the random spirit count; 0 or less keeps the
@@ -325,7 +320,6 @@ namespace Handelabra.SpiritIsland.View
             Spirits.Add("RiverSurgesInSunlight");
             ProgressionSpirits.AddRange(Spirits);
             Boards.Add("C");
-            PracticeModes.Add(PracticeModeType.PowerCardsStartActivated);
             // Fixed fear and invader orders keep the tutorial script in step with the cards drawn.
             // Clear does not reset these, so they carry into later setups on the same instance.
             RequiredFearCards = GameConstants.TutorialFearDeckOrder;

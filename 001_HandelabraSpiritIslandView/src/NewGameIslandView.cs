@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Handelabra.SpiritIsland;
 using Handelabra.SpiritIsland.Engine.Controller;
-using Handelabra.SpiritIsland.Engine.Interfaces;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -335,7 +334,7 @@ namespace Handelabra.SpiritIsland.View
                                     dataContainer.BoardLayout = layout;
 
                                     // Reset the island view
-                                    NewGameViewController.RefreshIslandView(false);
+                                    NewGameViewController.RefreshIslandView(false, null);
                                 }
 
                                 // Make sure we detroy the dragged board view after we are completely done

@@ -54,7 +54,7 @@ namespace Handelabra.SpiritIsland.View
             base.Update();
 
             // Clear drag if the mouse button is no longer held
-            if (base._draggingView == this && !Input.GetMouseButton(0))
+            if (_draggingView == this && !Input.GetMouseButton(0))
             {
                 Debug.LogWarning($"{nameof(NewGameSpiritItemView)}.{nameof(Update)} forcing end drag: {name}", this);
 

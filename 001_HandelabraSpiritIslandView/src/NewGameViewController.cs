@@ -276,7 +276,7 @@ namespace Handelabra.SpiritIsland.View
             // and the views untouched.
             if (IsBoardLayoutLegal(boardSidePairs))
             {
-                container.AddBoard(identifier);
+                container.AddBoard(identifier, null, null);
 
                 if (boardSidePairs != null)
                 {
@@ -487,7 +487,7 @@ namespace Handelabra.SpiritIsland.View
             {
                 _adversaryCardView = CardViewFactory.CreateCardView(gameController.AdversaryController, CardViewFactory.CardViewType.FullCardFront, AdversaryCardParent);
                 _adversaryCardView.transform.localScale = Vector3.one * ModifierCardScale;
-                _adversaryCardView.SetupShowFull(FullCardPanel);
+                _adversaryCardView.SetupShowFull(FullCardPanel, null);
                 _adversaryCardView.ShowFullCard.AllowLeftClick = true;
             }
         }
@@ -519,7 +519,7 @@ namespace Handelabra.SpiritIsland.View
             {
                 _scenarioCardView = CardViewFactory.CreateCardView(gameController.ScenarioController, CardViewFactory.CardViewType.FullCardFront, ScenarioCardParent);
                 _scenarioCardView.transform.localScale = Vector3.one * ModifierCardScale;
-                _scenarioCardView.SetupShowFull(FullCardPanel);
+                _scenarioCardView.SetupShowFull(FullCardPanel, null);
                 _scenarioCardView.ShowFullCard.AllowLeftClick = true;
             }
         }
@@ -557,9 +557,9 @@ namespace Handelabra.SpiritIsland.View
             // The no-blight option defaults to on only for players at the beginner level, unless a
             // preference has been saved.
             bool noBlightCard = PlayerPrefsX.GetBool("NoBlightCard", GameConstants.GetPlayerExperienceLevel() == PlayerExperienceLevel.Beginner);
-            container.SetPracticeMode(PracticeModeType.NoBlight, noBlightCard);
-            container.SetPracticeMode(PracticeModeType.BonusGrowth, PlayerPrefsX.GetBool("BonusGrowth"));
-            container.SetPracticeMode(PracticeModeType.OmitInitialExplore, PlayerPrefsX.GetBool("OmitInitialExplore"));
+            container.SetPracticeMode(PracticeModeType.NoBlightCard, noBlightCard);
+            container.SetPracticeMode(PracticeModeType.StartOfGameGrowth, PlayerPrefsX.GetBool("BonusGrowth"));
+            container.SetPracticeMode(PracticeModeType.SkipInitialInvaderActions, PlayerPrefsX.GetBool("OmitInitialExplore"));
             container.SetPracticeMode(PracticeModeType.UnlimitedUndo, PlayerPrefsX.GetBool("UnlimitedUndo"));
 
             // The button label shows how many practice modes are active, and none when the count

@@ -23,7 +23,7 @@ namespace Handelabra.SpiritIsland.View
 
             SpiritView spiritView = this.GameViewController.FindSpiritView(payAction.SpiritPayingEnergy);
 
-            spiritView.UpdateEnergy(null, payAction);
+            spiritView.UpdateEnergy(null, payAction, true);
             yield return null;
         }
     }

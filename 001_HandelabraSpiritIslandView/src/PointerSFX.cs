@@ -1,4 +1,4 @@
-using Handelabra.EventSystems;
+using Handelabra.SpiritIsland.Engine.Model;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

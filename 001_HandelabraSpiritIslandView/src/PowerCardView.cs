@@ -193,7 +193,7 @@ namespace Handelabra.SpiritIsland.View
 
             if (ActivationButton != null)
             {
-                ActivationButton.Configure(activation, "Play Card", completionHandler: completionHandler);
+                ActivationButton.Configure(activation, "Play Card", true, completionHandler: completionHandler);
             }
 
             UpdateInteractions();
@@ -223,7 +223,7 @@ namespace Handelabra.SpiritIsland.View
 
             if (ActivationButton != null)
             {
-                ActivationButton.Configure(activation, "Un-play Card", completionHandler: completionHandler);
+                ActivationButton.Configure(activation, "Un-play Card", true, completionHandler: completionHandler);
             }
 
             UpdateInteractions();

@@ -2,7 +2,6 @@ using DG;
 using DG.Tweening;
 using Handelabra;
 using Handelabra.SpiritIsland.Engine;
-using Handelabra.SpiritIsland.Engine.BoardPosition;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 using System;
@@ -67,7 +66,7 @@ namespace Handelabra.SpiritIsland.View
                         var image = TrackImages[trackIndex];
                         // Row width is padding plus cells plus the gaps between them, e.g. padding
                         // 10+10, 5 cells of 60 and spacing 4 gives 20+300+16 = 336.
-                        var x = Grid.padding.left + Grid.padding.right;
+                        float x = Grid.padding.left + Grid.padding.right;
                         x += numToAdd * Grid.cellSize.x;
                         x += (numToAdd - 1) * Grid.spacing.x;
                         image.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, x);

@@ -44,13 +44,13 @@ namespace Handelabra.SpiritIsland.View
             // Types not listed keep the prefab's sprite and labels.
             switch (node.TrackNodeType)
             {
-                case TrackNodeType.CardPlayBonus:
+                case TrackNodeType.CardPlaysPerTurn:
                     MainImage.sprite = CardPlaySprite;
                     break;
-                case TrackNodeType.EnergyPerTurnBonus:
+                case TrackNodeType.EnergyPerTurn:
                     MainImage.sprite = EnergySprite;
                     break;
-                case TrackNodeType.SupportMap:
+                case TrackNodeType.Element:
                     // Only the first element is shown, even when a node lists more than one.
                     if (node.ElementTypes?.Any() ?? false)
                     {
@@ -67,7 +67,7 @@ namespace Handelabra.SpiritIsland.View
                     // Element sprites are drawn at 80% scale.
                     MainImage.transform.localScale = 0.8f * Vector3.one;
                     break;
-                case TrackNodeType.ReclaimAllCards:
+                case TrackNodeType.ReclaimCards:
                     MainImage.sprite = ReclaimCardsSprite;
                     BottomLabel.text = "Reclaim One";
                     // The number is blanked so that only the reclaim image and caption show.

@@ -69,7 +69,7 @@ namespace Handelabra.SpiritIsland.View
                 SacredSiteImage.color = color;
             }
             if (DestroyedImage != null)
-                DestroyedImage.gameObject.SetActive(piece.OwnerLocationController.LocationType == LocationType.Destroyed && piece.GameController.HasGameStarted);
+                DestroyedImage.gameObject.SetActive(piece.OwnerLocationController.LocationType == LocationType.OutOfGame && piece.GameController.HasGameStarted);
         }
 
         public void ShowSacredSiteIndicator(bool showIndicator, bool showGlow)

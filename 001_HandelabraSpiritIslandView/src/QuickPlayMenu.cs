@@ -119,8 +119,8 @@ namespace Handelabra.SpiritIsland.View
 
         private IEnumerator Go(int players, int min, int max)
         {
-            // Created with the tutorial flag set, just as the tutorial path does.
-            var ndc = NewGameDataContainer.CreateInstance(isTutorial: true);
+            // Created to outlive the scene change, just as the tutorial path does.
+            var ndc = NewGameDataContainer.CreateInstance(true);
             yield return StartCoroutine(ndc.ConfigureForQuickPlay(players, min, max));
 
             MenuController.PushViewController("Loading");

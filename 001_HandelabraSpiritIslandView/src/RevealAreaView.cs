@@ -65,8 +65,8 @@ namespace Handelabra.SpiritIsland.View
         public LocationView FindLocationView(LocationController location)
         {
             LocationView lv = null;
-            // Only a spirit's home space maps to a reveal view; any other location gives null.
-            if (location.LocationType == LocationType.HomeSpace && location.Owner is SpiritController spirit)
+            // Only a spirit's reveal location maps to a reveal view; any other location gives null.
+            if (location.LocationType == LocationType.Reveal && location.Owner is SpiritController spirit)
             {
                 _locationViews.TryGetValue(spirit, out lv);
             }

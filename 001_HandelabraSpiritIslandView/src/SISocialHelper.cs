@@ -139,10 +139,10 @@ namespace Handelabra.SpiritIsland.View
 			if (game.IsGameOver)
 			{
 				// These four endings count as wins; any other finished game is recorded as a loss.
-				if (game.EndingResult == EndingResult.AllSpiritsDefeated ||
-					game.EndingResult == EndingResult.TierCompleted ||
-					game.EndingResult == EndingResult.TierFailed ||
-					game.EndingResult == EndingResult.SacrificedEverything)
+				if (game.EndingResult == EndingResult.WinTerrorVictory ||
+					game.EndingResult == EndingResult.WinInvadersDestroyed ||
+					game.EndingResult == EndingResult.WinScenario ||
+					game.EndingResult == EndingResult.WinSacrificeVictory)
 				{
 					// winning the game achievements
 					if (!isTutorialEnabled)
@@ -151,23 +151,23 @@ namespace Handelabra.SpiritIsland.View
 					}
 
 					// Standard play needs an adversary and a real blight card, not the
-					// "NoBlightCard" placeholder.
-					if (game.AdversaryController != null && game.BlightCardController.Identifier != "NoBlightCard")
+					// "Blight" placeholder.
+					if (game.AdversaryController != null && game.BlightCardController.Identifier != "Blight")
 					{
 						achievementsToAward.Add(Achievement_WinStandard);
 					}
 
 					if (!game.UsingReducedDifficulty)
 					{
-						if (game.EndingResult == EndingResult.AllSpiritsDefeated)
+						if (game.EndingResult == EndingResult.WinTerrorVictory)
 						{
 							achievementsToAward.Add(Achievement_WinTerrorVictory);
 						}
-						else if (game.EndingResult == EndingResult.SacrificedEverything)
+						else if (game.EndingResult == EndingResult.WinSacrificeVictory)
 						{
 							achievementsToAward.Add(Achievement_WinSacrifice);
 						}
-						else if (game.EndingResult == EndingResult.TierCompleted && game.TerrorLevel == 1)
+						else if (game.EndingResult == EndingResult.WinInvadersDestroyed && game.TerrorLevel == 1)
 						{
 							achievementsToAward.Add(Achievement_WinTerrorI);
 						}
@@ -425,7 +425,7 @@ namespace Handelabra.SpiritIsland.View
 			{
 				// Thresholds met by starting elements are checked once when setup ends, because
 				// element gains during setup skip the check.
-				if (action.FromStateController != null && action.FromStateController.IsStateType(StateType.HP_GameSetup))
+				if (action.FromStateController != null && action.FromStateController.IsStateType(StateType.PlayerSetup))
 				{
                     foreach (SpiritController spirit in action.GameController.SpiritControllers)
                     {
@@ -449,7 +449,7 @@ namespace Handelabra.SpiritIsland.View
 				}
 
 				// During setup thresholds are checked once setup is left
-				if (!action.IsCurrentState(StateType.HP_GameSetup))
+				if (!action.IsCurrentState(StateType.PlayerSetup))
 				{
 					CheckForMetElementalThresholds(action.GameController, action.SpiritGainingElements);
 				}

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
+using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 
 namespace Handelabra.SpiritIsland.View
@@ -31,7 +32,7 @@ namespace Handelabra.SpiritIsland.View
 
             // All is true on an empty sequence, so First would throw if a restriction left no
             // cards.
-            if (cards.All(c => c.OwnerLocationController.LocationType == LocationType.RevealedCards))
+            if (cards.All(c => c.OwnerLocationController.LocationType == LocationType.Reveal))
             {
                 // If they are all revealed cards, reveal them to the spirit immediately.
                 Debug.Log("All choices are revealed");
@@ -98,7 +99,7 @@ namespace Handelabra.SpiritIsland.View
             }
 
             // Forget choices hide the revealed cards area, even if it was opened just above.
-            if (selectCard.SelectCardReason == SelectCardReason.Forget)
+            if (selectCard.SelectCardReason == SelectCardReason.ForgetPower)
             {
                 GameViewController.RevealedCardsArea.gameObject.SetActive(false);
             }
@@ -157,20 +158,20 @@ namespace Handelabra.SpiritIsland.View
                     Debug.LogWarning(string.Format("Unhandled SelectCardReason: {0}", selectCard.SelectCardReason));
                     Debug.Break();
                     break;
-                case SelectCardReason.Reclaim:
+                case SelectCardReason.ReclaimCard:
                     hint = "Click a card " + locationList + " to reclaim it.";
                     break;
-                case SelectCardReason.Forget:
+                case SelectCardReason.ForgetPower:
                     hint = "Click a card " + locationList + " to forget it.";
                     break;
-                case SelectCardReason.Gift:
+                case SelectCardReason.GiftPower:
                     hint = "Click a card " + locationList + " to gift it to the other spirit.";
                     break;
-                case SelectCardReason.PurgePhase:
+                case SelectCardReason.GainPower:
                     // Show this above the Revealed Cards area
                     hint = null;
                     break;
-                case SelectCardReason.FearCardActivation:
+                case SelectCardReason.FlipCard:
                     hint = "Click below to show the fear cards, then click a card to flip it.";
                     break;
             }

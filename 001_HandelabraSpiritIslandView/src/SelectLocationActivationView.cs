@@ -94,12 +94,12 @@ namespace Handelabra.SpiritIsland.View
             // editor so a new reason gets noticed.
             switch (sl.SelectLocationReason)
             {
-                case SelectLocationReason.AddExplorer: result = "Click a land to add an {Explorer} to it."; break;
-                case SelectLocationReason.AddPresence: result = "Click a land to add {Presence} to it."; break;
-                case SelectLocationReason.AddTown: result = "Click a land to add a {Town} to it."; break;
-                case SelectLocationReason.Build: result = "Click a land to build in it."; break;
-                case SelectLocationReason.Ravage: result = "Click a land to ravage in it."; break;
-                case SelectLocationReason.Cascade: result = "Click a land to cascade {Blight} to that land."; break;
+                case SelectLocationReason.AddingExplorer: result = "Click a land to add an {Explorer} to it."; break;
+                case SelectLocationReason.AddingPresence: result = "Click a land to add {Presence} to it."; break;
+                case SelectLocationReason.AddingTown: result = "Click a land to add a {Town} to it."; break;
+                case SelectLocationReason.BuildingInLand: result = "Click a land to build in it."; break;
+                case SelectLocationReason.RavageLand: result = "Click a land to ravage in it."; break;
+                case SelectLocationReason.CascadingBlight: result = "Click a land to cascade {Blight} to that land."; break;
                 // Amount may be null, so the number is left out of the hint rather than printed as
                 // blank.
                 case SelectLocationReason.DealDamage:
@@ -122,33 +122,33 @@ namespace Handelabra.SpiritIsland.View
                         result = "Click a land to Defend.";
                     }
                     break;
-                case SelectLocationReason.GatherInto: result = "Click a land to gather into."; break;
-                case SelectLocationReason.GatherIntoAndDealDamage: result = "Click a land to gather into and deal damage."; break;
-                // Move and MoveSinglePiece name the pieces being moved, taken from the associated
-                // pieces.
-                case SelectLocationReason.Move:
+                case SelectLocationReason.Gather: result = "Click a land to gather into."; break;
+                case SelectLocationReason.GatherAndDamage: result = "Click a land to gather into and deal damage."; break;
+                // MovePieceToLand and MovePieceToLegalPosition name the pieces being moved, taken
+                // from the associated pieces.
+                case SelectLocationReason.MovePieceToLand:
                     {
-                        var moveText = GetPieceText(sl.AssociatedPieces, useArticle: true);
+                        var moveText = GetPieceText(sl.AssociatedPieces, useA: true);
                         result = "Click a land to move " + moveText + " to it.";
                     }
                     break;
-                case SelectLocationReason.MoveSinglePiece:
+                case SelectLocationReason.MovePieceToLegalPosition:
                     {
-                        var moveText = GetPieceText(sl.AssociatedPieces, useArticle: true);
+                        var moveText = GetPieceText(sl.AssociatedPieces, useA: true);
                         result = "Click a legal position to move " + moveText + " to it.";
                     }
                     break;
-                case SelectLocationReason.PerformPowerAction: result = "Click a land to perform the power action on it."; break;
-                case SelectLocationReason.SelectAPowerDeck: result = "Click a power deck to gain cards from it."; break;
-                case SelectLocationReason.PushFrom: result = "Click a land to push from."; break;
-                case SelectLocationReason.PushFromOrGatherInto: result = "Click a land to push from or gather into."; break;
+                case SelectLocationReason.PerformPower: result = "Click a land to perform the power action on it."; break;
+                case SelectLocationReason.PowerDeckToDrawFrom: result = "Click a power deck to gain cards from it."; break;
+                case SelectLocationReason.Push: result = "Click a land to push from."; break;
+                case SelectLocationReason.PushOrGather: result = "Click a land to push from or gather into."; break;
                 case SelectLocationReason.RemoveBlight: result = "Click a land to remove {Blight} from it."; break;
-                case SelectLocationReason.RemoveInvader: result = "Click a land to remove Invaders from it."; break;
-                case SelectLocationReason.ReplaceInvader: result = "Click a land to replace Invaders in it."; break;
-                case SelectLocationReason.SelectForEffect: result = "Click a land to select it for the effect."; break;
-                case SelectLocationReason.SelectForDestroyPresenceAndPushPiecesFrom: result = "Click a land to destroy presence and push pieces from."; break;
-                case SelectLocationReason.SelectForMoveIntoOrHaveSpiritDestroyPresence: result = "Click a land to move presence into."; break;
-                case SelectLocationReason.SelectAsInner: result = "Click a land to select it as an Inner land."; break;
+                case SelectLocationReason.RemovingInvaders: result = "Click a land to remove Invaders from it."; break;
+                case SelectLocationReason.ReplacingInvaders: result = "Click a land to replace Invaders in it."; break;
+                case SelectLocationReason.SelectEffect: result = "Click a land to select it for the effect."; break;
+                case SelectLocationReason.DestroyPresenceAndPush: result = "Click a land to destroy presence and push pieces from."; break;
+                case SelectLocationReason.MovePresence: result = "Click a land to move presence into."; break;
+                case SelectLocationReason.InnerLand: result = "Click a land to select it as an Inner land."; break;
 
                 default:
                     result = "Click a land to select it.";

@@ -75,7 +75,7 @@ namespace Handelabra.SpiritIsland.View
             var sp = activation as SelectPieceActivation;
 
             // No article here, since the hint reads "Click <pieces> to <verb> it".
-            var pieceText = GetPieceText(sp.PieceChoices, useArticle: false);
+            var pieceText = GetPieceText(sp.PieceChoices, useA: false);
 
             var presentTense = "select";
             var extraWords = "";
@@ -84,24 +84,24 @@ namespace Handelabra.SpiritIsland.View
             switch (sp.SelectPieceReason)
             {
                 case SelectPieceReason.DealDamage: presentTense = "deal damage to"; break;
-                case SelectPieceReason.Destroy: presentTense = "destroy"; break;
-                case SelectPieceReason.DestroyToEnableRavage: presentTense = "destroy"; break;
-                case SelectPieceReason.DestroyToPreventBuild:
+                case SelectPieceReason.DestroyPiece: presentTense = "destroy"; break;
+                case SelectPieceReason.DestroyPresence: presentTense = "destroy"; break;
+                case SelectPieceReason.BuildingPreventedByTheWildsUnstoppableWill:
                     presentTense = "destroy";
                     extraWords = " and prevent the Build";
                     // Both prevent-build and prevent-ravage reasons put this effect title in front
                     // of the hint.
                     overrideSourceEffectTitle = "Choke the Land with Green";
                     break;
-                case SelectPieceReason.DestroyToPreventRavage:
+                case SelectPieceReason.RavagingPreventedByTheWildsUnstoppableWill:
                     presentTense = "destroy";
                     extraWords = " and prevent the Ravage";
                     overrideSourceEffectTitle = "Choke the Land with Green";
                     break;
-                case SelectPieceReason.Drown: presentTense = "drown"; break;
-                case SelectPieceReason.Move: presentTense = "move"; break;
-                case SelectPieceReason.Remove: presentTense = "remove"; break;
-                case SelectPieceReason.Replace: presentTense = "replace"; break;
+                case SelectPieceReason.DrownPiece: presentTense = "drown"; break;
+                case SelectPieceReason.MovePiece: presentTense = "move"; break;
+                case SelectPieceReason.RemovePiece: presentTense = "remove"; break;
+                case SelectPieceReason.ReplacePiece: presentTense = "replace"; break;
                 default:
                     Debug.LogError($"Unhandled SelectPieceReason: {sp.SelectPieceReason}");
                     break;
@@ -136,8 +136,8 @@ namespace Handelabra.SpiritIsland.View
             // button says so; other reasons keep the base text.
             switch (sp.SelectPieceReason)
             {
-                case SelectPieceReason.DestroyToPreventBuild: result = "Allow Build"; break;
-                case SelectPieceReason.DestroyToPreventRavage: result = "Allow Ravage"; break;
+                case SelectPieceReason.BuildingPreventedByTheWildsUnstoppableWill: result = "Allow Build"; break;
+                case SelectPieceReason.RavagingPreventedByTheWildsUnstoppableWill: result = "Allow Ravage"; break;
             }
 
             return result;

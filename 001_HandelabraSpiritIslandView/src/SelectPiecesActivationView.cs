@@ -108,7 +108,7 @@ namespace Handelabra.SpiritIsland.View
                 FinishedButton.Button.interactable = isEnabled;
             }
 
-            var pieceText = GetPieceText(sp.PieceChoices, useArticle: false, capitalize: false);
+            var pieceText = GetPieceText(sp.PieceChoices, useA: false);
             // E.g. with 2 pieces selected the label reads "Move 2 <pieces>".
             var text = $"Move {state.SelectedPieces.Count} {pieceText}";
             FinishedButton.Label.text = TextHelper.ReplaceTemplates(text);
@@ -121,12 +121,12 @@ namespace Handelabra.SpiritIsland.View
             if (state.SelectedPieces.Contains(pieceView.Piece))
             {
                 state.SelectedPieces.Remove(pieceView.Piece);
-                pieceView.SetSelected(false);
+                pieceView.SetSelected(false, null);
             }
             else
             {
                 state.SelectedPieces.Add(pieceView.Piece);
-                pieceView.SetSelected(true);
+                pieceView.SetSelected(true, null);
                 // A newly selected piece also has its select highlight removed.
                 pieceView.DeactivateForSelectPieces(sp);
             }
@@ -164,7 +164,7 @@ namespace Handelabra.SpiritIsland.View
         {
             var sp = activation as SelectPiecesActivation;
 
-            var pieceText = GetPieceText(sp.PieceChoices, useArticle: false, capitalize: true);
+            var pieceText = GetPieceText(sp.PieceChoices, useA: false);
             return $"Click {pieceText} to move it.";
         }
 

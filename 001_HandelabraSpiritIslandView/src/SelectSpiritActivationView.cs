@@ -46,8 +46,8 @@ namespace Handelabra.SpiritIsland.View
             var result = "Click a spirit to select them.";
             switch (ss.SelectSpiritReason)
             {
-                case SelectSpiritReason.SpendEnergy: result = "Click a spirit to spend their energy."; break;
-                case SelectSpiritReason.ForgetAPowerOrDestroyPresence: result = "Click a spirit to have them forget a power or destroy {Presence}."; break;
+                case SelectSpiritReason.PayEnergy: result = "Click a spirit to spend their energy."; break;
+                case SelectSpiritReason.ForgetPowerOrDestroyPresence: result = "Click a spirit to have them forget a power or destroy {Presence}."; break;
             }
             return result;
         }

@@ -1,5 +1,4 @@
 using System;
-using SpiritIslandEngine;
 
 public class SpiritActivity
 {

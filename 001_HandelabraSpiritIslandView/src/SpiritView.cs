@@ -495,7 +495,7 @@ namespace Handelabra.SpiritIsland.View
                 {
                     PowerView newView = PlayAreaView.AddPowerView(power, this);
                     addedViews.Add(newView);
-                    newView.Fade(0);
+                    newView.Fade(0, 0);
                 }
                 else if (!shouldShow && playAreaPowerView != null)
                 {

@@ -139,13 +139,13 @@ namespace Handelabra.SpiritIsland.View
             // text empty, and only the heading shows.
             switch (gameOver.EndingResult)
             {
-                case EndingResult.AdversaryDestroyedTown:
+                case EndingResult.LoseAdversary:
                     if (gc.AdversaryController.Identifier == "TheKingdomOfEngland")
                     {
                         mainText = "7 or more {Town}/{City} are in a single land.";
                     }
                     break;
-                case EndingResult.DahanDestroyed:
+                case EndingResult.LoseScenario:
                     switch (gc.ScenarioController.Identifier)
                     {
                         case "DahanInsurrection":
@@ -163,16 +163,16 @@ namespace Handelabra.SpiritIsland.View
                             break;                            
                     }
                     break;
-                case EndingResult.SpiritCountZero:
+                case EndingResult.LoseSpiritDestroyed:
                     mainText = "A Spirit has no Presence left on the board.";
                     break;
-                case EndingResult.InvaderDeckEmpty:
+                case EndingResult.LoseTimeRunsOut:
                     mainText = "An Invader card is needed to Explore, but the Invader deck is empty.";
                     break;
-                case EndingResult.BlightTotal:
+                case EndingResult.LoseTooMuchBlight:
                     mainText = "The Blight pool has run out.";
                     break;
-                case EndingResult.InvadersEliminated:
+                case EndingResult.WinInvadersDestroyed:
                     switch (gc.TerrorLevel)
                     {
                         case 1:
@@ -188,11 +188,11 @@ namespace Handelabra.SpiritIsland.View
                     // Victory is set for this ending even when no terror-level text matched.
                     isVictory = true;
                     break;
-                case EndingResult.Sacrificed:
+                case EndingResult.WinSacrificeVictory:
                     mainText = "You win a sacrifice victory: you are destroyed, but the island, the Dahan, and many other spirits survive.";
                     isVictory = true;
                     break;
-                case EndingResult.InvadersOutnumbered:
+                case EndingResult.WinScenario:
                     switch (gc.ScenarioController.Identifier)
                     {
                         case "DahanInsurrection":
@@ -208,7 +208,7 @@ namespace Handelabra.SpiritIsland.View
                     }
                     isVictory = true;
                     break;
-                case EndingResult.ImmediateWin:
+                case EndingResult.WinTerrorVictory:
                     mainText = "Immediate win!";
                     isVictory = true;
                     break;
@@ -246,19 +246,19 @@ namespace Handelabra.SpiritIsland.View
                     mainText = "The spirits of the island grow in power...";
                     spriteName = "PhaseSpirit";
                     break;
-                case StateType.FastActions:
+                case StateType.FastPower:
                     mainText = "";
                     headingText = "";
                     spriteName = "PhaseFast";
                     break;
-                case StateType.PrepareBlightCard:
+                case StateType.BlightedIsland:
                     if (gc.BlightCardController.IsFlipped)
                     {
                         GameConstants.BlightStateText.TryGetValue(gc.BlightCardController.Identifier, out mainText);
                         spriteName = "PhaseInvader";
                     }
                     break;
-                case StateType.RevealFearCards:
+                case StateType.Fear:
                     if (gc.FearEarned.NumberOfCards > 0)
                     {
                         // Banners are skipped when the scenario handles fear itself; a missing
@@ -281,7 +281,7 @@ namespace Handelabra.SpiritIsland.View
                         }
                     }
                     break;
-                case StateType.BuildHighImmigration:
+                case StateType.HighImmigration:
                     // Index 3 is taken as the high-immigration slot, as in the invader inspector.
                     LocationController highImmigrationSlot = gc.InvaderCardSlots.Skip(3).First();
                     if (highImmigrationSlot.NumberOfCards > 0)
@@ -291,7 +291,7 @@ namespace Handelabra.SpiritIsland.View
                         spriteName = "PhaseInvaderEngland";
                     }
                     break;
-                case StateType.RavageCards:
+                case StateType.Ravage:
                     if (gc.RavageSlot.NumberOfCards > 0)
                     {
                         string landsText = GetInvaderLandsText(gc.RavageSlot);
@@ -299,7 +299,7 @@ namespace Handelabra.SpiritIsland.View
                         spriteName = "PhaseInvader";
                     }
                     break;
-                case StateType.BuildCards:
+                case StateType.Build:
                     if (gc.BuildSlot.NumberOfCards > 0)
                     {
                         string landsText = GetInvaderLandsText(gc.BuildSlot);
@@ -307,18 +307,18 @@ namespace Handelabra.SpiritIsland.View
                         spriteName = "PhaseInvader";
                     }
                     break;
-                case StateType.ExploreCard:
+                case StateType.Explore:
                     mainText = "The Invaders explore...";
                     noteText = "(click to flip Invader card)";
                     requireClick = true;
                     spriteName = "PhaseInvader";
                     break;
-                case StateType.SlowActions:
+                case StateType.SlowPower:
                     mainText = "";
                     headingText = "";
                     spriteName = "PhaseSlow";
                     break;
-                case StateType.Time:
+                case StateType.TimePasses:
                     mainText = "The months and years go by as they always have...";
                     spriteName = "PhaseTime";
                     break;

@@ -260,7 +260,7 @@ namespace Handelabra.SpiritIsland.View
                 var recordString = "?";
                 // Any of the four player victory results counts as "Won"; every other ending,
                 // including one still in progress, shows "Lost".
-                if(game.EndingResult == EndingResult.PlayerVictory || game.EndingResult == EndingResult.PlayerVictoryMax || game.EndingResult == EndingResult.PlayerVictoryThresholds || game.EndingResult == EndingResult.PlayerVictoryThreshold2)
+                if(game.EndingResult == EndingResult.WinInvadersDestroyed || game.EndingResult == EndingResult.WinSacrificeVictory || game.EndingResult == EndingResult.WinScenario || game.EndingResult == EndingResult.WinTerrorVictory)
                     recordString = "Won";
                 else
                     recordString = "Lost";

@@ -92,26 +92,26 @@ namespace Handelabra.SpiritIsland.View
                     case TargetType.Coastal:
                         targetText = "COASTAL";
                         break;
-                    case TargetType.Any:
+                    case TargetType.AnyLand:
                         targetText = "ANY";
                         break;
                     case TargetType.Inland:
                         targetText = "INLAND";
                         break;
-                    case TargetType.Blight:
+                    case TargetType.LandWithBlight:
                         targetText = "{Blight}";
                         break;
-                    case TargetType.BlightWithout:
+                    case TargetType.LandWithNoBlight:
                         // The negative space overlaps the "Without" icon onto the blight icon.
                         targetText = "{Blight}<space=-1.5em>{Without}";
                         break;
-                    case TargetType.Dahan:
+                    case TargetType.LandWithDahan:
                         targetText = "{Dahan}";
                         break;
-                    case TargetType.Invaders:
+                    case TargetType.LandWithInvaders:
                         targetText = "INVADERS";
                         break;
-                    case TargetType.InvadersWithout:
+                    case TargetType.LandWithNoInvaders:
                         // The "Without" icon is drawn over the middle of the word, so the word is
                         // split around it.
                         targetText = "INVADE<space=-1.8em>{Without}RS";

@@ -19,8 +19,8 @@ namespace Handelabra.SpiritIsland.View
             // Removes any earlier card first so that repeated calls never stack views.
             HideCard();
 
-            // The front face uses the on-board cover type, and the back uses the plain cover type.
-            CardViewFactory.CardViewType type = front ? CardViewFactory.CardViewType.CoverOnBoard : CardViewFactory.CardViewType.Cover;
+            // The front face uses the full front type, and the back uses the full back type.
+            CardViewFactory.CardViewType type = front ? CardViewFactory.CardViewType.FullCardFront : CardViewFactory.CardViewType.FullCardBack;
 
             _cardView = CardViewFactory.CreateCardView(card, type, transform);
             _cardView.transform.localScale = Vector3.one * CardScale;

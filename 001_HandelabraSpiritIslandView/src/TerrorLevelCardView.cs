@@ -1,3 +1,4 @@
+using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using System.Text;
 using TMPro;
@@ -36,16 +37,16 @@ namespace Handelabra.SpiritIsland.View
                     bool newLine = true;
                     switch (victory)
                     {
-                        case VictoryCondition.City:
+                        case VictoryCondition.NoCities:
                             name = "City";
                             break;
-                        case VictoryCondition.Explorer:
+                        case VictoryCondition.NoExplorers:
                             name = "Explorer";
                             // With Explorer listed right before Town, the two share one line; in
                             // any other order Explorer runs onto whatever comes next.
                             newLine = false; // keep same line as town
                             break;
-                        case VictoryCondition.Town:
+                        case VictoryCondition.NoTowns:
                             name = "Town";
                             break;
                     }

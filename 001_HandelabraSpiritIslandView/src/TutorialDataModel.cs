@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using System.Text;
-using Handelabra.SpiritIsland.Engine.UI;
 
 
 namespace Handelabra.SpiritIsland.View
@@ -80,7 +79,7 @@ namespace Handelabra.SpiritIsland.View
                 }
 
                 var pregame = jsonObject.GetArray("pregame");
-                _pregameState = new TutorialState(StateType.LoadingInProgress, pregame, 0);
+                _pregameState = new TutorialState(StateType.None, pregame, 0);
             }
             catch (Exception ex)
             {

@@ -97,7 +97,7 @@ namespace Handelabra.SpiritIsland.View
         {
             var data = _dataModel.GetTutorialState(null, true);
 
-            this._activeMoment = data.GetApplicableMoment(gc);
+            this._activeMoment = data.GetApplicableMoment(gc, true);
             this.RunMoment(this._activeMoment);
 
             yield return null;
@@ -303,11 +303,11 @@ namespace Handelabra.SpiritIsland.View
                 {
                     switch (sla.SelectLocationReason)
                     {
-                        case SelectLocationReason.GainCard:
+                        case SelectLocationReason.PowerDeckToDrawFrom:
                             requiredReason = "GainCard";
                             break;
 
-                        case SelectLocationReason.Cascade:
+                        case SelectLocationReason.CascadingBlight:
                             requiredReason = "Cascade";
                             break;
 
@@ -323,8 +323,8 @@ namespace Handelabra.SpiritIsland.View
                         case TargetType.Mountain:
                         case TargetType.Sands:
                         case TargetType.Wetland:
-                        case TargetType.JungleOrWetland:
-                        case TargetType.MountainOrSands:
+                        case TargetType.JungleWetland:
+                        case TargetType.MountainJungle:
                         case TargetType.Coastal:
                             requiredReason = "RestrictedLandTypes";
                             break;
@@ -337,7 +337,7 @@ namespace Handelabra.SpiritIsland.View
                 var popup = this._dataModel.GetPopup(null, null, requiredReason, activationType);
                 if (popup != null)
                 {
-                    this.TutorialPanel.EnqueuePopup(popup);
+                    this.TutorialPanel.EnqueuePopup(popup, null);
                 }
             }
         }
@@ -394,18 +394,18 @@ namespace Handelabra.SpiritIsland.View
                         {
                             requiredReason = "StartGameMultipleSpirits";
                         }
-                        else if (changeStateAction.ToStateController.StateType == StateType.SpiritTurnsBlightCard && game.BlightCardController.ShouldFlipWhenHasNoBlight)
+                        else if (changeStateAction.ToStateController.StateType == StateType.PlayerSetup && game.BlightCardController.ShouldFlipWhenHasNoBlight)
                         {
                             requiredReason = "StartGameBlightCard";
                         }
-                        else if (changeStateAction.ToStateController.StateType == StateType.EndInvaderExplore)
+                        else if (changeStateAction.ToStateController.StateType == StateType.AdvanceInvaderCards)
                         {
                             // is there a box
                             var landTypes = (game.ExploreSlot.TopCard as InvaderCardController).LandTypes;
                             var boxes = game.FindLandControllers(null, l => landTypes.Contains(l.LandType));
                             var skips = game.StatusEffectControllers.Where(s =>
                                     s is SkipInvaderActionsStatusEffectController passThrough &&
-                                    passThrough.ShouldSkipState(StateType.ExploreInvaders))
+                                    passThrough.ShouldSkipState(StateType.Explore))
                                 .Cast<SkipInvaderActionsStatusEffectController>();
 
                             // A land of the explored type with no explorers and no skip effect for
@@ -433,16 +433,16 @@ namespace Handelabra.SpiritIsland.View
                     else if (action is MovePresenceAction movePresenceAction)
                     {
                         // The checks are ordered: an element node with no set element wins over
-                        // one with an element, and both over an energy node.
-                        if (movePresenceAction.PieceOrigins.Any(o => o is PresenceTrackNodeController ptnc && ptnc.TrackNodeType == TrackNodeType.ElementPrimary && ptnc.ElementTypes == null))
+                        // one with an element, and both over a reclaim node.
+                        if (movePresenceAction.PieceOrigins.Any(o => o is PresenceTrackNodeController ptnc && ptnc.TrackNodeType == TrackNodeType.Element && ptnc.ElementTypes == null))
                         {
                             requiredReason = "AnyElement";
                         }
-                        else if (movePresenceAction.PieceOrigins.Any(o => o is PresenceTrackNodeController ptnc && ptnc.TrackNodeType == TrackNodeType.ElementPrimary && ptnc.ElementTypes != null))
+                        else if (movePresenceAction.PieceOrigins.Any(o => o is PresenceTrackNodeController ptnc && ptnc.TrackNodeType == TrackNodeType.Element && ptnc.ElementTypes != null))
                         {
                             requiredReason = "SingleElement";
                         }
-                        else if (movePresenceAction.PieceOrigins.Any(o => o is PresenceTrackNodeController ptnc && ptnc.TrackNodeType == TrackNodeType.Energy))
+                        else if (movePresenceAction.PieceOrigins.Any(o => o is PresenceTrackNodeController ptnc && ptnc.TrackNodeType == TrackNodeType.ReclaimCards))
                         {
                             requiredReason = "ReclaimOne";
                         }
@@ -452,7 +452,7 @@ namespace Handelabra.SpiritIsland.View
                     if (popup != null)
                     {
                         Debug.Log("Found popup!");
-                        this.TutorialPanel.EnqueuePopup(popup);
+                        this.TutorialPanel.EnqueuePopup(popup, null);
                     }
                 }
             }
@@ -501,13 +501,13 @@ namespace Handelabra.SpiritIsland.View
             Debug.Log($"TutorialManager.RunState: {stateController}");
 
             bool stateChanged = false;
-            var data = _dataModel.GetTutorialState(stateController);
+            var data = _dataModel.GetTutorialState(stateController, false);
             if (data != null)
             {
                 Debug.Log($"Found tutorial state: {data.StateType}");
                 AnalyticsHelper.LogTutorialStep(data.Index);
 
-                var activeMoment = data.GetApplicableMoment(stateController.GameController);
+                var activeMoment = data.GetApplicableMoment(stateController.GameController, true);
 
                 // Only a different moment resets popups, so a state that resolves to the same
                 // moment keeps its queued popups.
@@ -561,7 +561,7 @@ namespace Handelabra.SpiritIsland.View
             Debug.Log("RunMoment: " + moment.Name);
             foreach (var popup in moment.GetPopups())
             {
-                this.TutorialPanel.EnqueuePopup(popup);
+                this.TutorialPanel.EnqueuePopup(popup, null);
 
                 // The last guided popup ends the guided part right away: the moment is dropped,
                 // hints are turned on and the setting is stored so later games keep hints.

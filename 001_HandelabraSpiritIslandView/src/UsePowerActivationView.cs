@@ -92,8 +92,8 @@ namespace Handelabra.SpiritIsland.View
 			if (usePower.PowerToUse.OwnerPowerCardController == null)
 			{
 				var spiritView = GameViewController.FindSpiritView(usePower.SpiritUsingPower);
-				var innatePowerView = spiritView.FindInnatePowerView(usePower.PowerToUse);
-				innatePowerView.ActivateForUsePower(usePower, this);
+				var innatePowerView = spiritView.FindInnatePowerView(usePower.PowerToUse, false);
+				innatePowerView.ActivateForUsePower(usePower, this, null);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace Handelabra.SpiritIsland.View
 			if (usePower.PowerToUse.OwnerPowerCardController == null)
 			{
 				var spiritView = GameViewController.FindSpiritView(usePower.SpiritUsingPower);
-				var innatePowerView = spiritView.FindInnatePowerView(usePower.PowerToUse);
+				var innatePowerView = spiritView.FindInnatePowerView(usePower.PowerToUse, false);
 				innatePowerView.DeactivateForUsePower(usePower);
 			}
 
