@@ -86,14 +86,14 @@ namespace Handelabra.SpiritIsland.View
                 case SelectPieceReason.DealDamage: presentTense = "deal damage to"; break;
                 case SelectPieceReason.DestroyPiece: presentTense = "destroy"; break;
                 case SelectPieceReason.DestroyPresence: presentTense = "destroy"; break;
-                case SelectPieceReason.BuildingPreventedByTheWildsUnstoppableWill:
+                case SelectPieceReason.DestroyToPreventBuild:
                     presentTense = "destroy";
                     extraWords = " and prevent the Build";
                     // Both prevent-build and prevent-ravage reasons put this effect title in front
                     // of the hint.
                     overrideSourceEffectTitle = "Choke the Land with Green";
                     break;
-                case SelectPieceReason.RavagingPreventedByTheWildsUnstoppableWill:
+                case SelectPieceReason.DestroyToPreventRavage:
                     presentTense = "destroy";
                     extraWords = " and prevent the Ravage";
                     overrideSourceEffectTitle = "Choke the Land with Green";
@@ -136,8 +136,8 @@ namespace Handelabra.SpiritIsland.View
             // button says so; other reasons keep the base text.
             switch (sp.SelectPieceReason)
             {
-                case SelectPieceReason.BuildingPreventedByTheWildsUnstoppableWill: result = "Allow Build"; break;
-                case SelectPieceReason.RavagingPreventedByTheWildsUnstoppableWill: result = "Allow Ravage"; break;
+                case SelectPieceReason.DestroyToPreventBuild: result = "Allow Build"; break;
+                case SelectPieceReason.DestroyToPreventRavage: result = "Allow Ravage"; break;
             }
 
             return result;

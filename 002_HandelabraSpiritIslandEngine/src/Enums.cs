@@ -237,11 +237,7 @@ namespace Handelabra.SpiritIsland.Engine
         MovePresence,
         InnerLand,
         Defend,
-        MovePieceToLegalPosition,
-        AddTown,
-        Explore,
-        ChooseRevealLocation,
-        RemovePieces
+        MovePieceToLegalPosition
     }
 
     public enum SelectPieceReason
@@ -255,9 +251,7 @@ namespace Handelabra.SpiritIsland.Engine
         DealDamage,
         MovePresence,
         DestroyToPreventBuild,
-        DestroyToPreventRavage,
-        BuildingPreventedByTheWildsUnstoppableWill,
-        RavagingPreventedByTheWildsUnstoppableWill
+        DestroyToPreventRavage
     }
 
     public enum SelectSpiritReason

@@ -138,7 +138,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 source,
                 landCriteriaFilter,
                 activationMethod,
-                SelectLocationReason.RemovePieces,
+                SelectLocationReason.RemovingInvaders,
                 isOptional,
                 null,
                 eliminateOptions,

@@ -416,7 +416,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                     if (!spirit.IsCurrentlyUsingPowerProgression || spirit.PowerProgressionDeck.NumberOfCards == 0)
                     {
                         // Check to see if cards have been revealed, and give the option to gain one of those cards
-                        var selectFromRevealActivations = storedResults.Where((a) => a is SelectLocationActivation && (a as SelectLocationActivation).SelectLocationReason == SelectLocationReason.ChooseRevealLocation && a.DecisionMakers.All(s => s == spirit)).Cast<SelectLocationActivation>();
+                        var selectFromRevealActivations = storedResults.Where((a) => a is SelectLocationActivation && (a as SelectLocationActivation).SelectLocationReason == SelectLocationReason.PowerDeckToDrawFrom && a.DecisionMakers.All(s => s == spirit)).Cast<SelectLocationActivation>();
                         // A reveal-location choice already built for this spirit gets one more use
                         // instead of a second activation.
                         if (selectFromRevealActivations.Any())
@@ -568,7 +568,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 // journal response.
                 if (activation is SelectLocationActivation)
                 {
-                    if ((activation as SelectLocationActivation).SelectLocationReason == SelectLocationReason.ChooseRevealLocation)
+                    if ((activation as SelectLocationActivation).SelectLocationReason == SelectLocationReason.PowerDeckToDrawFrom)
                         shouldAddResponse = false;
                 }
 

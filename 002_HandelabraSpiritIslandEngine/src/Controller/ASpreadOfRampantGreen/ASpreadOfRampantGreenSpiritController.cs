@@ -229,7 +229,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.ASpreadOfRampantGreen
 			// Only this spirit's presence in the land being raided or built on can be chosen.
 			IEnumerator coroutine = GameController.SelectAndDestroyPresence(this, this,
 				(PresenceController pc) => pc.OwnerLocationController == invaderAction.LandTargetForInvaderAction,
-				true, invaderAction is BuildAction ? SelectPieceReason.BuildingPreventedByTheWildsUnstoppableWill : SelectPieceReason.RavagingPreventedByTheWildsUnstoppableWill, storedResults);
+				true, invaderAction is BuildAction ? SelectPieceReason.DestroyToPreventBuild : SelectPieceReason.DestroyToPreventRavage, storedResults);
 			GameController.ExhaustCoroutine(coroutine);
 			yield return GameController.StartCoroutine(coroutine);
 

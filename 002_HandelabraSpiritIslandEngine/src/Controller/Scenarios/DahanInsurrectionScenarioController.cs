@@ -288,7 +288,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Scenarios
                 }
                 else
                 {
-                    SelectLocationReason reason = typeToAdd == IslandPieceType.Explorer ? SelectLocationReason.Explore : SelectLocationReason.AddTown;
+                    SelectLocationReason reason = typeToAdd == IslandPieceType.Explorer ? SelectLocationReason.AddingExplorer : SelectLocationReason.AddingTown;
                     for (int i = 0; i < numberToAdd; i++)
                     {
                         IEnumerator coroutine = GameController.SelectLocationsAndDoAction(this, a => nearestLands.Contains(a), (BaseController bc, LocationController a) => GameController.DoAction(GameController.AddIslandPieces(bc, typeToAdd, a.ToLand().ToEnumerable(), 1)), reason, null, 1, null, false, true, null, false, false, null, "lands close to {Dahan}");
