@@ -179,11 +179,6 @@ namespace Steamworks
             }
             _call = hAPICall;
         }
-
-        public bool IsActive()
-        {
-            return _call.m_SteamAPICall != SteamAPICall_t.Invalid.m_SteamAPICall;
-        }
     }
 
     public static class SteamUser

@@ -1,5 +1,6 @@
 // Stand-in for TextMeshPro (namespace TMPro): text components that keep their text and settings, and a
 // dropdown whose value raises onValueChanged. Nothing is rendered. Only what the view uses.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -67,7 +68,7 @@ namespace TMPro
             get { return _value; }
             set
             {
-                int clamped = Mathf.Clamp(value, 0, Mathf.Max(0, options.Count - 1));
+                int clamped = Mathf.Clamp(value, 0, Math.Max(0, options.Count - 1));
                 if (_value == clamped)
                 {
                     return;

@@ -227,7 +227,7 @@ namespace UnityEngine
     public class Object
     {
         private static int _nextInstanceId = 1;
-        private readonly int _instanceId = _nextInstanceId++;
+        private int _instanceId = _nextInstanceId++;
         internal bool _destroyed;
         private string _name = "";
 
@@ -359,11 +359,6 @@ namespace UnityEngine
             return CloneObject(original, null);
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return CloneObject(original, parent);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)CloneObject(original, null);
@@ -372,22 +367,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)CloneObject(original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)CloneObject(original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T clone = (T)CloneObject(original, parent);
-            Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.SetPositionAndRotation(position, rotation);
-            }
-            return clone;
         }
 
         /// <summary>
@@ -428,6 +407,7 @@ namespace UnityEngine
         internal virtual void OnCloned()
         {
             _destroyed = false;
+            _instanceId = _nextInstanceId++;
         }
 
         private static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
@@ -487,10 +467,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new()
-        {
-            return new T();
-        }
     }
 
     public class Component : Object
@@ -564,10 +540,6 @@ namespace UnityEngine
             return _gameObject.GetComponentInParent<T>();
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return _gameObject.GetComponentsInParent<T>(includeInactive);
-        }
     }
 
     public class Behaviour : Component
@@ -704,16 +676,6 @@ namespace UnityEngine
         {
             StandInPlayerLoop.Invokes.RemoveAll(i => i.Target == this && i.MethodName == methodName);
         }
-
-        public void CancelInvoke()
-        {
-            StandInPlayerLoop.Invokes.RemoveAll(i => i.Target == this);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return StandInPlayerLoop.Invokes.Any(i => i.Target == this && i.MethodName == methodName);
-        }
     }
 
     public class YieldInstruction
@@ -757,7 +719,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     /// <summary>
@@ -899,12 +860,6 @@ namespace UnityEngine
             set { _localScale = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return _localRotation.eulerAngles; }
-            set { _localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 position
         {
             get { return _parent != null ? _parent.TransformPoint(_localPosition) : _localPosition; }
@@ -917,20 +872,10 @@ namespace UnityEngine
             set { _localRotation = _parent != null ? Quaternion.Inverse(_parent.rotation) * value : value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get { return _parent != null ? Vector3.Scale(_parent.lossyScale, _localScale) : _localScale; }
         }
-
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Transform parent
         {
@@ -1013,11 +958,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.rotation = rotation;
@@ -1081,11 +1021,6 @@ namespace UnityEngine
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
         }
 
         /// <summary>Finds a child by name, or by a path of names separated by '/'.</summary>
@@ -1217,10 +1152,6 @@ namespace UnityEngine
         internal string _sceneName;
         private bool _suppressMessages;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, Type.EmptyTypes)
         {
         }
@@ -1263,13 +1194,6 @@ namespace UnityEngine
                 Transform p = transform._parent;
                 return p == null || p.gameObject.activeInHierarchy;
             }
-        }
-
-        public string tag { get; set; } = "Untagged";
-
-        public UnityEngine.SceneManagement.Scene scene
-        {
-            get { return new UnityEngine.SceneManagement.Scene(transform.root.gameObject._sceneName); }
         }
 
         public void SetActive(bool value)
@@ -1436,19 +1360,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t._parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    list.AddRange(t.gameObject.GetComponents<T>());
-                }
-            }
-            return list.ToArray();
-        }
-
         private IEnumerable<GameObject> SelfAndDescendants()
         {
             yield return this;
@@ -1505,7 +1416,7 @@ namespace UnityEngine
 
         internal static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var clone = new GameObject(source.name) { _suppressMessages = true, _activeSelf = source._activeSelf, tag = source.tag };
+            var clone = new GameObject(source.name) { _suppressMessages = true, _activeSelf = source._activeSelf };
             map[source] = clone;
             if (source.transform is RectTransform)
             {

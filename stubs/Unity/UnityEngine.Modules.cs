@@ -26,11 +26,6 @@ namespace UnityEngine.SceneManagement
             get { return _name; }
         }
 
-        public bool IsValid()
-        {
-            return _name != null;
-        }
-
         public GameObject[] GetRootGameObjects()
         {
             string sceneName = _name;
@@ -163,7 +158,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     /// <summary>No network access here: a sent request completes at once with an error and no data.</summary>
@@ -185,7 +179,7 @@ namespace UnityEngine.Networking
             isDone = true;
             error = "Cannot connect to destination host (no network in the headless stand-in)";
             downloadedBytes = 0;
-            return new UnityWebRequestAsyncOperation { webRequest = this, isDone = true };
+            return new UnityWebRequestAsyncOperation { isDone = true };
         }
 
         public void Dispose()

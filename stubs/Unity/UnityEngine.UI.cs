@@ -64,11 +64,6 @@ namespace UnityEngine.Events
             _listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            _listeners.Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> listener in _listeners.ToList())
@@ -255,7 +250,6 @@ namespace UnityEngine.UI
         public Image image
         {
             get { return GetComponent<Image>(); }
-            set { }
         }
 
         protected bool IsInteractableAndActive()
@@ -284,7 +278,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff { get; set; }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
@@ -447,10 +440,6 @@ namespace UnityEngine.UI
     {
     }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
     public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
@@ -462,7 +451,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {

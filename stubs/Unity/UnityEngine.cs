@@ -2,7 +2,8 @@
 // PlayerPrefs, Resources, Screen, Input, Cursor, Camera, Canvas, CanvasGroup, renderers, colliders,
 // Physics, Material, Mesh, Sprite, Texture2D, TextAsset, Animator, RectTransformUtility). Headless:
 // Debug writes to the console, PlayerPrefs live in a file under Application.persistentDataPath (setting
-// UNITY_PERSISTENT_DATA_PATH), Resources.Load finds nothing, there is no input and no physics.
+// UNITY_PERSISTENT_DATA_PATH), Resources.Load finds nothing, the only input is a key press a host makes
+// (Input.StandInPressKey), and there is no physics.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -63,11 +64,6 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             Console.Error.WriteLine("Exception: " + exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
 
         /// <summary>Pauses the editor in Unity; nothing to pause here.</summary>
@@ -131,11 +127,6 @@ namespace UnityEngine
         }
 
         public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
-        public static bool isEditor
         {
             get { return false; }
         }
@@ -359,11 +350,6 @@ namespace UnityEngine
             get { return new[] { new Resolution { width = _width, height = _height, refreshRate = 60 } }; }
         }
 
-        public static Resolution currentResolution
-        {
-            get { return resolutions[0]; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             _width = width;
@@ -372,7 +358,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Headless: no mouse, keyboard or touch.</summary>
+    /// <summary>Headless: no mouse or touch; a key press comes only from StandInPressKey.</summary>
     public static class Input
     {
         public static Vector3 mousePosition
@@ -410,9 +396,22 @@ namespace UnityEngine
             return 0f;
         }
 
+        private static KeyCode _standInKey;
+        private static int _standInKeyFrame = -1;
+
+        /// <summary>
+        /// Stand-in machinery (not a Unity API): the key counts as pressed down during the next
+        /// StandInPlayerLoop.Tick only, as one press of a real key would.
+        /// </summary>
+        public static void StandInPressKey(KeyCode key)
+        {
+            _standInKey = key;
+            _standInKeyFrame = Time.frameCount + 1;
+        }
+
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return key == _standInKey && Time.frameCount == _standInKeyFrame;
         }
     }
 
@@ -440,7 +439,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public Color backgroundColor { get; set; }
-        public float nearClipPlane { get; set; } = 0.3f;
 
         /// <summary>The first enabled camera in an active GameObject (the stand-in does not read tags).</summary>
         public static Camera main
@@ -528,12 +526,6 @@ namespace UnityEngine
 
         public Material()
         {
-        }
-
-        public Material(Material source)
-        {
-            _colors = new Dictionary<string, Color>(source._colors);
-            name = source.name;
         }
 
         public Color color
@@ -744,11 +736,6 @@ namespace UnityEngine
         public string text
         {
             get { return _text; }
-        }
-
-        public byte[] bytes
-        {
-            get { return Encoding.UTF8.GetBytes(_text); }
         }
     }
 
