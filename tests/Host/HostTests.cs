@@ -1,0 +1,48 @@
+using Handelabra.SpiritIsland.Tests.View;
+using Handelabra.SpiritIsland.View;
+using Xunit;
+using HostProgram = Handelabra.SpiritIsland.Host.Program;
+
+namespace Handelabra.SpiritIsland.Tests
+{
+    /// <summary>
+    /// The host example: the player's part played on the stand-ins, from the first scene to the
+    /// game's end.
+    /// </summary>
+    [Collection("View")]
+    public class HostTests
+    {
+        private static readonly string[] TwoSpiritsWithAdversary = { "--spirits", "LightningsSwiftStrike,RiverSurgesInSunlight", "--adversary", "TheKingdomOfEngland", "--level", "2", "--seed", "3" };
+
+        public HostTests(PersistentDataFolder folder)
+        {
+            folder.Clear();
+        }
+
+        [Fact]
+        public void SeededGamePlaysToItsEnd()
+        {
+            Assert.Equal(0, HostProgram.Main(TwoSpiritsWithAdversary));
+            Assert.NotNull(HostProgram.GameController.EndingResult);
+        }
+
+        [Fact]
+        public void UnknownSpiritIsRefused()
+        {
+            Assert.NotEqual(0, HostProgram.Main(new[] { "--spirits", "NoSuchSpirit" }));
+        }
+
+        /// <summary>Issue 9: a game stopped part-way goes on from the continue file to its end.</summary>
+        [Fact]
+        public void StoppedGameContinuesToItsEnd()
+        {
+            Assert.Equal(0, HostProgram.Main(new[] { "--spirits", "Thunderspeaker,OceansHungryGrasp", "--adversary", "TheKingdomOfEngland", "--level", "1", "--seed", "4", "--stop-at-turn", "2" }));
+            Assert.Null(HostProgram.GameController.EndingResult);
+            Assert.True(GameSerializer.HasContinue());
+
+            Assert.Equal(0, HostProgram.Main(new[] { "--continue" }));
+            Assert.True(HostProgram.GameController.TurnIndex >= 2);
+            Assert.NotNull(HostProgram.GameController.EndingResult);
+        }
+    }
+}
