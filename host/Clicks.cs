@@ -128,8 +128,10 @@ namespace Handelabra.SpiritIsland.Host
         private static object[] Selection<T>(IEnumerable<T> choices, bool isOptional, Random random) where T : class
         {
             var list = choices.ToList();
-            // An optional selection with nothing to pick is declined with a null choice.
-            return new object[] { list.Any() ? Prefer(list, random) : null };
+            // An optional selection is declined with a null choice now and then, and always when
+            // there is nothing to pick.
+            bool decline = !list.Any() || (isOptional && random.Next(5) == 0);
+            return new object[] { decline ? null : Prefer(list, random) };
         }
 
         /// <summary>

@@ -56,13 +56,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
             for (var i = 0; i < AmountOfBlight; i++)
             {
-                // Checked before every piece, so the game can end mid-loop when the blight card
-                // runs out; no piece is moved once the game is over.
+                // Checked before every piece, so the card can flip mid-loop when it runs out; no
+                // piece is moved once the game is over or the card has no blight left, and the
+                // game-over check after this rule action then ends the game.
                 IEnumerator coroutine = GameController.CheckForNoMoreBlight(this);
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
 
-                if (!GameController.IsGameOver)
+                if (!GameController.IsGameOver && GameController.BlightCardController.BlightLocation.NumberOfBlight > 0)
                 {
                     // Blight is taken from the blight card's supply, so each added piece lowers
                     // that card's count.

@@ -642,14 +642,16 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         }
 
         /// <summary>
-        /// Returns null when no land is in range and passes the criteria.
+        /// Returns null when no land is in range and passes the criteria. With
+        /// mayPlacePresenceFromOutOfPlay, every land passing the criteria, in play or not, is a
+        /// destination and the destinations are kept.
         /// </summary>
-        public MovePresenceActivation CreateMovePresenceActivation(BaseController source, SpiritController spirit, int? range, Func<LandController, bool> landCriteria = null, bool isGrowthIcon = false, bool ignoreLandTypeRestrictions = false)
+        public MovePresenceActivation CreateMovePresenceActivation(BaseController source, SpiritController spirit, int? range, Func<LandController, bool> landCriteria = null, bool isGrowthIcon = false, bool ignoreLandTypeRestrictions = false, bool mayPlacePresenceFromOutOfPlay = false)
         {
-            IEnumerable<LandController> targetLands = GetLandsWithinRangeOfSpiritsPresence(source, spirit, range, landCriteria, false, ignoreLandTypeRestrictions: ignoreLandTypeRestrictions);
+            IEnumerable<LandController> targetLands = mayPlacePresenceFromOutOfPlay ? FindLandControllers(source, l => landCriteria == null || landCriteria(l), true) : GetLandsWithinRangeOfSpiritsPresence(source, spirit, range, landCriteria, false, ignoreLandTypeRestrictions: ignoreLandTypeRestrictions);
             if (targetLands.Any())
             {
-                return new MovePresenceActivation(this, source, spirit, targetLands, isGrowthIcon, range, landCriteria, ignoreLandTypeRestrictions, true);
+                return new MovePresenceActivation(this, source, spirit, targetLands, isGrowthIcon, range, landCriteria, ignoreLandTypeRestrictions, !mayPlacePresenceFromOutOfPlay);
             }
             return null;
         }

@@ -398,11 +398,13 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                         (LandController l) => l.HasDahan));
                     break;
                 case GrowthType.AddPresenceOcean:
-                    // Unlike the other presence options, this passes no count.
+                    // Unlike the other presence options, this passes no count and may place
+                    // presence from out of play.
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
                         spirit,
                         null,
-                        (LandController lc) => lc.IsOcean));
+                        (LandController lc) => lc.IsOcean,
+                        mayPlacePresenceFromOutOfPlay: true));
                     break;
                 case GrowthType.AddPresenceCoastal:
                     activations.Add(GameController.CreateMovePresenceActivation(growth,
@@ -554,6 +556,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                     }
                     break;
             }
+
+            // CreateMovePresenceActivation returns null when no land qualifies; there is nothing
+            // to offer for that option then.
+            activations.RemoveAll(a => a == null);
 
             // Adding post-action response to everything besides a select location activation allows us to
             // record which (mostly 1 OR 2) of the 3 growth options the player did without changing any other

@@ -82,13 +82,17 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 yield return GameController.StartCoroutine(coroutine2);
 
                 IEnumerable<ElementType> elements = powerCard.ElementTypes;
-                // Elements are taken from the card's owning spirit, so the card must still resolve
-                // to a power card with an owner at this point.
-                LoseElementsAction loseElementsAction = GameController.LoseElements(this, CardBeingMoved.ToPowerCard().OwnerSpiritController, elements);
+                // Elements are taken from the spirit whose play area the card left; a card moved to
+                // a shared discard no longer has an owning spirit.
+                LoseElementsAction loseElementsAction = GameController.LoseElements(this, FromLocationController.Owner as SpiritController, elements);
 
                 coroutine2 = GameController.DoAction(loseElementsAction);
                 GameController.ExhaustCoroutine(coroutine2);
                 yield return GameController.StartCoroutine(coroutine2);
+
+                // A card that left play, e.g. forgotten during a power phase, has no owner left to
+                // use its power, so a use still waiting for it is withdrawn.
+                GameController.Deactivate(this, a => a is UsePowerActivation upa && upa.PowerCardWithPower == powerCard && !upa.IsProceeding);
             }
 
         }

@@ -57,9 +57,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 // don't create new continues each time
                 if (!FindActivations((ContinueActivation a) => a.ContinueReason == ContinueReason.FinishedPlayingPowerCards).Any())
                 {
-                    // A continue is added only when some play activation is pending or this spirit
-                    // has choices; otherwise there is nothing to finish.
-                    if (FindActivations((PlayPowerCardActivation a) => true).Union(powerActivations)
+                    // A continue is added only when some play or unplay activation is pending or
+                    // this spirit has choices; otherwise there is nothing to finish.
+                    if (FindActivations((PlayPowerCardActivation a) => true).Cast<Activation>().Union(FindActivations((UnplayPowerCardActivation a) => true)).Union(powerActivations)
                         .Any()) // Play and Unplay activations are grouped together
                     {
                         ContinueActivation unnecessaryCardsForThisSpiritActivation = GameController.CreateContinueActivation(this, ContinueReason.FinishedPlayingPowerCards);

@@ -13,9 +13,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         public PowerController PowerController { get; private set; }
 
         /// <summary>
-        /// The printed cost; GameController.GetEnergyCostOfPowerCard adds any adjustments.
+        /// The cost to pay, with the adjustments of GameController.GetEnergyCostOfPowerCard; it
+        /// can be negative, which gains energy when played.
         /// </summary>
-        public int EnergyCost => PowerCard.EnergyCost;
+        public int EnergyCost => GameController.GetEnergyCostOfPowerCard(this, this);
 
         public IEnumerable<ElementType> ElementTypes => PowerCard.ElementTypes;
 

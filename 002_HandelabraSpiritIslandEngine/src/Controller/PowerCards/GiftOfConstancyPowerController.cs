@@ -66,14 +66,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 
             // When the target is the caster, this second offer is skipped, so a spirit never
             // reclaims twice from one casting.
-            if (targetSpirit != OwnerSpiritController)
+            if (targetSpirit != OriginalOwnerSpiritController)
             {
                 routine = GameController.SelectCardsAndDoAction(source, OriginalOwnerSpiritController.PlayArea.PowerCardControllers.ToList<CardController>(), delegate (BaseController bc, CardController cc)
                 {
 
-                    return ReclaimInsteadOfDiscardResponse(bc, cc, OwnerSpiritController, timePasses);
+                    return ReclaimInsteadOfDiscardResponse(bc, cc, OriginalOwnerSpiritController, timePasses);
 
-                }, SelectCardReason.ReclaimCard, null, 1, this.OwnerSpiritController.ToEnumerable(), true, "power cards in discard");
+                }, SelectCardReason.ReclaimCard, null, 1, OriginalOwnerSpiritController.ToEnumerable(), true, "power cards in discard");
                 GameController.ExhaustCoroutine(routine);
                 yield return GameController.StartCoroutine(routine);
             }
