@@ -31,7 +31,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             }
 
             var gainCardResults = new List<GainPowerCardAction>();
-            // Cards not gained are kept out of the discard so the owner can pick from them below.
+            // Cards not gained go to the discard; the owner can still pick from them below.
             var findCardsCoroutine = GameController.CreateSelectPowerDeckAndSelectPowerCardToGain(source, targetSpirit, storedResultsGainPower: gainCardResults);
             coroutine = GameController.ActivateExclusive(source, new[] { findCardsCoroutine });
             GameController.ExhaustCoroutine(coroutine);
