@@ -15,7 +15,7 @@ namespace Handelabra.SpiritIsland.Host
         /// <summary>
         /// Returns the Intent info for this activation, or null for no click on it now.
         /// </summary>
-        public static object[] Choose(Activation activation, Random random)
+        private static object[] Choose(Activation activation, Random random)
         {
             switch (activation)
             {

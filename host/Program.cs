@@ -17,10 +17,13 @@ namespace Handelabra.SpiritIsland.Host
     public static class Program
     {
         private const string Usage = "usage: host [--spirits A,B] [--boards A,B] [--adversary NAME] [--level N] [--scenario NAME]\n"
-            + "            [--quick-play [PLAYERS]] [--continue] [--seed N] [--stop-at-turn N] [--max-frames N] [--verbose]";
+            + "            [--quick-play [PLAYERS]] [--continue] [--seed N] [--stop-at-turn N] [--verbose]";
 
         /// <summary>The game controller of the last run, for tests.</summary>
         public static GameController GameController;
+
+        /// <summary>A game that has not ended after this many frames has stalled.</summary>
+        private const int MaxFrames = 1000000;
 
         private static bool _verbose;
 
@@ -36,7 +39,7 @@ namespace Handelabra.SpiritIsland.Host
             int? Number(string name) => int.TryParse(Option(name), out int n) ? n : (int?)null;
             _verbose = Option("--verbose") != null;
             int seed = Number("--seed") ?? 1;
-            var unknown = options.Keys.Except(new[] { "--spirits", "--boards", "--adversary", "--level", "--scenario", "--quick-play", "--continue", "--seed", "--stop-at-turn", "--max-frames", "--verbose" }).ToList();
+            var unknown = options.Keys.Except(new[] { "--spirits", "--boards", "--adversary", "--level", "--scenario", "--quick-play", "--continue", "--seed", "--stop-at-turn", "--verbose" }).ToList();
             if (unknown.Any())
             {
                 return Refuse("unknown option " + unknown.First());
@@ -117,14 +120,14 @@ namespace Handelabra.SpiritIsland.Host
 
             UnityEngine.SceneManagement.SceneManager.LoadScene("GameView");
             StandInPlayerLoop.Tick();
-            return Play(game, Option("--continue") != null, new System.Random(seed), Number("--stop-at-turn"), Number("--max-frames") ?? 1000000);
+            return Play(game, Option("--continue") != null, new System.Random(seed), Number("--stop-at-turn"));
         }
 
         /// <summary>
         /// The GameView scene: a GameController wired as GameViewController.SetupGameController
         /// does, run by the frame loop of GameViewController.Update, with Clicks for the player.
         /// </summary>
-        private static int Play(Game game, bool continuingGame, System.Random random, int? stopAtTurn, int maxFrames)
+        private static int Play(Game game, bool continuingGame, System.Random random, int? stopAtTurn)
         {
             var scene = new GameObject("GameView");
             // Only the fields that WillProceedWithActivation and ProceededWithActivation touch; disabled
@@ -164,7 +167,7 @@ namespace Handelabra.SpiritIsland.Host
             int turn = -1;
             int frame = 0;
             string outcome = null;
-            for (; frame < maxFrames && outcome == null; frame++)
+            for (; frame < MaxFrames && outcome == null; frame++)
             {
                 StandInPlayerLoop.Tick();
                 if (!started)

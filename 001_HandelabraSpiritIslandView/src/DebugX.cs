@@ -11,7 +11,7 @@ namespace Handelabra
         /// <summary>
         /// Messages with the same key are logged at most once per this many seconds.
         /// </summary>
-        public const float InfrequentInterval = 5f;
+        private const float InfrequentInterval = 5f;
 
         private static Dictionary<string, float> _lastLogTimes = new Dictionary<string, float>();
 

@@ -29,7 +29,7 @@ namespace Handelabra.SpiritIsland.View
         private void LateUpdate()
         {
             // The player may drag the map only when nothing animates and no blocking panel shows.
-            ScrollRect.enabled = !_isAnimating && !_blockingPanels.Any(p => p != null && p.gameObject.activeInHierarchy);
+            ScrollRect.enabled = !_isAnimating && !_blockingPanels.Any(p => p.ShouldBlockMapInteraction());
 
             if (_following && _target != null && !_isAnimating)
             {
@@ -39,7 +39,7 @@ namespace Handelabra.SpiritIsland.View
 
         public void SetBlockingPanels(IEnumerable<BlockingPanel> panels)
         {
-            _blockingPanels = panels ?? Enumerable.Empty<BlockingPanel>();
+            _blockingPanels = panels;
         }
 
         public void SetAnimating(bool animating)

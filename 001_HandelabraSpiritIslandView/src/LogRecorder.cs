@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using UnityEngine;
 
 namespace Handelabra
 {
@@ -18,16 +17,8 @@ namespace Handelabra
         public static void InitializeFriendlyLog(string path)
         {
             CloseFriendlyLogFileOutput();
-            try
-            {
-                _friendlyLog = new StreamWriter(path, false);
-                _friendlyLog.AutoFlush = true;
-            }
-            catch (Exception e)
-            {
-                Debug.LogWarning("Could not open friendly log " + path + ": " + e.Message);
-                _friendlyLog = null;
-            }
+            _friendlyLog = new StreamWriter(path, false);
+            _friendlyLog.AutoFlush = true;
         }
 
         /// <summary>

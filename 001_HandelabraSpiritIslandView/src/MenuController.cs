@@ -45,18 +45,6 @@ namespace Handelabra
             }
         }
 
-        private void Awake()
-        {
-            if (Instance != null && Instance != this)
-            {
-                Destroy(gameObject);
-                return;
-            }
-
-            Instance = this;
-            DontDestroyOnLoad(gameObject);
-        }
-
         private void OnDestroy()
         {
             if (Instance == this)
@@ -81,10 +69,8 @@ namespace Handelabra
         {
             if (Instance == null)
             {
-                GameObject menuObject = new GameObject("MenuController");
-                MenuController controller = menuObject.AddComponent<MenuController>();
-                Instance = controller;
-                DontDestroyOnLoad(menuObject);
+                Instance = new GameObject("MenuController").AddComponent<MenuController>();
+                DontDestroyOnLoad(Instance.gameObject);
             }
 
             _stack.Clear();
@@ -116,28 +102,6 @@ namespace Handelabra
         }
 
         /// <summary>
-        /// Hides the modal screen, if one is shown.
-        /// </summary>
-        public static void DismissModalViewController()
-        {
-            HideModal();
-        }
-
-        /// <summary>
-        /// Removes the top screen and shows the one below it. The root is never removed.
-        /// </summary>
-        public static void PopViewController()
-        {
-            HideModal();
-            if (_stack.Count > 1)
-            {
-                string top = _stack[_stack.Count - 1];
-                _stack.RemoveAt(_stack.Count - 1);
-                ShowViewController(_stack[_stack.Count - 1], top, false);
-            }
-        }
-
-        /// <summary>
         /// Removes every screen above the root and shows the root again.
         /// </summary>
         public static void PopToRootViewController()
@@ -153,17 +117,20 @@ namespace Handelabra
         }
 
         /// <summary>
-        /// Dismisses the modal screen, or else pops the top screen.
+        /// Dismisses the modal screen, or else removes the top screen and shows the one below it.
+        /// The root is never removed.
         /// </summary>
-        public static void GoBack()
+        private static void GoBack()
         {
             if (_modal != null)
             {
                 HideModal();
             }
-            else
+            else if (_stack.Count > 1)
             {
-                PopViewController();
+                string top = _stack[_stack.Count - 1];
+                _stack.RemoveAt(_stack.Count - 1);
+                ShowViewController(_stack[_stack.Count - 1], top, false);
             }
         }
 

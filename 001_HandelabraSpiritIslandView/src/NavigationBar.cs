@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace Handelabra
 {
     /// <summary>
-    /// Top bar of a menu screen: a title, a back button and an optional right button whose
+    /// Top bar of a menu screen: a title and an optional right button whose
     /// action is wired in the scene.
     /// </summary>
     public class NavigationBar : MonoBehaviour
@@ -33,14 +33,6 @@ namespace Handelabra
             {
                 RightButtonLabel.text = label;
             }
-        }
-
-        /// <summary>
-        /// Wired to the back button: leaves the screen this bar belongs to.
-        /// </summary>
-        public void BackClicked()
-        {
-            MenuController.GoBack();
         }
     }
 }

@@ -18,15 +18,15 @@ namespace Handelabra
         private const string AwardedAchievementsKey = "AwardedAchievements";
         private const char ListSeparator = '\n';
 
-        public static SocialHelper Instance { get; private set; }
+        private static SocialHelper _instance;
 
         protected static bool _initialized;
 
         public static void SetInstanceIfNull(SocialHelper helper)
         {
-            if (Instance == null)
+            if (_instance == null)
             {
-                Instance = helper;
+                _instance = helper;
             }
         }
 

@@ -40,21 +40,6 @@ namespace Handelabra
             }
         }
 
-        public void Authenticate(ILocalUser user, Action<bool> callback)
-        {
-            user.Authenticate(callback);
-        }
-
-        public void Authenticate(ILocalUser user, Action<bool, string> callback)
-        {
-            user.Authenticate(callback);
-        }
-
-        public void LoadFriends(ILocalUser user, Action<bool> callback)
-        {
-            user.LoadFriends(callback);
-        }
-
         /// <summary>
         /// Steam achievements are either locked or unlocked, so only full progress unlocks one.
         /// </summary>

@@ -62,7 +62,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         /// The powers this effect lets the spirit repeat. A maximum cost limits it to power cards
         /// of at most that cost.
         /// </summary>
-        public IEnumerable<PowerController> FindRepeatablePowers()
+        private IEnumerable<PowerController> FindRepeatablePowers()
         {
             if (SpecificPower != null)
             {

@@ -48,20 +48,24 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         public bool ShouldSkip(InvaderAction action, StateType stateType)
         {
-            return (!NumberOfUses.HasValue || NumberOfUses > 0)
-                && action.LandTargetForInvaderAction != null
-                && action.LandTargetForInvaderAction.Land == SkipInvaderActionsStatusEffect.LandToSkip
-                && ShouldSkipState(stateType);
+            return ShouldSkipLand(action.LandTargetForInvaderAction, stateType);
         }
 
         public override bool? AskIfLandCanBeRavaged(LandController landController)
         {
-            if ((!NumberOfUses.HasValue || NumberOfUses > 0) && landController.Land == SkipInvaderActionsStatusEffect.LandToSkip && ShouldSkipState(StateType.Ravage))
+            if (ShouldSkipLand(landController, StateType.Ravage))
             {
                 return false;
             }
 
             return base.AskIfLandCanBeRavaged(landController);
+        }
+
+        private bool ShouldSkipLand(LandController landController, StateType stateType)
+        {
+            return (!NumberOfUses.HasValue || NumberOfUses > 0)
+                && landController.Land == SkipInvaderActionsStatusEffect.LandToSkip
+                && ShouldSkipState(stateType);
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         private static IEnumerable<BaseController> FindSourceControllers(GameController gameController, StatusEffect statusEffect)
         {
             List<BaseController> sources = new List<BaseController>();
-            if (gameController != null && statusEffect?.Source != null)
+            if (statusEffect.Source != null)
             {
                 BaseController source = gameController.FindBaseController(statusEffect.Source);
                 if (source != null)
@@ -78,9 +78,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         /// <summary>
         /// Adds a game trigger and records it, so it is removed when the effect expires.
         /// </summary>
-        public ITrigger AddTriggerToStatusEffect<T>(BaseController source, Func<T, bool> criteria, Func<T, IEnumerator> response, TriggerTiming triggerTiming = TriggerTiming.Before, TriggerPriority triggerPriority = TriggerPriority.Standard) where T : GameAction
+        public ITrigger AddTriggerToStatusEffect<T>(BaseController source, Func<T, bool> criteria, Func<T, IEnumerator> response, TriggerTiming triggerTiming = TriggerTiming.Before) where T : GameAction
         {
-            ITrigger trigger = GameController.AddTrigger(source, criteria, response, triggerTiming, triggerPriority);
+            ITrigger trigger = GameController.AddTrigger(source, criteria, response, triggerTiming);
             Triggers.Add(trigger);
             return trigger;
         }

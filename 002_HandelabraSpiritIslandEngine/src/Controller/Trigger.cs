@@ -9,7 +9,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
     /// </summary>
     public class Trigger<T> : ITrigger where T : GameAction
     {
-        public GameController GameController { get; private set; }
+        private GameController GameController { get; set; }
 
         public Type ActionType => typeof(T);
 
@@ -19,9 +19,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         public TriggerPriority TriggerPriority { get; private set; }
 
-        public Func<T, bool> Criteria { get; private set; }
+        private Func<T, bool> Criteria { get; set; }
 
-        public Func<T, IEnumerator> Response { get; private set; }
+        private Func<T, IEnumerator> Response { get; set; }
 
         public Trigger(GameController gameController, BaseController source, Func<T, bool> criteria, Func<T, IEnumerator> response, TriggerTiming triggerTiming, TriggerPriority triggerPriority)
         {
@@ -33,22 +33,16 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             TriggerPriority = triggerPriority;
         }
 
-        /// <summary>
-        /// A null criteria accepts every action of the type.
-        /// </summary>
         public bool DoesMatchTypeAndCriteria(GameAction action)
         {
-            return action is T && (Criteria == null || Criteria(action as T));
+            return action is T && Criteria(action as T);
         }
 
         public IEnumerator RunTrigger(GameAction action)
         {
-            if (Response != null)
-            {
-                IEnumerator coroutine = Response(action as T);
-                GameController.ExhaustCoroutine(coroutine);
-                yield return GameController.StartCoroutine(coroutine);
-            }
+            IEnumerator coroutine = Response(action as T);
+            GameController.ExhaustCoroutine(coroutine);
+            yield return GameController.StartCoroutine(coroutine);
         }
 
         public override string ToString()

@@ -11,8 +11,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
     /// Lands are numbered board by board, in land order, for the adjacency matrix. Lands on one
     /// board are adjacent as their land definitions list (both ways). Across boards, each side
     /// definition is one segment of a board edge, from StartMark to EndMark, touched by the land
-    /// named by its land identifier (a land identifier, or a land number on that board); the
-    /// side identifier is the board identifier plus the edge number, e.g. "A1".
+    /// named by its land identifier; the side identifier is the board identifier plus the edge number, e.g. "A1".
     /// - A layout pair {"A1", "B2"} joins edge A1 to edge B2. The edges face each other, so the
     ///   marks of the second edge run the other way: a mark m on it lies at L - m on the first,
     ///   where L is the highest end mark of the two edges.
@@ -63,9 +62,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
 
         public bool AreAdjacent(Land landA, Land landB)
         {
-            int indexA = GetLandMatrixIndex(landA);
-            int indexB = GetLandMatrixIndex(landB);
-            return indexA >= 0 && indexB >= 0 && LandAdjacencyMatrix[indexA, indexB];
+            return LandAdjacencyMatrix[GetLandMatrixIndex(landA), GetLandMatrixIndex(landB)];
         }
 
         /// <summary>
@@ -88,7 +85,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
         public IEnumerable<Land> GetCornerLands(IslandBoard islandBoard)
         {
             List<string> otherBoards = _islandBoards.Where(b => b != islandBoard).Select(b => b.Identifier).ToList();
-            if (islandBoard == null || !otherBoards.Any())
+            if (!otherBoards.Any())
             {
                 return new List<Land>();
             }
@@ -97,7 +94,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
         }
 
         /// <summary>
-        /// Sets the boards and layout and works out the adjacency of all lands. Null arguments
+        /// Sets the boards and layout and works out the adjacency of all lands. Null boards
         /// keep the island's own boards and layout, which rebuilds the matrix, e.g. for a loaded
         /// game.
         /// </summary>
@@ -112,10 +109,6 @@ namespace Handelabra.SpiritIsland.Engine.Model
                 }
                 _boardLayout = boardLayout?.ToList();
             }
-            else if (boardLayout != null)
-            {
-                _boardLayout = boardLayout.ToList();
-            }
 
             _lands = _islandBoards.SelectMany(b => b.Lands).ToList();
             int size = _lands.Count;
@@ -126,19 +119,14 @@ namespace Handelabra.SpiritIsland.Engine.Model
             {
                 foreach (Land land in board.Lands)
                 {
-                    if (land.AdjacentLandNumbers == null)
-                    {
-                        continue;
-                    }
-
                     foreach (int number in land.AdjacentLandNumbers)
                     {
                         Land other = board.Lands.FirstOrDefault(l => l.LandNumber == number);
-                        if (other != null && other != land)
+                        if (other != null)
                         {
                             SetAdjacent(matrix, land, other);
                         }
-                        else if (other == null)
+                        else
                         {
                             Log.Warning($"Island: {land.Identifier} lists adjacent land {number}, which board {board.Identifier} does not have.");
                         }
@@ -148,7 +136,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
 
             // Boards sharing an edge by side identifier.
             List<Tuple<IslandBoard, SideDefinition>> sides = _islandBoards
-                .Where(b => b.BoardDefinition?.SideDefinitions != null)
+                .Where(b => b.BoardDefinition.SideDefinitions != null)
                 .SelectMany(b => b.BoardDefinition.SideDefinitions.Select(s => Tuple.Create(b, s)))
                 .ToList();
             foreach (var edge in sides.GroupBy(s => s.Item2.Identifier))
@@ -208,32 +196,22 @@ namespace Handelabra.SpiritIsland.Engine.Model
         }
 
         /// <summary>
-        /// The side's land on the board that defines the side, by land identifier or land number.
+        /// The side's land on the board that defines the side.
         /// </summary>
         private Land FindSideLand(IslandBoard board, SideDefinition side)
         {
-            string landIdentifier = side.LandIdenifier;
-            if (landIdentifier == null)
-            {
-                return null;
-            }
-
-            Land land = board.Lands.FirstOrDefault(l => l.Identifier == landIdentifier);
+            Land land = board.Lands.FirstOrDefault(l => l.Identifier == side.LandIdenifier);
             if (land == null)
             {
-                land = board.Lands.FirstOrDefault(l => l.LandNumber.ToString() == landIdentifier);
-            }
-            if (land == null)
-            {
-                Log.Warning($"Island: side {side.Title} names land {landIdentifier}, which board {board.Identifier} does not have.");
+                Log.Warning($"Island: side {side.Title} names land {side.LandIdenifier}, which board {board.Identifier} does not have.");
             }
             return land;
         }
 
         private void SetAdjacent(bool[,] matrix, Land landA, Land landB)
         {
-            int indexA = _lands.IndexOf(landA);
-            int indexB = _lands.IndexOf(landB);
+            int indexA = GetLandMatrixIndex(landA);
+            int indexB = GetLandMatrixIndex(landB);
             matrix[indexA, indexB] = true;
             matrix[indexB, indexA] = true;
         }
