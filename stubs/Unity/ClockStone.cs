@@ -1,6 +1,6 @@
 // Stand-in for the ClockStone Audio Toolkit (namespace ClockStone, plus its global AudioController).
-// No audio data exists headless, so nothing plays: Play calls are recorded (StandInRequests) and answer
-// null, as the toolkit does for an unknown audio ID; category volumes are kept.
+// No audio data exists headless, so nothing plays: Play calls answer null, as the toolkit does for an
+// unknown audio ID; category volumes are kept.
 using System.Collections.Generic;
 using ClockStone;
 using UnityEngine;
@@ -41,20 +41,14 @@ namespace ClockStone
 
     public enum AudioPickSubItemMode
     {
-        Disabled,
-        Random,
         RandomNotSameTwice,
         Sequence,
         SequenceWithRandomStart,
-        AllSimultaneously,
-        TwoSimultaneously,
-        StartLoopSequenceWithFirst,
-        RandomNotSameTwiceOddsEvens
+        StartLoopSequenceWithFirst
     }
 
     public class AudioItem
     {
-        public string Name;
         public AudioPickSubItemMode SubItemPickMode = AudioPickSubItemMode.RandomNotSameTwice;
     }
 
@@ -83,24 +77,18 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 {
     private static readonly Dictionary<string, float> _categoryVolumes = new Dictionary<string, float>();
 
-    /// <summary>Stand-in record (not a toolkit API): audio IDs asked to play, in order.</summary>
-    public static readonly List<string> StandInRequests = new List<string>();
-
     public static AudioObject Play(string audioID, float volume = 1f, float delay = 0f, float startTime = 0f)
     {
-        StandInRequests.Add(audioID);
         return null;
     }
 
     public static AudioObject PlayMusic(string audioID, float volume = 1f, float delay = 0f, float startTime = 0f)
     {
-        StandInRequests.Add(audioID);
         return null;
     }
 
     public static AudioObject PlayAfter(string audioID, AudioObject playingAudio, double deltaTime = 0, float volume = 1f, float startTime = 0f)
     {
-        StandInRequests.Add(audioID);
         return null;
     }
 

@@ -64,32 +64,19 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Unset,
         Linear,
-        InSine,
-        OutSine,
-        InOutSine,
-        InQuad,
-        OutQuad,
-        InOutQuad,
         InCubic,
-        OutCubic,
-        InOutCubic
+        OutCubic
     }
 
     public enum LoopType
     {
-        Restart,
-        Yoyo,
-        Incremental
+        Yoyo
     }
 
     public enum RotateMode
     {
-        Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
+        Fast
     }
 
     public abstract class Tween
@@ -98,9 +85,6 @@ namespace DG.Tweening
         internal TweenCallback onComplete;
         internal bool completed;
         internal bool killed;
-        internal float delay;
-        internal int loops = 1;
-        internal Ease ease = Ease.Unset;
 
         protected Tween()
         {
@@ -231,19 +215,16 @@ namespace DG.Tweening
 
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
-            t.delay = delay;
             return t;
         }
 
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {
-            t.ease = ease;
             return t;
         }
 
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
         {
-            t.loops = loops;
             return t;
         }
     }

@@ -27,20 +27,15 @@ namespace Parse
 
     public class ParseAggregateException : AggregateException
     {
-        public ParseAggregateException(IEnumerable<Exception> innerExceptions) : base(innerExceptions)
-        {
-        }
     }
 
     public class ParseFile
     {
-        public ParseFile(string name, Uri url)
+        public ParseFile(Uri url)
         {
-            Name = name;
             Url = url;
         }
 
-        public string Name { get; private set; }
         public Uri Url { get; private set; }
     }
 
@@ -66,11 +61,6 @@ namespace Parse
         {
             get { return _data[key]; }
             set { _data[key] = value; }
-        }
-
-        public IEnumerable<string> Keys
-        {
-            get { return _data.Keys; }
         }
 
         public bool ContainsKey(string key)
@@ -280,9 +270,8 @@ namespace Parse
                     }
                     if (type == "File")
                     {
-                        string name = e.TryGetProperty("name", out var n) ? n.GetString() : null;
                         string url = e.TryGetProperty("url", out var u) ? u.GetString() : null;
-                        return new ParseFile(name, url != null ? new Uri(url) : null);
+                        return new ParseFile(url != null ? new Uri(url) : null);
                     }
                     return e.EnumerateObject().ToDictionary(p => p.Name, p => FromJson(p.Value));
                 default:

@@ -51,7 +51,6 @@ namespace Rotorz.Extras.Collections
 
     public abstract class EditableEntry<T> : EditableEntry
     {
-        public T Value;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -59,10 +58,7 @@ namespace Rotorz.Extras.Collections
     {
         public EditableEntryAttribute(Type editableEntryType)
         {
-            EditableEntryType = editableEntryType;
         }
-
-        public Type EditableEntryType { get; private set; }
     }
 
     /// <summary>A dictionary that keeps its keys in insertion order.</summary>

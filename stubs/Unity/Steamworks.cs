@@ -33,11 +33,6 @@ namespace Steamworks
 
         public ulong m_SteamID;
 
-        public CSteamID(ulong steamID)
-        {
-            m_SteamID = steamID;
-        }
-
         public AccountID_t GetAccountID()
         {
             return new AccountID_t((uint)(m_SteamID & 0xFFFFFFFFul));
@@ -52,22 +47,13 @@ namespace Steamworks
     [System.Flags]
     public enum EFriendFlags
     {
-        k_EFriendFlagNone = 0x00,
-        k_EFriendFlagBlocked = 0x01,
-        k_EFriendFlagFriendshipRequested = 0x02,
-        k_EFriendFlagImmediate = 0x04,
-        k_EFriendFlagAll = 0xFFFF
+        k_EFriendFlagImmediate = 0x04
     }
 
     public enum EFriendRelationship
     {
         k_EFriendRelationshipNone = 0,
-        k_EFriendRelationshipBlocked = 1,
-        k_EFriendRelationshipRequestRecipient = 2,
-        k_EFriendRelationshipFriend = 3,
-        k_EFriendRelationshipRequestInitiator = 4,
-        k_EFriendRelationshipIgnored = 5,
-        k_EFriendRelationshipIgnoredFriend = 6
+        k_EFriendRelationshipFriend = 3
     }
 
     public enum EPersonaState
@@ -126,10 +112,7 @@ namespace Steamworks
 
     public enum EResult
     {
-        k_EResultNone = 0,
-        k_EResultOK = 1,
-        k_EResultFail = 2,
-        k_EResultNoConnection = 3
+        k_EResultOK = 1
     }
 
     public struct SteamAPICall_t
@@ -146,7 +129,6 @@ namespace Steamworks
 
     public struct GlobalStatsReceived_t
     {
-        public ulong m_nGameID;
         public EResult m_eResult;
     }
 
@@ -158,26 +140,13 @@ namespace Steamworks
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
-        private APIDispatchDelegate _func;
-        private SteamAPICall_t _call = SteamAPICall_t.Invalid;
-
-        private CallResult(APIDispatchDelegate func)
-        {
-            _func = func;
-        }
-
         public static CallResult<T> Create(APIDispatchDelegate func = null)
         {
-            return new CallResult<T>(func);
+            return new CallResult<T>();
         }
 
         public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
         {
-            if (func != null)
-            {
-                _func = func;
-            }
-            _call = hAPICall;
         }
     }
 

@@ -104,15 +104,6 @@ namespace UnityEngine
             EnterPhase(Phase.Outside);
         }
 
-        /// <summary>Runs the given number of frames.</summary>
-        public static void RunFrames(int frames, float deltaTime = DefaultDeltaTime)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                Tick(deltaTime);
-            }
-        }
-
         /// <summary>Runs frames until the condition holds or maxFrames have run; returns whether it holds.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames = 100000, float deltaTime = DefaultDeltaTime)
         {
@@ -121,12 +112,6 @@ namespace UnityEngine
                 Tick(deltaTime);
             }
             return condition();
-        }
-
-        /// <summary>Number of coroutines still running.</summary>
-        public static int RunningCoroutineCount
-        {
-            get { return Coroutines.Count; }
         }
 
         /// <summary>Every live GameObject (active or not).</summary>
@@ -217,8 +202,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public class CreateAssetMenuAttribute : Attribute
     {
-        public string fileName { get; set; }
-        public string menuName { get; set; }
     }
 
     /// <summary>
@@ -235,11 +218,6 @@ namespace UnityEngine
         {
             get { return _name; }
             set { _name = value; }
-        }
-
-        public int GetInstanceID()
-        {
-            return _instanceId;
         }
 
         public override string ToString()
@@ -515,11 +493,6 @@ namespace UnityEngine
             return _gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return _gameObject.GetComponents<T>();
@@ -643,22 +616,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine._owner == this)
-            {
-                routine.Stop();
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in StandInPlayerLoop.Coroutines.Where(c => c._owner == this && c._root == routine).ToList())
-            {
-                c.Stop();
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in StandInPlayerLoop.Coroutines.Where(c => c._owner == this).ToList())
@@ -728,7 +685,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour _owner;
-        internal readonly IEnumerator _root;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal bool _done;
         private object _waitFor;
@@ -739,7 +695,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            _root = routine;
             _stack.Push(routine);
         }
 

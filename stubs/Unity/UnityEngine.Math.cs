@@ -85,18 +85,6 @@ namespace UnityEngine
             this.z = 0f;
         }
 
-        public float this[int index]
-        {
-            get { return index == 0 ? x : index == 1 ? y : index == 2 ? z : throw new IndexOutOfRangeException("Invalid Vector3 index!"); }
-            set
-            {
-                if (index == 0) { x = value; }
-                else if (index == 1) { y = value; }
-                else if (index == 2) { z = value; }
-                else { throw new IndexOutOfRangeException("Invalid Vector3 index!"); }
-            }
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
@@ -173,14 +161,6 @@ namespace UnityEngine
             this.g = g;
             this.b = b;
             this.a = a;
-        }
-
-        public Color(float r, float g, float b)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = 1f;
         }
 
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
@@ -453,14 +433,12 @@ namespace UnityEngine
     {
         public Vector3 point { get; set; }
         public Transform transform { get; set; }
-        public float distance { get; set; }
     }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
 
         public override string ToString() { return width + " x " + height; }
     }
@@ -468,10 +446,7 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Moved
     }
 
     public struct Touch

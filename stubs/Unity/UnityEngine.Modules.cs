@@ -1,8 +1,8 @@
 // Stand-in for Unity's engine modules used by the view: UnityEngine.SceneManagement (scene requests are
-// recorded and carried out on the next StandInPlayerLoop.Tick), UnityEngine.U2D (SpriteAtlas, empty),
+// carried out on the next StandInPlayerLoop.Tick), UnityEngine.U2D (SpriteAtlas, empty),
 // UnityEngine.Networking (UnityWebRequest: no network, every request completes with an error),
 // UnityEngine.SocialPlatforms and UnityEngine.Social (a local platform, never signed in),
-// UnityEngine.CrashReportHandler and UnityEngine.Analytics (recorded in memory, nothing sent),
+// UnityEngine.CrashReportHandler (nothing kept) and UnityEngine.Analytics (recorded in memory, nothing sent),
 // UnityEngine.Purchasing (+ .Extension: an empty product catalog; nothing is owned or bought), and
 // placeholders so that imports of UnityEngine.Audio, UnityEngine.Assertions and
 // UnityEngine.Serialization resolve.
@@ -40,11 +40,10 @@ namespace UnityEngine.SceneManagement
     }
 
     /// <summary>
-    /// Scene requests are recorded (StandInRequestedScene, StandInSceneRequests) and carried out at the
-    /// start of the next StandInPlayerLoop.Tick, as Unity does. A single load raises sceneUnloaded for
-    /// each loaded scene, destroys its objects (except DontDestroyOnLoad ones) and makes the new scene the
-    /// active one; an additive load adds the scene beside the others. StandInSceneLoaded is then raised
-    /// so a host can build the scene.
+    /// Scene requests are carried out at the start of the next StandInPlayerLoop.Tick, as Unity does. A
+    /// single load raises sceneUnloaded for each loaded scene, destroys its objects (except
+    /// DontDestroyOnLoad ones) and makes the new scene the active one; an additive load adds the scene
+    /// beside the others.
     /// </summary>
     public static class SceneManager
     {
@@ -53,15 +52,6 @@ namespace UnityEngine.SceneManagement
         private static string _activeSceneName = Environment.GetEnvironmentVariable("UNITY_START_SCENE") ?? "Untitled";
         private static readonly List<string> _loadedScenes = new List<string> { _activeSceneName };
         private static readonly List<(string name, LoadSceneMode mode, AsyncOperation operation)> _pending = new List<(string, LoadSceneMode, AsyncOperation)>();
-
-        /// <summary>Stand-in record (not a Unity API): the last scene asked for, or null.</summary>
-        public static string StandInRequestedScene { get; private set; }
-
-        /// <summary>Stand-in record (not a Unity API): every scene asked for, in order.</summary>
-        public static readonly List<string> StandInSceneRequests = new List<string>();
-
-        /// <summary>Stand-in hook (not a Unity API): raised with the scene's name once a requested scene is loaded.</summary>
-        public static event Action<string> StandInSceneLoaded;
 
         public static event Action<Scene> sceneUnloaded;
 
@@ -82,8 +72,6 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            StandInRequestedScene = sceneName;
-            StandInSceneRequests.Add(sceneName);
             var operation = new AsyncOperation();
             _pending.Add((sceneName, mode, operation));
             return operation;
@@ -111,7 +99,6 @@ namespace UnityEngine.SceneManagement
                 }
                 _loadedScenes.Add(request.name);
                 request.operation.isDone = true;
-                StandInSceneLoaded?.Invoke(request.name);
             }
         }
     }
@@ -165,10 +152,8 @@ namespace UnityEngine.Networking
     {
         public UnityWebRequest(string url)
         {
-            this.url = url;
         }
 
-        public string url { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
@@ -196,8 +181,7 @@ namespace UnityEngine.SocialPlatforms
         Online,
         OnlineAndAway,
         OnlineAndBusy,
-        Offline,
-        Playing
+        Offline
     }
 
     public interface IUserProfile
@@ -228,18 +212,6 @@ namespace UnityEngine.SocialPlatforms
         string formattedValue { get; }
         string userID { get; }
         int rank { get; }
-    }
-
-    public interface IAchievement
-    {
-    }
-
-    public interface IAchievementDescription
-    {
-    }
-
-    public interface ILeaderboard
-    {
     }
 
     public interface ISocialPlatform
@@ -318,15 +290,11 @@ namespace UnityEngine
 
 namespace UnityEngine.CrashReportHandler
 {
-    /// <summary>Nothing is reported headless; metadata is only kept in memory.</summary>
+    /// <summary>Nothing is reported headless.</summary>
     public static class CrashReportHandler
     {
-        /// <summary>Stand-in record (not a Unity API).</summary>
-        public static readonly Dictionary<string, string> StandInUserMetadata = new Dictionary<string, string>();
-
         public static void SetUserMetadata(string key, string value)
         {
-            StandInUserMetadata[key] = value;
         }
     }
 }
@@ -335,14 +303,7 @@ namespace UnityEngine.Analytics
 {
     public enum AnalyticsResult
     {
-        Ok,
-        NotInitialized,
-        AnalyticsDisabled,
-        TooManyItems,
-        SizeLimitReached,
-        TooManyRequests,
-        InvalidData,
-        UnsupportedPlatform
+        Ok
     }
 
     /// <summary>Nothing is sent: events are recorded in memory (StandInRecordedEvents) and answer Ok.</summary>
@@ -405,43 +366,20 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType
     {
-        Consumable,
-        NonConsumable,
-        Subscription
     }
 
     public class PayoutDefinition
     {
         public PayoutDefinition(string typeString, string subtype, double quantity, string data)
         {
-            this.typeString = typeString;
-            this.subtype = subtype;
-            this.quantity = quantity;
-            this.data = data;
         }
-
-        public string typeString { get; private set; }
-        public string subtype { get; private set; }
-        public double quantity { get; private set; }
-        public string data { get; private set; }
     }
 
     public class ProductDefinition
     {
         public ProductDefinition(string id, string storeSpecificId, ProductType type, bool enabled, IEnumerable<PayoutDefinition> payouts)
         {
-            this.id = id;
-            this.storeSpecificId = storeSpecificId;
-            this.type = type;
-            this.enabled = enabled;
-            this.payouts = payouts?.ToList() ?? new List<PayoutDefinition>();
         }
-
-        public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
-        public bool enabled { get; private set; }
-        public IEnumerable<PayoutDefinition> payouts { get; private set; }
     }
 
     public class ProductCatalogPayout
@@ -512,11 +450,5 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-            this.oldName = oldName;
-        }
-
-        public string oldName { get; private set; }
     }
 }

@@ -161,27 +161,12 @@ namespace UnityEngine.EventSystems
         void OnDrop(PointerEventData eventData);
     }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-            currentEventSystem = eventSystem;
-        }
-
-        public EventSystem currentEventSystem { get; private set; }
-    }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public enum InputButton
         {
             Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
+            Right = 1
         }
 
         public InputButton button { get; set; }

@@ -74,14 +74,11 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
         WindowsEditor = 7,
-        IPhonePlayer = 8,
         Android = 11,
         LinuxPlayer = 13,
-        LinuxEditor = 16,
         WebGLPlayer = 17
     }
 
@@ -143,21 +140,13 @@ namespace UnityEngine
             get { return true; }
         }
 
-        /// <summary>Stand-in record (not a Unity API): URLs the code asked to open; nothing is opened.</summary>
-        public static readonly List<string> StandInOpenedURLs = new List<string>();
-
-        /// <summary>Stand-in record (not a Unity API): whether Quit was called.</summary>
-        public static bool StandInQuitRequested { get; private set; }
-
         public static void OpenURL(string url)
         {
-            StandInOpenedURLs.Add(url);
             Debug.Log("Application.OpenURL (not opened headless): " + url);
         }
 
         public static void Quit()
         {
-            StandInQuitRequested = true;
             Debug.Log("Application.Quit requested");
         }
     }
@@ -347,7 +336,7 @@ namespace UnityEngine
 
         public static Resolution[] resolutions
         {
-            get { return new[] { new Resolution { width = _width, height = _height, refreshRate = 60 } }; }
+            get { return new[] { new Resolution { width = _width, height = _height } }; }
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -417,7 +406,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         Menu = 319
     }
@@ -430,8 +418,7 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceCamera
     }
 
     /// <summary>A perspective camera: projects with its transform, fieldOfView and the screen size.</summary>
@@ -634,7 +621,6 @@ namespace UnityEngine
 
     public struct ContactFilter2D
     {
-        public bool useTriggers;
     }
 
     public class Collider2D : Behaviour

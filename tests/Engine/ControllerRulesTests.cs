@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine;
@@ -13,8 +12,7 @@ namespace Handelabra.SpiritIsland.Tests
     {
         private static GameController NewGameController()
         {
-            Game game = new Game(new List<string> { "A" }, null, new List<string> { "RiverSurgesInSunlight" }, randomSeed: 1);
-            return Coroutines.Hook(new GameController(game));
+            return Coroutines.Hook(new GameController(Table.OneBoardGame()));
         }
 
         /// <summary>
@@ -27,18 +25,12 @@ namespace Handelabra.SpiritIsland.Tests
             GameController gc = NewGameController();
             SpiritController spirit = gc.SpiritControllers.First();
             List<int> fired = new List<int>();
-            gc.AddTrigger<GainEnergyAction>(spirit, a => a.AmountOfEnergy == 2, a => Record(fired, a.AmountOfEnergy), TriggerTiming.After);
+            gc.AddTrigger<GainEnergyAction>(spirit, a => a.AmountOfEnergy == 2, a => Coroutines.Do(() => fired.Add(a.AmountOfEnergy)), TriggerTiming.After);
 
             Coroutines.Run(gc.DoAction(gc.GainEnergy(spirit, spirit, 1)));
             Coroutines.Run(gc.DoAction(gc.GainEnergy(spirit, spirit, 2)));
 
             Assert.Equal(new[] { 2 }, fired);
-        }
-
-        private static IEnumerator Record(List<int> fired, int amount)
-        {
-            fired.Add(amount);
-            yield break;
         }
 
         /// <summary>

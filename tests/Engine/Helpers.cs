@@ -29,6 +29,21 @@ namespace Handelabra.SpiritIsland.Tests
             }
             return null;
         }
+
+        /// <summary>A game controller for the game, hooked and started (or continued).</summary>
+        public static GameController Start(Game game, bool continuing = false)
+        {
+            GameController gameController = Hook(new GameController(game));
+            Run(gameController.StartGame(continuing));
+            return gameController;
+        }
+
+        /// <summary>A trigger's response that only does the action.</summary>
+        public static IEnumerator Do(Action action)
+        {
+            action();
+            yield break;
+        }
     }
 
     /// <summary>

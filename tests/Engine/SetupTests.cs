@@ -4,14 +4,14 @@ using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.Engine.Model.Definitions;
+using Handelabra.SpiritIsland.View;
 using Xunit;
 
 namespace Handelabra.SpiritIsland.Tests
 {
     /// <summary>
     /// Every setup the view offers builds a game the way the view's NewGameDataContainer.CreateGame
-    /// does. The option lists are the view's (GameConstants), which hold the same identifiers as
-    /// the engine's Constants.
+    /// does, from the view's option lists (GameConstants) and board layouts.
     /// </summary>
     [Collection("Log")]
     public class SetupTests
@@ -31,44 +31,41 @@ namespace Handelabra.SpiritIsland.Tests
             public PracticeModeType[] PracticeModes = { };
         }
 
-        private static readonly string[] ProgressionSpirits = { "LightningsSwiftStrike", "RiverSurgesInSunlight", "ShadowsFlickerLikeFlame", "VitalStrengthOfTheEarth" };
-
         private static readonly Dictionary<string, Setup> Setups = MakeSetups();
 
         public static IEnumerable<object[]> SetupNames => Setups.Keys.Select(k => new object[] { k });
 
-        private static List<KeyValuePair<string, string>> Layout(params string[] sides)
-        {
-            return Enumerable.Range(0, sides.Length / 2).Select(i => new KeyValuePair<string, string>(sides[2 * i], sides[2 * i + 1])).ToList();
-        }
-
         private static Dictionary<string, Setup> MakeSetups()
         {
             var setups = new Dictionary<string, Setup>();
-            string[] spirits = Constants.AvailableSpiritIdentifiers;
-            string[] balanced = { "A", "B", "C", "D" };
+            string[] spirits = GameConstants.AvailableSpirits;
+            string[] balanced = GameConstants.AvailableBalancedBoards;
             for (int i = 0; i < spirits.Length; i++)
             {
                 setups["Spirit " + spirits[i]] = new Setup { Boards = new[] { balanced[i % 4] }, Spirits = new[] { spirits[i] } };
             }
-            // The view's default layouts for two to four balanced boards (GetDefaultBoardLayout).
-            setups["Balanced 2"] = new Setup { Boards = new[] { "A", "B" }, Layout = Layout("A2", "B2"), Spirits = spirits.Take(2).ToArray(), Progression = false };
-            setups["Balanced 3"] = new Setup { Boards = new[] { "A", "B", "C" }, Layout = Layout("A1", "B2", "B1", "C2", "C1", "A2"), Spirits = spirits.Skip(2).Take(3).ToArray(), Progression = false };
-            setups["Balanced 4"] = new Setup { Boards = new[] { "D", "B", "C", "A" }, Layout = Layout("A1", "B1", "B2", "C0", "C1", "D1", "D2", "A0"), Spirits = spirits.Skip(4).ToArray(), Progression = false };
-            string[] thematic = { "NorthEast", "East", "West", "NorthWest" };
+            for (int count = 2; count <= 4; count++)
+            {
+                // GetDefaultBoardLayout joins the boards and, for four, puts them in its order.
+                List<string> boards = balanced.Take(count).ToList();
+                List<KeyValuePair<string, string>> layout = NewGameDataContainer.GetDefaultBoardLayout(null, boards).ToList();
+                setups["Balanced " + count] = new Setup { Boards = boards.ToArray(), Layout = layout, Spirits = spirits.Skip(2 * (count - 2)).Take(count).ToArray(), Progression = false };
+            }
+            string[] thematic = GameConstants.AvailableThematicBoards;
             foreach (string board in thematic)
             {
                 setups["Thematic " + board] = new Setup { Boards = new[] { board } };
             }
             setups["Thematic 4"] = new Setup { Boards = thematic, Spirits = spirits.Take(4).ToArray(), Progression = false };
-            foreach (string adversary in Constants.AvailableAdversaryIdentifiers)
+            foreach (string adversary in GameConstants.AvailableAdversaries)
             {
-                foreach (int? level in new int?[] { null, 1, 2, 3, 4, 5, 6 })
+                setups[$"Adversary {adversary}"] = new Setup { Adversary = adversary };
+                for (int level = GameConstants.MinAdversaryLevel; level <= GameConstants.MaxAdversaryLevel; level++)
                 {
                     setups[$"Adversary {adversary} {level}"] = new Setup { Adversary = adversary, AdversaryLevel = level };
                 }
             }
-            foreach (string scenario in Constants.AvailableScenarioIdentifiers)
+            foreach (string scenario in GameConstants.AvailableScenarios)
             {
                 setups["Scenario " + scenario] = new Setup { Scenario = scenario };
             }
@@ -81,7 +78,7 @@ namespace Handelabra.SpiritIsland.Tests
                 setups["Practice " + mode] = new Setup { PracticeModes = new[] { mode } };
             }
             // ConfigureForTutorial, with the view's tutorial invader and fear orders.
-            setups["Tutorial"] = new Setup { Boards = new[] { "C" }, InvaderCards = new[] { "Jungle1", "Mountain1", "Wetland1", "Mountain2", "Sands2", "Coastal2" }, FearCards = new[] { "WaryOfTheInterior", "Isolation" } };
+            setups["Tutorial"] = new Setup { Boards = new[] { "C" }, InvaderCards = GameConstants.TutorialInvaderDeckOrder, FearCards = GameConstants.TutorialFearDeckOrder };
             return setups;
         }
 
@@ -90,10 +87,10 @@ namespace Handelabra.SpiritIsland.Tests
         public void GameSetsUpWithoutLoggedProblems(string name)
         {
             Setup s = Setups[name];
-            List<string> progression = s.Progression ? s.Spirits.Intersect(ProgressionSpirits).ToList() : new List<string>();
+            List<string> progression = s.Progression ? s.Spirits.Intersect(GameConstants.AvailableProgressionSpirits).ToList() : new List<string>();
             using (LogCapture log = new LogCapture())
             {
-                Game game = new Game(s.Boards.ToList(), s.Layout, s.Spirits.ToList(), s.Blight, progression, s.Adversary, s.AdversaryLevel, s.Scenario, s.InvaderCards, s.FearCards, null, s.PracticeModes.ToList(), null, Constants.AvailableMinorPowerCardIdentifiers, Constants.AvailableMajorPowerCardIdentifiers);
+                Game game = new Game(s.Boards.ToList(), s.Layout, s.Spirits.ToList(), s.Blight, progression, s.Adversary, s.AdversaryLevel, s.Scenario, s.InvaderCards, s.FearCards, null, s.PracticeModes.ToList(), null, GameConstants.AvailableMinorPowerCards, GameConstants.AvailableMajorPowerCards);
                 new GameController(game);
 
                 Assert.Equal(s.Spirits, game.Spirits.Select(x => x.Identifier));

@@ -14,14 +14,6 @@ namespace Handelabra.SpiritIsland.Tests
     [Collection("Log")]
     public class GameJobTests
     {
-        private static Table NewTable(string spirit = "RiverSurgesInSunlight")
-        {
-            Table table = Table.Start(new Game(new List<string> { "A" }, null, new List<string> { spirit }, randomSeed: 1));
-            // A player who plays no cards unless the test says so.
-            table.Choose = a => a is ContinueActivation ? new object[0] : null;
-            return table;
-        }
-
         /// <summary>
         /// Fear earned past a terror level card: the earned cards go to the Fear state, which
         /// resolves each at the terror level then in force and discards it.
@@ -31,7 +23,7 @@ namespace Handelabra.SpiritIsland.Tests
         {
             using (LogCapture log = new LogCapture())
             {
-                Table t = NewTable();
+                Table t = Table.Start(Table.OneBoardGame());
                 GameController gc = t.GC;
                 SpiritController spirit = gc.SpiritControllers.First();
 
@@ -56,7 +48,7 @@ namespace Handelabra.SpiritIsland.Tests
         [Fact]
         public void PlayedPowerCardIsPaidAndInPlay()
         {
-            Table t = NewTable();
+            Table t = Table.Start(Table.OneBoardGame());
             GameController gc = t.GC;
             SpiritController spirit = gc.SpiritControllers.First();
             t.PlayUntil(() => t.Waiting.OfType<PlayPowerCardActivation>().Any());
@@ -81,7 +73,7 @@ namespace Handelabra.SpiritIsland.Tests
         [Fact]
         public void InvaderPhaseActsOnTheLandsItsCardsName()
         {
-            Table t = NewTable();
+            Table t = Table.Start(Table.OneBoardGame());
             GameController gc = t.GC;
             SpiritController spirit = gc.SpiritControllers.First();
             t.PlayUntil(() => gc.RavageSlot.NumberOfCards > 0 && gc.IsCurrentState(StateType.Fear));
@@ -118,7 +110,7 @@ namespace Handelabra.SpiritIsland.Tests
         [Fact]
         public void CascadingBlightRunsOutAndLosesTheGame()
         {
-            Table t = NewTable();
+            Table t = Table.Start(Table.OneBoardGame());
             GameController gc = t.GC;
             SpiritController spirit = gc.SpiritControllers.First();
             t.PlayUntil(() => gc.IsCurrentState(StateType.FastPower));
@@ -150,7 +142,7 @@ namespace Handelabra.SpiritIsland.Tests
         [Fact]
         public void TerrorLevelConditionsMetWinTheGame()
         {
-            Table t = NewTable();
+            Table t = Table.Start(Table.OneBoardGame());
             GameController gc = t.GC;
             SpiritController spirit = gc.SpiritControllers.First();
             t.PlayUntil(() => gc.IsCurrentState(StateType.FastPower));

@@ -19,10 +19,9 @@ namespace Handelabra.SpiritIsland.Tests
 
         public GameRuleTests()
         {
-            _t = Table.Start(new Game(new List<string> { "A" }, null, new List<string> { "RiverSurgesInSunlight" }, randomSeed: 1));
+            _t = Table.Start(Table.OneBoardGame());
             _gc = _t.GC;
             _spirit = _gc.SpiritControllers.First();
-            _t.Choose = a => a is ContinueActivation ? new object[0] : null;
         }
 
         /// <summary>Two lands with nothing on them but one Town and one Dahan each.</summary>

@@ -12,8 +12,9 @@ namespace Handelabra.SpiritIsland.Tests
     /// <summary>
     /// Plays the view's part on a game controller, at once and in order: activations are
     /// answered through the view's Intent and Proceed, exclusive groups as they come up and the
-    /// others when the test steps the game. The test's Choose answers first; what it leaves
-    /// (null) is answered as the host's Clicks would.
+    /// others when the test steps the game. The test's Choose answers first (by default only
+    /// continues: a player who plays no cards unless the test says so); what it leaves (null) is
+    /// answered as the host's Clicks would.
     /// </summary>
     public sealed class Table
     {
@@ -21,7 +22,7 @@ namespace Handelabra.SpiritIsland.Tests
 
         public List<Activation> Waiting { get; } = new List<Activation>();
 
-        public Func<Activation, object[]> Choose = a => null;
+        public Func<Activation, object[]> Choose = a => a is ContinueActivation ? new object[0] : null;
 
         private readonly System.Random _random = new System.Random(1);
 
@@ -31,6 +32,12 @@ namespace Handelabra.SpiritIsland.Tests
             GC.OnActivationInvoker += activations => Waiting.AddRange(activations);
             GC.OnDeactivationInvoker += activations => Waiting.RemoveAll(activations.Contains);
             GC.OnExclusiveActivationInvoker += Answer;
+        }
+
+        /// <summary>One board (A), one spirit, seed 1: the game the engine's rules are tried in.</summary>
+        public static Game OneBoardGame()
+        {
+            return new Game(new List<string> { "A" }, null, new List<string> { "RiverSurgesInSunlight" }, randomSeed: 1);
         }
 
         public static Table Start(Game game)

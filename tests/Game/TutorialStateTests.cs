@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,7 +7,6 @@ using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.Tests.View;
-using Handelabra.SpiritIsland.View;
 using Xunit;
 
 namespace Handelabra.SpiritIsland.Tests
@@ -32,14 +30,9 @@ namespace Handelabra.SpiritIsland.Tests
         [Fact]
         public void ScriptStatesOfFirstTurnAreEnteredByTheEngine()
         {
-            NewGameDataContainer container = NewGameDataContainer.CreateInstance();
-            container.ConfigureForTutorial();
-            Game game = container.CreateGame();
-            UnityEngine.Object.DestroyImmediate(container.gameObject);
-            Table t = new Table(game);
-            t.Choose = a => a is ContinueActivation ? new object[0] : null;
+            Table t = new Table(ViewGames.NewGame(c => c.ConfigureForTutorial()));
             HashSet<StateType> entered = new HashSet<StateType>();
-            t.GC.AddTrigger<ChangeStateAction>(null, a => t.GC.TurnIndex == 0, a => Record(entered, a.ToStateController.StateType), TriggerTiming.After);
+            t.GC.AddTrigger<ChangeStateAction>(null, a => t.GC.TurnIndex == 0, a => Coroutines.Do(() => entered.Add(a.ToStateController.StateType)), TriggerTiming.After);
 
             t.Run(t.GC.StartGame(false));
             t.PlayUntil(() => t.GC.TurnIndex > 0);
@@ -47,12 +40,6 @@ namespace Handelabra.SpiritIsland.Tests
             string script = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "TutorialData.json"));
             IEnumerable<StateType> scripted = JsonDocument.Parse(script).RootElement.GetProperty("turns")[0].EnumerateObject().Select(p => Enum.Parse<StateType>(p.Name));
             Assert.Empty(scripted.Except(entered));
-        }
-
-        private static IEnumerator Record(HashSet<StateType> entered, StateType stateType)
-        {
-            entered.Add(stateType);
-            yield break;
         }
     }
 }

@@ -52,8 +52,7 @@ namespace Handelabra.SpiritIsland.Tests.View
             Game loaded = GameSerializer.LoadContinueGame();
 
             Assert.Equal(ViewGames.Snapshot(gc.Game), ViewGames.Snapshot(loaded));
-            GameController continued = Coroutines.Hook(new GameController(loaded));
-            Coroutines.Run(continued.StartGame(true));
+            GameController continued = Coroutines.Start(loaded, true);
             Assert.Equal(gc.StateController.StateType, continued.StateController.StateType);
         }
 

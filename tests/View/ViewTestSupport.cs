@@ -71,19 +71,20 @@ namespace Handelabra.SpiritIsland.Tests.View
 
     public static class ViewGames
     {
-        /// <summary>
-        /// A game made the way the new-game screens make one (NewGameDataContainer), started by
-        /// the engine with its coroutines run to the end at once.
-        /// </summary>
-        public static GameController NewStartedGame(Action<NewGameDataContainer> configure)
+        /// <summary>A game made the way the new-game screens make one (NewGameDataContainer).</summary>
+        public static Game NewGame(Action<NewGameDataContainer> configure)
         {
             NewGameDataContainer container = NewGameDataContainer.CreateInstance();
             configure(container);
             Game game = container.CreateGame();
             UnityEngine.Object.DestroyImmediate(container.gameObject);
-            GameController gc = Coroutines.Hook(new GameController(game));
-            Coroutines.Run(gc.StartGame(false));
-            return gc;
+            return game;
+        }
+
+        /// <summary>Such a game, started by the engine with its coroutines run to the end at once.</summary>
+        public static GameController NewStartedGame(Action<NewGameDataContainer> configure)
+        {
+            return Coroutines.Start(NewGame(configure));
         }
 
         /// <summary>
