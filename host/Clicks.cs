@@ -136,12 +136,12 @@ namespace Handelabra.SpiritIsland.Host
 
         /// <summary>
         /// How much a player would rather click this choice: lands and pieces with Invaders first,
-        /// Towns and Cities before Explorers. Everything else weighs the same.
+        /// Towns and Cities before Explorers, lands with blight last. Everything else weighs the same.
         /// </summary>
         private static int Weight(object choice)
         {
             if (choice is LandController land)
-                return land.NumberOfInvaders + land.NumberOfTownsAndCities;
+                return land.NumberOfInvaders + land.NumberOfTownsAndCities - (land.HasBlight ? 100 : 0);
             if (choice is PieceController piece)
                 return piece.IsInvader ? (piece.IsExplorer ? 1 : 2) : 0;
             return 0;
