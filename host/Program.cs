@@ -2,22 +2,26 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.View;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Handelabra.SpiritIsland.Host
 {
     /// <summary>
-    /// Plays the Unity player's part on the stand-ins: the first scene's start, a new game set up
-    /// through NewGameDataContainer (or the continue file), and the GameView scene's frame loop,
-    /// with Clicks standing in for the player. Holds no game rule.
+    /// Plays the Unity player's part on the stand-ins: the main menu's start (behind the splash's
+    /// integrity check, which stays in force), a new game set up through NewGameDataContainer (or
+    /// the continue file), the GameView scene's frame loop, with Clicks standing in for the player,
+    /// and the EndGame scene. Holds no game rule.
     /// </summary>
     public static class Program
     {
         private const string Usage = "usage: host [--spirits A,B] [--boards A,B] [--adversary NAME] [--level N] [--scenario NAME]\n"
-            + "            [--quick-play [PLAYERS]] [--continue] [--seed N] [--stop-at-turn N] [--verbose]";
+            + "            [--practice MODE,MODE] [--progression SPIRIT,SPIRIT] [--quick-play [PLAYERS]] [--continue] [--seed N] [--stop-at-turn N] [--verbose]";
 
         /// <summary>The game controller of the last run, for tests.</summary>
         public static GameController GameController;
@@ -39,15 +43,19 @@ namespace Handelabra.SpiritIsland.Host
             int? Number(string name) => int.TryParse(Option(name), out int n) ? n : (int?)null;
             _verbose = Option("--verbose") != null;
             int seed = Number("--seed") ?? 1;
-            var unknown = options.Keys.Except(new[] { "--spirits", "--boards", "--adversary", "--level", "--scenario", "--quick-play", "--continue", "--seed", "--stop-at-turn", "--verbose" }).ToList();
+            var unknown = options.Keys.Except(new[] { "--spirits", "--boards", "--adversary", "--level", "--scenario", "--practice", "--progression", "--quick-play", "--continue", "--seed", "--stop-at-turn", "--verbose" }).ToList();
             if (unknown.Any())
             {
                 return Refuse("unknown option " + unknown.First());
             }
 
-            // The first scene: its Start loads "MainMenu" one frame later.
-            new GameObject("SplashScreen").AddComponent<SplashScreenViewController>();
-            StandInPlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 10);
+            // Begins behind the splash's integrity check, at the main menu: the part of
+            // MainMenuViewController.Start that the game needs.
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+            StandInPlayerLoop.Tick();
+            MenuController.SetRootViewController();
+            SocialHelper.SetInstanceIfNull(new SISocialHelper());
+            SocialHelper.InitializeStuff();
 
             Game game;
             if (Option("--continue") != null)
@@ -104,10 +112,31 @@ namespace Handelabra.SpiritIsland.Host
                         return Refuse($"unknown adversary '{container.Adversary}' (known: {string.Join(", ", GameConstants.AvailableAdversaries)})");
                     }
                     container.AdversaryLevel = Number("--level");
+                    if (container.AdversaryLevel < GameConstants.MinAdversaryLevel || container.AdversaryLevel > GameConstants.MaxAdversaryLevel)
+                    {
+                        return Refuse($"level {container.AdversaryLevel} outside {GameConstants.MinAdversaryLevel}..{GameConstants.MaxAdversaryLevel}");
+                    }
                     container.Scenario = Option("--scenario");
                     if (container.Scenario != null && !GameConstants.AvailableScenarios.Contains(container.Scenario))
                     {
                         return Refuse($"unknown scenario '{container.Scenario}' (known: {string.Join(", ", GameConstants.AvailableScenarios)})");
+                    }
+                    // The reduced-difficulty and power-progression toggles of the new-game screen.
+                    foreach (string mode in (Option("--practice") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        if (!Enum.TryParse(mode, out PracticeModeType practiceMode) || !Enum.IsDefined(practiceMode))
+                        {
+                            return Refuse($"unknown practice mode '{mode}' (known: {string.Join(", ", Enum.GetNames<PracticeModeType>())})");
+                        }
+                        container.SetPracticeMode(practiceMode, true);
+                    }
+                    foreach (string spirit in (Option("--progression") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        if (!container.Spirits.Contains(spirit))
+                        {
+                            return Refuse($"progression for '{spirit}', not a spirit of this game");
+                        }
+                        container.AddProgression(spirit, false);
                     }
                 }
                 container.RandomSeed = seed;
@@ -158,6 +187,9 @@ namespace Handelabra.SpiritIsland.Host
             gc.OnDeactivationInvoker += activations => waiting.RemoveAll(activations.Contains);
             gc.OnSuggestSaveInvoker += () => { if (!gc.IsGameOver) GameSerializer.SaveForContinue(gc.Game, null); };
             gc.OnClearSaveInvoker += GameSerializer.RemoveUndoFiles;
+            GameOverAction gameOver = null;
+            gc.OnShouldNotifyDidPerformActionInvoker += a => a is GameOverAction;
+            gc.OnDidPerformActionInvoker += a => { gameOver = (GameOverAction)a; return Enumerable.Empty<object>().GetEnumerator(); };
 
             // GameViewController.StartGame: save, then run the game itself.
             GameSerializer.SaveForContinue(game, null);
@@ -226,7 +258,46 @@ namespace Handelabra.SpiritIsland.Host
             Log.ErrorDelegate -= error;
             UnityEngine.Object.DestroyImmediate(scene);
             LogRecorder.CloseFriendlyLogFileOutput();
+            if (gameOver != null)
+            {
+                GameOver(gameOver);
+                EndGame();
+            }
             return outcome == null ? 3 : 0;
+        }
+
+        /// <summary>GameOverActionView.DidPerformAction without its views: the same calls, in that order.</summary>
+        private static void GameOver(GameOverAction gameover)
+        {
+            SIAnalyticsHelper.LogGameOver(gameover.GameController.Game, gameover.EndingResult);
+            GameSerializer.SaveForFutureStatistics(gameover.GameController.Game, null);
+            GameSerializer.RemoveContinue(false, true);
+            EndGameDataContainer carrier = EndGameDataContainer.CreateInstance(true);
+            carrier.GameOverAction = gameover;
+            // The host plays no tutorial.
+            carrier.IsTutorialEnabled = false;
+            MenuController.PushViewController("EndGame");
+        }
+
+        /// <summary>
+        /// The EndGame scene: its screen with a statistics panel on the stand-ins, as the scene
+        /// holds them; after its frames have run, the panel's rows are printed.
+        /// </summary>
+        private static void EndGame()
+        {
+            StandInPlayerLoop.Tick();
+            var panel = NewStatisticsPanel();
+            new GameObject("EndGame").AddComponent<EndGameViewController>().StatisticsPanel = panel;
+            StandInPlayerLoop.Tick();
+
+            foreach (var grid in new[] { panel.HeaderGrid, panel.Grid })
+            {
+                var texts = grid.GetComponentsInChildren<StatisticsCell>().Select(c => c.Label.text).ToList();
+                for (int i = 0; i < texts.Count; i += grid.constraintCount)
+                {
+                    Console.WriteLine(string.Join(" | ", texts.Skip(i).Take(grid.constraintCount)));
+                }
+            }
         }
 
         /// <summary>GameViewController.HandleExclusiveActivation without its views.</summary>
@@ -246,6 +317,19 @@ namespace Handelabra.SpiritIsland.Host
                 view.ProceededWithActivation(activation);
             }
             groups.Remove(activations);
+        }
+
+        /// <summary>A statistics panel with its grids and cell prefab, as a scene holds them.</summary>
+        public static StatisticsPanel NewStatisticsPanel()
+        {
+            var cell = new GameObject("Cell").AddComponent<StatisticsCell>();
+            cell.Label = cell.gameObject.AddComponent<TextMeshProUGUI>();
+            var panel = new GameObject("StatisticsPanel").AddComponent<StatisticsPanel>();
+            panel.Grid = new GameObject("Grid").AddComponent<GridLayoutGroup>();
+            panel.HeaderGrid = new GameObject("HeaderGrid").AddComponent<GridLayoutGroup>();
+            panel.ColumnHeaderCellPrefab = panel.RowHeaderCellPrefab = panel.ValueCellPrefab = cell;
+            panel.ColumnWidths = new[] { 400, 300, 200, 150 };
+            return panel;
         }
 
         private static string Status(GameController gc)

@@ -18,11 +18,6 @@ namespace Handelabra.SpiritIsland.View
     /// </summary>
     public static class GameSerializer
     {
-        private const string ContinueGameFileName = "ContinueGame";
-        private const string UndoFilePrefix = "Undo";
-        private const string StatisticsFolderName = "Statistics";
-        private const string LogFileName = "GameLog.txt";
-
         /// <summary>
         /// What a save file holds: the game and whether it is being played as the tutorial.
         /// </summary>
@@ -42,17 +37,17 @@ namespace Handelabra.SpiritIsland.View
 
         public static string GetContinueGameFileName()
         {
-            return ContinueGameFileName;
+            return GameConstants.ContinueFilename;
         }
 
         public static string GetLogFilePath()
         {
-            return Path.Combine(Application.persistentDataPath, LogFileName);
+            return Path.Combine(Application.persistentDataPath, GameConstants.LogFilename);
         }
 
         public static bool HasContinue()
         {
-            return DoesSaveFilenameExist(ContinueGameFileName);
+            return DoesSaveFilenameExist(GameConstants.ContinueFilename);
         }
 
         public static bool DoesSaveFilenameExist(string filename)
@@ -62,7 +57,7 @@ namespace Handelabra.SpiritIsland.View
 
         public static Game LoadContinueGame(TutorialManager tutorialManager = null)
         {
-            return LoadGame(ContinueGameFileName, tutorialManager);
+            return LoadGame(GameConstants.ContinueFilename, tutorialManager);
         }
 
         /// <summary>
@@ -101,7 +96,7 @@ namespace Handelabra.SpiritIsland.View
 
         public static void SaveForContinue(Game game, TutorialManager tutorialManager)
         {
-            WriteBytes(ContinueGameFileName, Serialize(game, tutorialManager), true, true);
+            WriteBytes(GameConstants.ContinueFilename, Serialize(game, tutorialManager), true, true);
         }
 
         /// <summary>
@@ -109,7 +104,7 @@ namespace Handelabra.SpiritIsland.View
         /// </summary>
         public static void SaveForFutureStatistics(Game game, TutorialManager tutorialManager)
         {
-            string filename = Path.Combine(StatisticsFolderName, "Game_" + DateTime.UtcNow.ToString("yyyyMMddHHmmssfff"));
+            string filename = GameConstants.EndGameFilenamePrefix + DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + GameConstants.SaveGameSuffix;
             WriteBytes(filename, Serialize(game, tutorialManager), false, false);
         }
 
@@ -119,7 +114,7 @@ namespace Handelabra.SpiritIsland.View
         /// </summary>
         public static void RemoveContinue(bool allowCloudSave = true, bool removeUndoFiles = true)
         {
-            DeleteSaveFilename(ContinueGameFileName, allowCloudSave);
+            DeleteSaveFilename(GameConstants.ContinueFilename, allowCloudSave);
             if (removeUndoFiles)
             {
                 RemoveUndoFiles();
@@ -139,7 +134,7 @@ namespace Handelabra.SpiritIsland.View
         /// </summary>
         public static void CopyNextUndoFile()
         {
-            byte[] bytes = ReadBytes(ContinueGameFileName, false);
+            byte[] bytes = ReadBytes(GameConstants.ContinueFilename, false);
             if (bytes != null)
             {
                 int next = GetUndoFileIndexes().DefaultIfEmpty(0).Max() + 1;
@@ -216,7 +211,7 @@ namespace Handelabra.SpiritIsland.View
 
         private static string GetUndoFileName(int index)
         {
-            return UndoFilePrefix + index;
+            return GameConstants.UndoFilenamePrefix + index;
         }
 
         private static List<int> GetUndoFileIndexes()
@@ -225,10 +220,10 @@ namespace Handelabra.SpiritIsland.View
             string folder = Application.persistentDataPath;
             if (Directory.Exists(folder))
             {
-                foreach (string path in Directory.GetFiles(folder, UndoFilePrefix + "*"))
+                foreach (string path in Directory.GetFiles(folder, GameConstants.UndoFilenamePrefix + "*"))
                 {
                     int index;
-                    if (int.TryParse(Path.GetFileName(path).Substring(UndoFilePrefix.Length), out index))
+                    if (int.TryParse(Path.GetFileName(path).Substring(GameConstants.UndoFilenamePrefix.Length), out index))
                     {
                         indexes.Add(index);
                     }

@@ -128,16 +128,16 @@ namespace UnityEngine
             get { return false; }
         }
 
-        /// <summary>No integrity check exists here, as in Unity's editor and most players.</summary>
+        /// <summary>The integrity check is offered, so the splash's check stays in force.</summary>
         public static bool genuineCheckAvailable
         {
-            get { return false; }
+            get { return true; }
         }
 
-        /// <summary>Unity answers true when it has found no sign of tampering.</summary>
+        /// <summary>The stand-in cannot confirm that the build is genuine, so it never says it is.</summary>
         public static bool genuine
         {
-            get { return true; }
+            get { return false; }
         }
 
         public static void OpenURL(string url)

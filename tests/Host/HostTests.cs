@@ -1,3 +1,4 @@
+using System.IO;
 using Handelabra.SpiritIsland.Tests.View;
 using Handelabra.SpiritIsland.View;
 using Xunit;
@@ -14,22 +15,33 @@ namespace Handelabra.SpiritIsland.Tests
     {
         private static readonly string[] TwoSpiritsWithAdversary = { "--spirits", "LightningsSwiftStrike,RiverSurgesInSunlight", "--adversary", "TheKingdomOfEngland", "--level", "2", "--seed", "3" };
 
+        private readonly PersistentDataFolder _folder;
+
         public HostTests(PersistentDataFolder folder)
         {
+            _folder = folder;
             folder.Clear();
         }
 
+        /// <summary>
+        /// Issue 13: the finished game is kept in its own file, its record is in the stats, and
+        /// no continue file is left behind.
+        /// </summary>
         [Fact]
         public void SeededGamePlaysToItsEnd()
         {
             Assert.Equal(0, HostProgram.Main(TwoSpiritsWithAdversary));
             Assert.NotNull(HostProgram.GameController.EndingResult);
+            Assert.Single(Directory.GetFiles(_folder.Path, GameConstants.EndGameFilenamePrefix + "*"));
+            Assert.Equal(1, (SocialHelper.GetStat("Wins_LightningsSwiftStrike") ?? 0) + (SocialHelper.GetStat("Losses_LightningsSwiftStrike") ?? 0));
+            Assert.Equal(2, HostProgram.Main(new[] { "--continue" }));
         }
 
         [Fact]
-        public void UnknownSpiritIsRefused()
+        public void UnknownNameOrLevelOutOfRangeIsRefused()
         {
-            Assert.NotEqual(0, HostProgram.Main(new[] { "--spirits", "NoSuchSpirit" }));
+            Assert.Equal(2, HostProgram.Main(new[] { "--spirits", "NoSuchSpirit" }));
+            Assert.Equal(2, HostProgram.Main(new[] { "--spirits", "RiverSurgesInSunlight", "--adversary", "TheKingdomOfSweden", "--level", "9" }));
         }
 
         /// <summary>Issue 9: a game stopped part-way goes on from the continue file to its end.</summary>

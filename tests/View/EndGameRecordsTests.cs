@@ -4,7 +4,6 @@ using Handelabra;
 using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.View;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
@@ -56,13 +55,7 @@ namespace Handelabra.SpiritIsland.Tests.View
             Assert.Equal(1, SocialHelper.GetStat("Wins_RiverSurgesInSunlight"));
             Assert.Equal(new[] { "RiverSurgesInSunlight" }, SocialHelper.GetProgressHashset(SISocialHelper.Achievement_WinCoreSpirits));
 
-            StatisticsCell cell = new GameObject("Cell").AddComponent<StatisticsCell>();
-            cell.Label = cell.gameObject.AddComponent<TextMeshProUGUI>();
-            StatisticsPanel panel = new GameObject("Statistics").AddComponent<StatisticsPanel>();
-            panel.Grid = new GameObject("Grid").AddComponent<GridLayoutGroup>();
-            panel.HeaderGrid = new GameObject("HeaderGrid").AddComponent<GridLayoutGroup>();
-            panel.ColumnHeaderCellPrefab = panel.RowHeaderCellPrefab = panel.ValueCellPrefab = cell;
-            panel.ColumnWidths = new[] { 400, 300, 200, 150 };
+            StatisticsPanel panel = Handelabra.SpiritIsland.Host.Program.NewStatisticsPanel();
             panel.Configure(gc, true, true);
 
             Assert.Equal(new[] { "Statistic", "This Game", "All Time" }, Texts(panel.HeaderGrid));
