@@ -43,6 +43,7 @@ namespace Handelabra.SpiritIsland.View
 
 				// The listener removes itself before acting so one click records one intent, even
 				// if Activate ran again for the same button.
+				SkipButton.Button.onClick.RemoveAllListeners();
 				SkipButton.Button.onClick.AddListener(
 					() =>
 					{
