@@ -32,7 +32,10 @@ namespace Handelabra.SpiritIsland.View
         protected T GetValue<T>(string key, T defaultValue = default(T))
         {
             T value = defaultValue;
-            TryGetValue(key, out value);
+            if (!TryGetValue(key, out value))
+            {
+                value = defaultValue;
+            }
             return value;
         }
     }
