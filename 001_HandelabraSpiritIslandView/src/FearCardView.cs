@@ -49,9 +49,9 @@ namespace Handelabra.SpiritIsland.View
 
                     // get the index of the current card in the deck
                     int? index = card.OwnerLocationController.CardControllers.IndexOf(card);
-                    // ElementAtOrDefault gives null for the top card (index 0 makes -1), so the
-                    // null-conditional check below covers that case.
-                    CardController previousCard = card.OwnerLocationController.CardControllers.ElementAtOrDefault(index.Value - 1);
+                    // ElementAtOrDefault gives null for the top card (the last index plus one is past
+                    // the end), so the null-conditional check below covers that case.
+                    CardController previousCard = card.OwnerLocationController.CardControllers.ElementAtOrDefault(index.Value + 1);
                     if (previousCard?.IsTerrorLevelCard == true)
                     {
                         var terrorCard = previousCard as TerrorLevelCardController;
