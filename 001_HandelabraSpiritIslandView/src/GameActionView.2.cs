@@ -484,7 +484,10 @@ namespace Handelabra.SpiritIsland.View
 
                     // The Z offsets are swapped so the new piece starts at the depth of the source
                     // invader's base.
-                    pieceView.transform.position = randomInvader.transform.position + Vector3.back * randomInvader.ZOffset + Vector3.forward * pieceView.ZOffset;
+                    if (randomInvader != null)
+                    {
+                        pieceView.transform.position = randomInvader.transform.position + Vector3.back * randomInvader.ZOffset + Vector3.forward * pieceView.ZOffset;
+                    }
                     pieceView.transform.localScale = Vector3.one * 0.01f;
 
                     // The scale-up lasts 0.5 seconds while the move can last up to 3, so the piece
