@@ -106,7 +106,7 @@ namespace Handelabra.SpiritIsland.View
 			// The button is offered only when the allowed count is a range; with min equal to max
 			// the selection completes itself in IntendIfReady.
 			bool enable = gather.CanBeUsedByView 
-				&& gather.MinNumberOfPiecesToGather.GetValueOrDefault(0) < gather.MaxNumberOfPiecesToGather.GetValueOrDefault(0)
+				&& gather.MinNumberOfPiecesToGather.GetValueOrDefault(0) < gather.MaxNumberOfPiecesToGather.GetValueOrDefault(int.MaxValue)
 				&& (restrictedChoiceList == null || restrictedChoiceList.Contains("skip"));
 			FinishedButton.gameObject.SetActive(enable);
 			if (enable)

@@ -142,7 +142,7 @@ namespace Handelabra.SpiritIsland.View
             // minimum, and any restriction allows "skip". With min equal to max, such as 2 and 2,
             // the push ends automatically instead.
             bool showFinishButton = push.CanBeUsedByView &&
-                (push.MinNumberOfPiecesToPush == null || push.MinNumberOfPiecesToPush < push.MaxNumberOfPiecesToPush) &&
+                (push.MinNumberOfPiecesToPush == null || push.MaxNumberOfPiecesToPush == null || push.MinNumberOfPiecesToPush < push.MaxNumberOfPiecesToPush) &&
                 (restrictedChoices == null || restrictedChoices.Contains("skip"));
             FinishedButton.gameObject.SetActive(showFinishButton);
             if (showFinishButton)

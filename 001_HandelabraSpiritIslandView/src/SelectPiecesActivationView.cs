@@ -88,9 +88,9 @@ namespace Handelabra.SpiritIsland.View
         private void UpdateFinishButton(SelectPiecesActivation sp)
         {
             var state = _states[sp];
-            // The button shows only when the player may stop early. A null count counts as 0, so
-            // if both are null or equal the button is hidden.
-            var isOptional = (sp.CanBeUsedByView && sp.MinNumberOfPieces.GetValueOrDefault() < sp.MaxNumberOfPieces.GetValueOrDefault());
+            // The button shows only when the player may stop early. A null minimum counts as 0 and
+            // a null maximum as no limit, so if both are equal the button is hidden.
+            var isOptional = (sp.CanBeUsedByView && sp.MinNumberOfPieces.GetValueOrDefault() < sp.MaxNumberOfPieces.GetValueOrDefault(int.MaxValue));
             FinishedButton.gameObject.SetActive(isOptional);
             if (isOptional)
             {
