@@ -45,7 +45,7 @@ namespace Handelabra.SpiritIsland.View
 
             // Example: three 100-wide cards in 240 width give spacing (240-300)/2 = -30, so
             // neighbours overlap to fit exactly.
-            if (childCount > 0 && totalRequiredSize > availableSpace)
+            if (childCount > 1 && totalRequiredSize > availableSpace)
             {
                 // Spacing is a negative number in this case
                 spacing = (availableSpace - totalRequiredSize) / (childCount - 1);
