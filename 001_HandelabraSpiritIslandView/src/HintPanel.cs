@@ -147,6 +147,12 @@ namespace Handelabra.SpiritIsland.View
             {
                 Destroy(item.gameObject);
                 _items.Remove(activation);
+                foreach (var pair in _items)
+                {
+                    pair.Value.Configure(pair.Key, pair.Value.HintLabel.text);
+                    pair.Value.gameObject.SetActive(true);
+                }
+                CollapseDuplicateHints();
                 // With the last hint gone, the panel slides shut and the toggle button is disabled
                 // until another hint arrives.
                 if (_items.Count == 0)
