@@ -270,9 +270,10 @@ namespace Handelabra.SpiritIsland.View
                 SpiritController spirit = (firstView.Piece as PresenceController).OwnerSpiritController;
 
                 // Order the presences
-                IOrderedEnumerable<PresenceView> views = remainingPresenceViews
+                List<PresenceView> views = remainingPresenceViews
                     .Where(v => (v.Piece as PresenceController).OwnerSpiritController == spirit)
-                    .OrderBy(v => v.transform.localPosition.z);
+                    .OrderBy(v => v.transform.localPosition.z)
+                    .ToList();
 
                 // Fix ordering
                 int count = views.Count();
