@@ -75,7 +75,7 @@ namespace Handelabra.SpiritIsland.View
             if (CoastTarget != null)
             {
                 transform.SetParent(CoastTarget);
-                ShipImage.transform.localPosition = Vector3.zero;
+                transform.localPosition = Vector3.zero;
                 WiggleShip();
             }
 
