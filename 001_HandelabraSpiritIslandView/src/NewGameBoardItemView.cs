@@ -1,6 +1,7 @@
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.Engine.Controller;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -127,28 +128,36 @@ namespace Handelabra.SpiritIsland.View
 			// dragging is allowed without a search.
 			var adjacentBoards = AdjacentBoards.Where(b => b != null).Cast<NewGameBoardItemView>();
 			if (adjacentBoards.Count() > 1)
-				result = adjacentBoards.Any(a => a.CanReachBoard(this, this));
+			{
+				var first = adjacentBoards.First();
+				result = adjacentBoards.Skip(1).All(a => first.CanReachBoard(a, this));
+			}
 
 			return result;
 		}
 
 		/// <summary>
-		/// Depth-first search through AdjacentBoards that never steps straight back to fromView.
-		/// There is no visited set, so it depends on the layout having few enough boards that no
-		/// path cycles forever.
+		/// Depth-first search through AdjacentBoards that never steps back to fromView.
+		/// Boards already searched are skipped, so rings of boards are walked only once.
 		/// </summary>
 		protected bool CanReachBoard(NewGameBoardItemView view, NewGameBoardItemView fromView)
         {
+			return CanReachBoard(view, fromView, new HashSet<NewGameBoardItemView> { fromView });
+		}
+
+		private bool CanReachBoard(NewGameBoardItemView view, NewGameBoardItemView fromView, HashSet<NewGameBoardItemView> visited)
+        {
 			bool result = false;
+			visited.Add(this);
 
 			var adjacentBoards = AdjacentBoards.Where(b => b != null && b != fromView).Cast<NewGameBoardItemView>();
 			if (adjacentBoards.Contains(view))
             {
 				result = true;
             }
-			else foreach (var adjacent in adjacentBoards.Where(b => b != view))
+			else foreach (var adjacent in adjacentBoards.Where(b => b != view && !visited.Contains(b)))
 				{
-					if (adjacent.CanReachBoard(view, this))
+					if (adjacent.CanReachBoard(view, this, visited))
 					{
 						result = true;
 						break;
