@@ -483,7 +483,7 @@ namespace Handelabra.SpiritIsland.View
                         boardView.transform.Rotate(new Vector3(0, 0, rotation));
 
                         int posIndex = otherBoardOdd;
-                        if (draggedBoardOdd + otherBoardOdd % 2 == 1)
+                        if ((draggedBoardOdd + otherBoardOdd) % 2 == 1)
                         {
                             posIndex += 3;
                         }
@@ -565,6 +565,7 @@ namespace Handelabra.SpiritIsland.View
                         {
                             boardView.transform.Rotate(new Vector3(0, 0, -rotation));
                         }
+                        boardView.transform.position = localPosition;
                     }
                 }
             }
