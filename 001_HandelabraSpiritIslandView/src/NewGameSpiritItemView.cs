@@ -21,6 +21,9 @@ namespace Handelabra.SpiritIsland.View
 
         protected bool _draggingActualSpirit;
 
+        private FullCardPanel _fullCardPanel;
+        private UnityEngine.Events.UnityAction<bool> _progressionListener;
+
         public void Configure(SpiritController spirit, FullCardPanel fullCardPanel)
         {
             if (TitleLabel != null)
@@ -36,11 +39,25 @@ namespace Handelabra.SpiritIsland.View
             ShowFullSpirit.Thing = spirit;
 
             ShowFullSpirit.FullCardPanel = fullCardPanel;
-            // Each Configure call adds another listener to the shared toggle; none are removed
-            // here.
-            fullCardPanel.PowerProgressionToggle.onValueChanged.AddListener((value) => UpdateProgressionIndicator());
+            // Each Configure call replaces this item's listener on the shared toggle; OnDestroy
+            // removes it.
+            if (_fullCardPanel != null && _progressionListener != null)
+            {
+                _fullCardPanel.PowerProgressionToggle.onValueChanged.RemoveListener(_progressionListener);
+            }
+            _fullCardPanel = fullCardPanel;
+            _progressionListener = (value) => UpdateProgressionIndicator();
+            fullCardPanel.PowerProgressionToggle.onValueChanged.AddListener(_progressionListener);
 
             UpdateProgressionIndicator();
+        }
+
+        private void OnDestroy()
+        {
+            if (_fullCardPanel != null && _progressionListener != null)
+            {
+                _fullCardPanel.PowerProgressionToggle.onValueChanged.RemoveListener(_progressionListener);
+            }
         }
 
         public void UpdateProgressionIndicator()

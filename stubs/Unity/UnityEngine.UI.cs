@@ -64,6 +64,11 @@ namespace UnityEngine.Events
             _listeners.Add(call);
         }
 
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            _listeners.Remove(call);
+        }
+
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> listener in _listeners.ToList())
