@@ -396,9 +396,9 @@ namespace Handelabra.SpiritIsland.View
             Boards.Remove(identifier);
             if (BoardLayout != null)
             {
-                // This matches by substring, so any side name that contains the identifier is
-                // dropped, e.g. removing "A" also drops "A1" and "A2".
-                BoardLayout.RemoveAll(k => k.Key.Contains(identifier) || k.Value.Contains(identifier));
+                // A side name is the board identifier and a side index, e.g. removing "A" drops "A1"
+                // and "A2".
+                BoardLayout.RemoveAll(k => k.Key.TrimEnd('0', '1', '2') == identifier || k.Value.TrimEnd('0', '1', '2') == identifier);
             }
         }
 

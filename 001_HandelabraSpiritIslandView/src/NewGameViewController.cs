@@ -360,7 +360,7 @@ namespace Handelabra.SpiritIsland.View
                     container.BoardLayout = null;
                     break;
                 }
-                else if (container.BoardLayout != null && container.BoardLayout.All(kvp => !kvp.Key.Contains(extraBoard) && !kvp.Value.Contains(extraBoard)))
+                else if (container.BoardLayout != null && container.BoardLayout.All(kvp => kvp.Key.TrimEnd('0', '1', '2') != extraBoard && kvp.Value.TrimEnd('0', '1', '2') != extraBoard))
                 {
 
                     var board = boardViews.Where(b => b.name == extraBoard).First();
