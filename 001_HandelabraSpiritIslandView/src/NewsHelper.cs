@@ -68,6 +68,16 @@ namespace Handelabra.SpiritIsland.View
                     .OnMainThread()
                     .ContinueWith(t =>
                     {
+                        if (t.IsFaulted || t.IsCanceled)
+                        {
+                            Debug.LogError("PARSE: Exception querying for news items, Parse is probably not initialized.");
+                            if (t.Exception != null)
+                            {
+                                Debug.LogException(t.Exception);
+                            }
+                            LastUpdated = DateTime.Now;
+                            return;
+                        }
                         // A missing field does not restrict; every field present must match. Dates
                         // compare against UTC.
                         CachedNewsItems = t.Result.Where(n =>
@@ -128,11 +138,13 @@ namespace Handelabra.SpiritIsland.View
                 {
                     Debug.LogException(ex);
                 }
+                LastUpdated = DateTime.Now;
             }
             catch (Exception e)
             {
                 Debug.LogError("PARSE: Exception querying for news items, Parse is probably not initialized.");
                 Debug.LogException(e);
+                LastUpdated = DateTime.Now;
             }
         }
 
