@@ -104,7 +104,7 @@ namespace Handelabra.SpiritIsland.View
             // Stored only after LastUpdated has a value, so the time marks a completed fetch.
             NewsHelper.StoreUpdatedTime();
 
-            if (!UpdateNewsArea())
+            if (!UpdateNewsArea() && NewsHelper.DisplayNewsItem != null)
             {
                 // We have new news, get the image if it wasn't in our cache
                 yield return StartCoroutine(DownloadNewsImage());
