@@ -37,6 +37,7 @@ namespace Handelabra.SpiritIsland.View
 
             // The listener is added after the initial state is set, so loading prefs never writes
             // them back or plays a click.
+            Toggle.onValueChanged.RemoveListener(OnCheckboxChange);
             Toggle.onValueChanged.AddListener(OnCheckboxChange);
         }
 
