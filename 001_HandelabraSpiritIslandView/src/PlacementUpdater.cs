@@ -30,6 +30,7 @@ namespace Handelabra.SpiritIsland.View
             {
                 foreach (Placement item in landView.PiecePlacements)
                 {
+                    item.transform.SetParent(null);
                     Destroy(item.gameObject);
                 }
                 landView.PiecePlacements.Clear();
@@ -79,6 +80,7 @@ namespace Handelabra.SpiritIsland.View
 
             foreach (var item in _toDestroy)
             {
+                item.transform.SetParent(null);
                 Destroy(item.gameObject);
             }
         }
