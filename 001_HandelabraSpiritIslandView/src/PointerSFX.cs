@@ -63,10 +63,14 @@ namespace Handelabra.SpiritIsland.View
 		}
 
 		/// <summary>
-		/// On a Button with this component, a click reaches OnClick both here and through onClick.
+		/// On a Button with this component, a click reaches OnClick through onClick only.
 		/// </summary>
 		public void OnPointerClick(PointerEventData pointerEventData)
 		{
+			if (GetComponent<Button>() != null)
+			{
+				return;
+			}
 			OnClick();
 		}
 
