@@ -621,6 +621,7 @@ namespace Handelabra.SpiritIsland.View
                 LineRenderer.Points = null;
                 LineRenderer.gameObject.SetActive(false);
                 TargetingImage.gameObject.SetActive(false);
+                TargetingGlowImage.DOKill();
 
                 Cursor.visible = true;
             }
