@@ -540,6 +540,10 @@ namespace Handelabra.SpiritIsland.View
                         view.transform.DOScale(originalScale, animationDuration);
                         view.Fade(1, animationDuration, 0);
                     }
+                    else
+                    {
+                        view.Fade(1, 0);
+                    }
                 }
 
                 // Removed views shrink into their panel entry and are destroyed only once the
@@ -905,6 +909,19 @@ namespace Handelabra.SpiritIsland.View
                     }
                     else
                     {
+                        cg = go.GetComponent<CanvasGroup>();
+
+                        if (cg != null)
+                        {
+                            cg.DOKill();
+
+                            if (show)
+                            {
+                                cg.alpha = 1;
+                                cg.blocksRaycasts = true;
+                            }
+                        }
+
                         go.SetActive(show);
                     }
                 }
