@@ -102,6 +102,9 @@ namespace Handelabra.SpiritIsland.View
                 ((UnityEngine.Social.Active as SteamSocial)).LoadGlobalStats(globalHistory, success => {
                     // Runs whether or not the load succeeded; the rows then show zeros for global
                     // values that are missing.
+                    if(this == null)
+                        return;
+
                     HideLoading();
                     AddStatRows(game, showLocalTotal, showGlobalTotal, globalHistory);
                 });
