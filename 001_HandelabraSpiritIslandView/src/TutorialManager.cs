@@ -184,8 +184,8 @@ namespace Handelabra.SpiritIsland.View
 
                     yield return null;
 
-                    // if there's any dahan, have them fight back
-                    if (l.Dahan.Any())
+                    // if there's any dahan and a town, have them fight back
+                    if (l.Dahan.Any() && l.Towns.Any())
                     {
                         Debug.Log("Dahan fight back!");
 
