@@ -49,7 +49,7 @@ namespace Handelabra.SpiritIsland.View
             _thingsToShow.Enqueue(popup);
             // A non-null overrideText replaces the popup's own text for both labels.
             popup.Text = TextHelper.ReplaceTemplates(overrideText ?? popup.Text, null, false, false);
-            popup.PortraitText = TextHelper.ReplaceTemplates(overrideText ?? popup.Text, null, false, false);
+            popup.PortraitText = TextHelper.ReplaceTemplates(overrideText ?? popup.PortraitText ?? popup.Text, null, false, false);
             // Marked at enqueue time because the actual display waits for Update.
             popup.WillBeShown = true;
         }
