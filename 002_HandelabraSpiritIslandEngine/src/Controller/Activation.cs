@@ -128,13 +128,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         }
 
         /// <summary>
-        /// Clearing the disabled sources means a re-evaluation forgets every earlier
-        /// SetEnabled(false) and relies only on ShouldBeEnabledNow.
+        /// A re-evaluation keeps every earlier SetEnabled(false) source and combines them with
+        /// ShouldBeEnabledNow.
         /// </summary>
         public void EvaluateIsEnabled()
         {
-            // clear the lists then evaluate it
-            _disabled = new List<BaseController>();
+            // ensure the list exists then evaluate it
+            if (_disabled == null)
+                _disabled = new List<BaseController>();
             this.IsEnabled = this.BaseShouldBeEnabledNow();
         }
 
