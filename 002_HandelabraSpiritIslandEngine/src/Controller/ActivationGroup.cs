@@ -86,8 +86,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             if (this._activations.Contains(activation))
             {
                 // Without a limit the group ends only once it has no members left; with a limit it
-                // ends when the used count reaches it. The used count is never increased in this
-                // class.
+                // ends when the used count reaches it. The used count is increased on each use.
+                this.NumberOfActivationsUsed++;
                 if (this.ShouldEndGroup())
                 {
                     // we should deactive the other activations in this group,
