@@ -97,9 +97,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 controllerToFind = null;
             }
 
-            // LandGeneratingFear must not be null here, although the journal call in DoAction
+            // LandGeneratingFear may be null here, as the journal call in DoAction
             // allows it to be.
-            AdjustFearGeneratedJournalEntry fearJournalEntry = Journal.FindMidCoroutineJournalEntries<AdjustFearGeneratedJournalEntry>(e => e.Source == controllerToFind?.BaseModel && e.TargetLand == LandGeneratingFear.Land).FirstOrDefault();
+            AdjustFearGeneratedJournalEntry fearJournalEntry = Journal.FindMidCoroutineJournalEntries<AdjustFearGeneratedJournalEntry>(e => e.Source == controllerToFind?.BaseModel && e.TargetLand == LandGeneratingFear?.Land).FirstOrDefault();
 
             return fearJournalEntry;
         }
