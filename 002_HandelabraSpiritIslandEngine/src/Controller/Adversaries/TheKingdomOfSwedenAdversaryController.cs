@@ -154,15 +154,15 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Adversaries
         }
 
         /// <summary>
-        /// At level 5 or higher, reports that auto-resolving Ravage is not prevented.
+        /// At level 5 or higher, reports that auto-resolving Ravage is prevented.
         /// </summary>
         public override bool? AskIfPreventsAutoRavage(List<LandController> landsToRavage)
         {
-            // From level 5 the adjacent-town rule needs no manual ravage resolution, so
-            // auto-resolve is allowed explicitly.
+            // From level 5 the adjacent-town rule needs a player land choice, so
+            // auto-resolve is prevented.
             if (Level >= 5)
             {
-                return false;
+                return true;
             }
 
             return base.AskIfPreventsAutoRavage(landsToRavage);
