@@ -98,12 +98,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         /// <summary>
         /// Returns a list holding only mySource, not a walk of its sources. Without a stop type the
-        /// first list is cached and later calls return it whatever source they pass. With a stop
+        /// list is cached and reused while later calls pass the same source. With a stop
         /// type a new list is always built, and mySource must not be null or GetType throws.
         /// </summary>
         protected IEnumerable<BaseController> FindSourcesRecursive(BaseController mySource, Type stopWhenTypeFound = null)
         {
-            if (_sourcesRecursive == null || stopWhenTypeFound != null)
+            if (_sourcesRecursive == null || stopWhenTypeFound != null || !_sourcesRecursive.Contains(mySource))
             {
                 var myList = new List<BaseController>();
                 if (mySource != null)
