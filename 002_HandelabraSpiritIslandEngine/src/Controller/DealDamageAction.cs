@@ -63,7 +63,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 amountOfDamageDealt.Add(damageTargetController.Identifier, amountOfDamageToTarget);
 
                 //actually deal the damage
-                damageTargetController.DamageTargetModel.SetDamageTaken(damageTargetController.DamageTaken + amountOfDamageToTarget);
+                damageTargetController.DamageTargetModel.SetDamageTaken(SetDamageInstead ? amountOfDamageToTarget : damageTargetController.DamageTaken + amountOfDamageToTarget);
 
                 //track damaged lands so we can generate additional fear for them later
                 if (damageTargetController is IslandPieceController islandPieceController)
