@@ -79,14 +79,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 }
             }
 
-            // PowerCardBeingGained is not null-checked here, unlike the steps above.
-            JournalIndex = Journal.RecordGainPowerCardJournalEntry(PowerCardBeingGained.PowerCard, SpiritGainingPowerCard.Spirit, PowerDeckToGainFrom?.Location, PowerCardForgotten?.PowerCard);
+            // PowerCardBeingGained may be null here, as in the steps above.
+            JournalIndex = Journal.RecordGainPowerCardJournalEntry(PowerCardBeingGained?.PowerCard, SpiritGainingPowerCard.Spirit, PowerDeckToGainFrom?.Location, PowerCardForgotten?.PowerCard);
         }
 
         public override string ToFriendlyString(bool past)
         {
             string tense = past ? "gained" : "gains";
-            return $"{SpiritGainingPowerCard.Title} {tense} the {PowerCardBeingGained.Title} power card!";
+            return $"{SpiritGainingPowerCard.Title} {tense} the {PowerCardBeingGained?.Title} power card!";
         }
     }
 }
