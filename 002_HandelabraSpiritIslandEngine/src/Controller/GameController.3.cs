@@ -218,12 +218,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 {
                     // Deal damage
                     LandController land = GetSelectedLand(storedResults, 0);
-                    if (damageSources == null) damageSources = l => ((DamageSource)spirit).ToEnumerable();
+                    Func<LandController, IEnumerable<DamageSource>> sourcesForLand = damageSources ?? (l => ((DamageSource)spirit).ToEnumerable());
 
                     // Interestingly, the "player" doesn't know who the damage effect is coming from, unless we actively keep track of it
                     eachPlayerDealsDamageInLandCoroutine = PerformRuleAction(
                         source,
-                        bc => DistributeDamage(bc, damageSources(land), amountOfDamage(land), land),
+                        bc => DistributeDamage(bc, sourcesForLand(land), amountOfDamage(land), land),
                         ruleActionType
                     );
                     ExhaustCoroutine(eachPlayerDealsDamageInLandCoroutine);
