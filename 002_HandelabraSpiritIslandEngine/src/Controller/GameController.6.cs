@@ -478,10 +478,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                     if(land != null)
                     {
                         var typeIdentifier = identifier.Substring(0, identifier.Count() - 2);
-                        // Enum.Parse throws when the leading text is not an IslandPieceType name
-                        // rather than returning null, so the null check below never catches a bad
-                        // name.
-                        IslandPieceType? pieceType = (IslandPieceType)Enum.Parse(typeof(IslandPieceType), typeIdentifier);
+                        // pieceType is null when the leading text is not an IslandPieceType name,
+                        // so the null check below skips a bad name.
+                        IslandPieceType parsedType;
+                        IslandPieceType? pieceType = Enum.TryParse(typeIdentifier, out parsedType) ? parsedType : (IslandPieceType?)null;
                         if(pieceType != null)
                         {
                             controller = land.IslandPieceControllersInPlay.Where(p => p.IslandPieceType == pieceType).FirstOrDefault();
