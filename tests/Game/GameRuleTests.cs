@@ -55,6 +55,20 @@ namespace Handelabra.SpiritIsland.Tests
         }
 
         /// <summary>
+        /// With Defend above the invaders' damage, the ravage preview loses no Dahan and adds no
+        /// Blight; the Dahan still destroy the Town.
+        /// </summary>
+        [Fact]
+        public void RavagePreviewWithDefenseAboveTheDamage()
+        {
+            _t.PlayUntil(() => _gc.IsCurrentState(StateType.FastPower));
+            LandController land = TownAndDahanLands()[0];
+            _t.Run(_gc.DoAction(_gc.DefendLand(_spirit, land, 5)));
+
+            Assert.Equal(new[] { 0, 0, 0, 1, 0 }, _gc.GetRavagePreviewForLand(land).Take(5));
+        }
+
+        /// <summary>
         /// A push offers only the lands next to the land pushed from and moves the piece into the
         /// one chosen; a gather offers only pieces in the lands next to the land gathered into.
         /// </summary>

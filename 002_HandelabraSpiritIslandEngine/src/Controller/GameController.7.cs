@@ -165,7 +165,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             int blightLeft = land.NumberOfBlight;
             int fearGenerated = 0;
 
-            int invaderDamage = GetInvaderDamageForLand(land);
+            int invaderDamage = Math.Max(0, GetInvaderDamageForLand(land));
             if(ignoreInvaderDamage)
             {
                 invaderDamage = 0;
@@ -392,7 +392,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             // A device answer overrides every later check, in either direction.
             if (customNoAutoRavage.HasValue)
             {
-                return customNoAutoRavage.Value.Value;
+                return !customNoAutoRavage.Value.Value;
             }
             #endregion
 
