@@ -345,11 +345,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                             sla.AutoResolve();
                             storedResultsSelection.Add(sla);
                         }
-                        // Reads the result for iteration i by position, so each pass must add
+                        // Reads the entry added by this pass, so each pass that selects must add
                         // exactly one entry to storedResultsSelection. Both branches above do
-                        // this; a caller-supplied list that already holds entries would shift the
-                        // index.
-                        SelectLocationActivation result = storedResultsSelection.ElementAt(i);
+                        // this.
+                        SelectLocationActivation result = storedResultsSelection.LastOrDefault();
                         LocationController sl = result?.SelectedLocation;
                         if (sl != null)
                         {
