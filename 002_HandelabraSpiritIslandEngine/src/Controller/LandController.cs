@@ -242,14 +242,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         /// <summary>
         /// Built on first access and then cached. Island pieces in play at that moment come first
-        /// and the land itself is last. Later changes to the island pieces in play do not show up
-        /// here.
+        /// and the land itself is last. The list is rebuilt whenever the island pieces in play
+        /// change.
         /// </summary>
         public IEnumerable<DamageTargetController> DamageTargets
         {
             get
             {
-                if (_damageTargets == null)
+                if (_damageTargets == null || !_damageTargets.Take(_damageTargets.Count - 1).SequenceEqual(IslandPieceControllersInPlay))
                 {
                     _damageTargets = new List<DamageTargetController>();
 
