@@ -146,8 +146,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             bool stateIsFast = GameController.StateController.IsStateType(StateType.FastPower);
             // Speed is overridden only while uses remain, only during the phase equal to
             // ModifiedSpeed, and only for powers whose printed speed differs. A null count
-            // compares false, so the override never applies to it.
-            if ((StatusEffect.NumberOfUses > 0 && power.OwnerSpiritController != null && power.OwnerSpiritController.Spirit == SpiritWithPowersToModify && ModifiedSpeed == stateIsFast) && power.Power.Speed != ModifiedSpeed)
+            // means there is no use limit.
+            if (((!StatusEffect.NumberOfUses.HasValue || StatusEffect.NumberOfUses > 0) && power.OwnerSpiritController != null && power.OwnerSpiritController.Spirit == SpiritWithPowersToModify && ModifiedSpeed == stateIsFast) && power.Power.Speed != ModifiedSpeed)
             {
                 return stateIsFast;
             }
