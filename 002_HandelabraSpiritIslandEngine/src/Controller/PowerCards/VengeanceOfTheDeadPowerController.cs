@@ -95,7 +95,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
 			// If any land about to ravage is the target of one of this card's reflection effects,
 			// this answer is given here instead of by the base rule.
 			if (landsToRavage.Any((LandController l) => statusEffects.Any((ReflectionStatusEffectController se) => se.PowerTarget == l.Land)))
-				return false;
+				return true;
 			return base.AskIfPreventsAutoRavage(landsToRavage);
 		}
 	}
