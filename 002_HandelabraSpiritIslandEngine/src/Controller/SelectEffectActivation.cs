@@ -57,7 +57,11 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             yield return GameController.StartCoroutine(selectionRoutine);
 
             // Runs only after the base selection routine has finished. If nothing was selected,
-            // SelectedEffect is null and this line dereferences it.
+            // SelectedEffect is null and no effect is run.
+            if (SelectedEffect == null)
+            {
+                yield break;
+            }
             IEnumerator effectRoutine = SelectedEffect.Method();
             GameController.ExhaustCoroutine(effectRoutine);
             yield return GameController.StartCoroutine(effectRoutine);
