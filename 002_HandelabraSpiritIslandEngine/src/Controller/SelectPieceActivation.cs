@@ -63,9 +63,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 return true;
             }
 
-            // Identical pieces make the choice meaningless, so this holds even for an optional
-            // choice between several pieces.
-            return GameController.AreAllPiecesTheSame(PieceChoices);
+            // Identical pieces make a mandatory choice meaningless; an optional choice may still
+            // be declined, so it is not auto resolved.
+            return !IsOptional && GameController.AreAllPiecesTheSame(PieceChoices);
         }
 
         public override string ToFriendlyString()
