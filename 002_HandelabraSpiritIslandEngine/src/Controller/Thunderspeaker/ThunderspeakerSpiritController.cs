@@ -168,8 +168,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Thunderspeaker
             {
                 // Distinct lands Dahan left and entered. Several Dahan moving between the same
                 // pair of lands count once.
-                origins = movePieces.PieceMovements.Where(p => p.Item2.IsLand && p.Item1.IsDahan).Select(p => p.Item2).Distinct();
-                destinations = movePieces.PieceMovements.Where(p => p.Item3.IsLand && p.Item1.IsDahan).Select(p => p.Item3).Distinct();
+                origins = movePieces.PieceMovements.Where(p => p.Item2 != null && p.Item2.IsLand && p.Item1.IsDahan).Select(p => p.Item2).Distinct();
+                destinations = movePieces.PieceMovements.Where(p => p.Item3 != null && p.Item3.IsLand && p.Item1.IsDahan).Select(p => p.Item3).Distinct();
             }
             else if (movePiece != null)
             {
