@@ -101,6 +101,7 @@ namespace Handelabra.SpiritIsland.Tests
                 Assert.Equal(s.Adversary, game.Adversary?.Identifier);
                 Assert.Equal(s.AdversaryLevel, game.Adversary?.Level);
                 Assert.Equal(s.Scenario, game.Scenario?.Identifier);
+                Assert.True(game.Scenario == null || game.GameModifiers.Contains(game.Scenario));
                 Assert.Empty(log.Messages);
             }
         }

@@ -317,9 +317,9 @@ namespace Handelabra.SpiritIsland.Engine.Model
             // The counters are reset before any piece is created, so numbering starts at 1 for
             // each kind in a new game. Blight numbering is not reset here.
             ResetInstanceIdentifierCounts();
-            // The scenario is made before the adversary and the island, and again after the fear
-            // values. The second call builds a fresh Scenario object, and it is that object that
-            // the fear deck and GameModifiers see.
+            // The scenario is made before the adversary and the island. The later call after the
+            // fear values only runs when no Scenario exists yet, so the fear deck and
+            // GameModifiers see the same Scenario object that blight setup used.
             CreateScenario(scenarioIdentifier);
             CreateAdversary(adversaryIdentifier, adversaryLevel);
             // The island must exist before spirits are created, because each spirit takes its
@@ -332,7 +332,10 @@ namespace Handelabra.SpiritIsland.Engine.Model
             // Fear values depend on the spirit count and the adversary, so this step must come
             // after both are created.
             CreateFearValues();
-            CreateScenario(scenarioIdentifier);
+            if (Scenario == null)
+            {
+                CreateScenario(scenarioIdentifier);
+            }
             CreateFearDeck(includeFearCardIdentifiers);
             // Locations are created after the fear deck but before the invader deck and the power
             // decks, because those steps add cards to ExploreSlot and to the power deck locations.
