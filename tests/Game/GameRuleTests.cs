@@ -69,6 +69,21 @@ namespace Handelabra.SpiritIsland.Tests
         }
 
         /// <summary>
+        /// A piece destroyed after the last rule action is found in the journal while no later rule
+        /// action has been recorded, as powers that count such destroys look it up.
+        /// </summary>
+        [Fact]
+        public void DestroyAfterTheLastRuleActionIsFound()
+        {
+            _t.PlayUntil(() => _gc.IsCurrentState(StateType.FastPower));
+            LandController land = TownAndDahanLands()[0];
+            _t.Run(_gc.DoAction(_gc.DestroyPiece(_spirit, land.Towns.First())));
+
+            DestroyPiecesJournalEntry entry = Assert.Single(_gc.Journal.FindJournalEntriesSinceLastRuleAction<DestroyPiecesJournalEntry>());
+            Assert.Equal(land.Land, entry.Destroys.Single().Item2);
+        }
+
+        /// <summary>
         /// A push offers only the lands next to the land pushed from and moves the piece into the
         /// one chosen; a gather offers only pieces in the lands next to the land gathered into.
         /// </summary>

@@ -266,7 +266,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
                         .FirstOrDefault();
                 // When no later rule action exists, the upper bound is treated as absent and the
                 // window runs to the end of the journal.
-                var nextRuleIndex = GetJournalIndexOfEntry(nextRuleAction);
+                var nextRuleIndex = nextRuleAction != null ? GetJournalIndexOfEntry(nextRuleAction) : null;
 
                 // Walks the whole journal rather than the input entries, so the results come out
                 // in journal order. Both ends of the window are excluded. For example, with the
