@@ -160,7 +160,7 @@ namespace Handelabra.SpiritIsland.Engine.Model
 
 		public void RemovePieces(IEnumerable<Piece> pieces)
 		{
-			foreach (Piece piece in pieces)
+			foreach (Piece piece in pieces.ToList())
 			{
 				RemovePiece(piece);
 			}
