@@ -12,7 +12,7 @@ using Xunit;
 namespace Handelabra.SpiritIsland.Tests
 {
     /// <summary>
-    /// Issue 7: the tutorial script names its moments by the engine's StateType, and the
+    /// The tutorial script names its moments by the engine's StateType, and the
     /// tutorial manager runs them when the engine changes into that state.
     /// </summary>
     [Collection("View")]

@@ -24,7 +24,7 @@ namespace Handelabra.SpiritIsland.Tests
         }
 
         /// <summary>
-        /// Issue 13: the finished game is kept in its own file, its record is in the stats, and
+        /// The finished game is kept in its own file, its record is in the stats, and
         /// no continue file is left behind.
         /// </summary>
         [Fact]
@@ -44,7 +44,7 @@ namespace Handelabra.SpiritIsland.Tests
             Assert.Equal(2, HostProgram.Main(new[] { "--spirits", "RiverSurgesInSunlight", "--adversary", "TheKingdomOfSweden", "--level", "9" }));
         }
 
-        /// <summary>Issue 9: a game stopped part-way goes on from the continue file to its end.</summary>
+        /// <summary>A game stopped part-way goes on from the continue file to its end.</summary>
         [Fact]
         public void StoppedGameContinuesToItsEnd()
         {
