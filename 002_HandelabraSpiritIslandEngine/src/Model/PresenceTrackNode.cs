@@ -56,10 +56,10 @@ namespace Handelabra.SpiritIsland.Engine.Model
 
 				foreach (string nodeIdentifier in PresenceTrackNodeDefinition.NextNodeIdentifiers)
 				{
-					PresenceTrackNode obj = possibleNodes.Where(n => n.Identifier == nodeIdentifier).FirstOrDefault();
-					if (obj != null && !_nextNodes.Contains(obj))
+					PresenceTrackNode nextNode = possibleNodes.Where(n => n.Identifier == nodeIdentifier).FirstOrDefault();
+					if (nextNode != null && !_nextNodes.Contains(nextNode))
 					{
-						_nextNodes.Add(obj);
+						_nextNodes.Add(nextNode);
 					}
 				}
 			}

@@ -50,23 +50,23 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
 
         private IEnumerator PushOrGatherResponse(BaseController source, SpiritController spirit, LandController land)
         {
-            List<Effect> list = new List<Effect>();
+            List<Effect> effects = new List<Effect>();
             // Push is offered only when Dahan stand here, and gather only when a neighbour has
             // Dahan. When both apply, the spirit picks one.
             if (land.HasDahan)
             {
-                Effect item = new Effect(GameController, "Push 1 {Dahan}", () => GameController.ActivatePush(source, spirit, land, (IslandPieceController p) => p.IsDahan, 1, 1, null, null), null);
-                list.Add(item);
+                Effect pushEffect = new Effect(GameController, "Push 1 {Dahan}", () => GameController.ActivatePush(source, spirit, land, (IslandPieceController p) => p.IsDahan, 1, 1, null, null), null);
+                effects.Add(pushEffect);
             }
             if (land.GetAdjacentLands(this).Where(l2 => l2.HasDahan).Any())
             {
-                Effect item2 = new Effect(GameController, "Gather 1 {Dahan}", () => GameController.ActivateGather(source, spirit, land, (IslandPieceController p) => p.IsDahan, 1, 1, null), null);
-                list.Add(item2);
+                Effect gatherEffect = new Effect(GameController, "Gather 1 {Dahan}", () => GameController.ActivateGather(source, spirit, land, (IslandPieceController p) => p.IsDahan, 1, 1, null), null);
+                effects.Add(gatherEffect);
             }
             // This guard keeps an empty choice from being shown.
-            if (list.Any())
+            if (effects.Any())
             {
-                IEnumerator enumerator = GameController.ActivateSelectEffect(source, spirit, list, false);
+                IEnumerator enumerator = GameController.ActivateSelectEffect(source, spirit, effects, false);
                 GameController.ExhaustCoroutine(enumerator);
                 yield return GameController.StartCoroutine(enumerator);
             }
@@ -85,17 +85,17 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
             }
             // The Dahan count is read after the gather, so gathered Dahan are included. Level 2
             // deals 1 if any Dahan are present. Level 3 deals 1 per Dahan, so 3 Dahan deal 3.
-            int num = land.HasDahan ? 1 : 0;
+            int damage = land.HasDahan ? 1 : 0;
             if (damagePerDahan)
             {
-                num *= land.NumberOfDahan;
+                damage *= land.NumberOfDahan;
             }
             // A land with no Dahan gets no damage step.
-            if (num > 0)
+            if (damage > 0)
             {
-                IEnumerator enumerator2 = GameController.DistributeDamage(source, land.Dahan, num, land, null, null, false, null, null, null, null, false);
-                GameController.ExhaustCoroutine(enumerator2);
-                yield return GameController.StartCoroutine(enumerator2);
+                IEnumerator distributeDamage = GameController.DistributeDamage(source, land.Dahan, damage, land, null, null, false, null, null, null, null, false);
+                GameController.ExhaustCoroutine(distributeDamage);
+                yield return GameController.StartCoroutine(distributeDamage);
             }
             yield break;
         }

@@ -59,9 +59,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
                     // Every land in a group has the same count, so reading the first land is
                     // enough.
                     int amount = multiply * (landGroup.First().NumberOfDahan + add);
-                    IEnumerator enumerator2 = GameController.PerformRuleAction(source, (BaseController bc) => GameController.DoAction(GameController.DefendLands(bc, landGroup, amount), true, true, false), RuleActionType.FearAction, null);
-                    GameController.ExhaustCoroutine(enumerator2);
-                    yield return GameController.StartCoroutine(enumerator2);
+                    IEnumerator defendLands = GameController.PerformRuleAction(source, (BaseController bc) => GameController.DoAction(GameController.DefendLands(bc, landGroup, amount), true, true, false), RuleActionType.FearAction, null);
+                    GameController.ExhaustCoroutine(defendLands);
+                    yield return GameController.StartCoroutine(defendLands);
                 }
             }
             yield break;

@@ -50,12 +50,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
         {
             // Only lands that hold Explorers and at least one Town or City are candidates.
             List<LandController> lands = FindLandControllers((LandController l) => l.HasExplorers && (l.HasTowns || l.HasCities)).ToList();
-            List<IslandPieceController> list = new List<IslandPieceController>();
+            List<IslandPieceController> piecesToDestroy = new List<IslandPieceController>();
             // When both Explorer ratios are null, all Explorers in the candidate lands go, not a
             // counted number.
             if (!explorerPerTown.HasValue && !explorerPerCity.HasValue)
             {
-                list.AddRange(lands.SelectMany((LandController l) => l.Explorers));
+                piecesToDestroy.AddRange(lands.SelectMany((LandController l) => l.Explorers));
             }
             else
             {
@@ -71,37 +71,37 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
                 }
                 foreach (LandController land in lands)
                 {
-                    int num = 0;
+                    int numberOfExplorers = 0;
                     if (explorerPerTown.HasValue)
                     {
                         // Counts are capped at the Explorers present. For 1 Town, 2 Cities and 4
                         // Explorers at level 2, this gives min(1,4)=1 and then min(1+4,4)=4.
-                        num = Math.Min(land.NumberOfTowns * (int)explorerPerTown, land.NumberOfExplorers);
+                        numberOfExplorers = Math.Min(land.NumberOfTowns * (int)explorerPerTown, land.NumberOfExplorers);
                     }
                     if (explorerPerCity.HasValue)
                     {
-                        num = Math.Min(num + land.NumberOfCities * (int)explorerPerCity, land.NumberOfExplorers);
+                        numberOfExplorers = Math.Min(numberOfExplorers + land.NumberOfCities * (int)explorerPerCity, land.NumberOfExplorers);
                     }
-                    IEnumerable<IslandPieceController> range = land.Explorers.Take(num);
-                    list.AddRange(range);
+                    IEnumerable<IslandPieceController> explorers = land.Explorers.Take(numberOfExplorers);
+                    piecesToDestroy.AddRange(explorers);
                 }
             }
             if (townPerCity.HasValue)
             {
                 // Towns are destroyed only where a City shares the land. For 2 Cities and 1 Town,
                 // the cap leaves 1 Town destroyed.
-                List<LandController> list2 = FindLandControllers((LandController l) => l.HasTowns && l.HasCities).ToList();
-                foreach (LandController item in list2)
+                List<LandController> landsWithTownsAndCities = FindLandControllers((LandController l) => l.HasTowns && l.HasCities).ToList();
+                foreach (LandController land in landsWithTownsAndCities)
                 {
-                    int num2 = Math.Min(item.NumberOfCities * (int)townPerCity, item.NumberOfTowns);
-                    IEnumerable<IslandPieceController> range2 = item.Towns.Take(num2);
-                    list.AddRange(range2);
+                    int numberOfTowns = Math.Min(land.NumberOfCities * (int)townPerCity, land.NumberOfTowns);
+                    IEnumerable<IslandPieceController> towns = land.Towns.Take(numberOfTowns);
+                    piecesToDestroy.AddRange(towns);
                 }
             }
             // All pieces are destroyed in one action, which is skipped when nothing qualifies.
-            if (list.Any())
+            if (piecesToDestroy.Any())
             {
-                DestroyPiecesAction action = GameController.DestroyPieces(source, list);
+                DestroyPiecesAction action = GameController.DestroyPieces(source, piecesToDestroy);
                 IEnumerator enumerator = GameController.DoAction(action, true, true, false);
                 GameController.ExhaustCoroutine(enumerator);
                 yield return GameController.StartCoroutine(enumerator);

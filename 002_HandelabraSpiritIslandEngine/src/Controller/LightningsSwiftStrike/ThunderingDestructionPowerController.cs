@@ -25,12 +25,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller.LightningsSwiftStrike
 
             // Determine Legal Pieces
             List<PieceController> pieces = new List<PieceController>();
-            int num = 1;
+            int numberToDestroy = 1;
             // The label grows alongside the legal pieces, for example "{Town}/{City}".
             string numberOfDescription = "";
             // The thresholds are nested, so each tier also needs the ones before it. For example,
-            // 5 fire, 4 air and 1 water allows towns or cities with num = 2, and 5 fire, 5 air and
-            // 2 water gives num = 3.
+            // 5 fire, 4 air and 1 water allows towns or cities with numberToDestroy = 2, and 5
+            // fire, 5 air and 2 water gives numberToDestroy = 3.
             if (fire >= 3 && air >= 2)
             {
                 pieces.AddRange(target1.Towns);
@@ -41,10 +41,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller.LightningsSwiftStrike
                     numberOfDescription += "/{City}";
                     if (fire >= 5 && air >= 4 && water >= 1)
                     {
-                        num++;
+                        numberToDestroy++;
                         if (fire >= 5 && air >= 5 && water >= 2)
                         {
-                            num++;
+                            numberToDestroy++;
                         }
                     }
                 }
@@ -62,7 +62,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.LightningsSwiftStrike
                             GameController.DestroyPiece(bc, pc)),
                     SelectPieceReason.DestroyPiece,
                     null,
-                    num,
+                    numberToDestroy,
                     GenericObjectExtensions.ToEnumerable(this.OwnerSpiritController),
                     false,
                     false,
