@@ -111,9 +111,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         public void RemovePiecesFromDestroy(IEnumerable<PieceController> piecesToRemove)
         {
-            var val = PiecesBeingDestroyed.ToList();
-            val.RemoveAll(p => piecesToRemove.Contains(p));
-            PiecesBeingDestroyed = val;
+            var remainingPieces = PiecesBeingDestroyed.ToList();
+            remainingPieces.RemoveAll(p => piecesToRemove.Contains(p));
+            PiecesBeingDestroyed = remainingPieces;
         }
 
         public override JournalEntry FindMatchingMidCoroutineJournalEntries()

@@ -24,15 +24,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         public override void DoAction()
         {
-            // Despite the name, this is the new flipped state: true when the card was face up and
-            // now goes face down.
-            bool isfaceDown = !this.CardBeingFlipped.IsFlipped;
+            // True when the card was face up and now goes face down.
+            bool flippedAfterAction = !this.CardBeingFlipped.IsFlipped;
             
-            this.CardBeingFlipped.Card.SetFlipped(isfaceDown);
+            this.CardBeingFlipped.Card.SetFlipped(flippedAfterAction);
 
             // Left null until the action runs, which the past-tense text uses to leave out the
             // direction.
-            this.FlippedValueAfterAction = isfaceDown;
+            this.FlippedValueAfterAction = flippedAfterAction;
         }
 
         public override string ToFriendlyString(bool pastTense = true)

@@ -41,18 +41,18 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 yield return this.GameController.StartCoroutine(routine);
             }
 
-            var nodes = spirit.GetAllUncoveredNodesOnTracks(n => n.TrackNodeType == TrackNodeType.Element && n.ElementTypes == null);
-            var routine2 = this.GameController.CheckPresenceTrackNodesForElements(this, nodes, false);
+            var elementChoiceNodes = spirit.GetAllUncoveredNodesOnTracks(n => n.TrackNodeType == TrackNodeType.Element && n.ElementTypes == null);
+            var routine2 = this.GameController.CheckPresenceTrackNodesForElements(this, elementChoiceNodes, false);
             this.GameController.ExhaustCoroutine(routine2);
             yield return this.GameController.StartCoroutine(routine2);
 
-            var nodes2 = spirit.GetAllUncoveredNodesOnTracks(n => n.TrackNodeType == TrackNodeType.ReclaimCards);
+            var reclaimNodes = spirit.GetAllUncoveredNodesOnTracks(n => n.TrackNodeType == TrackNodeType.ReclaimCards);
             // Nothing is offered when the discard is empty, even if reclaim nodes are uncovered.
-            if (nodes2.Any() && spirit.Discard.NumberOfCards > 0)
+            if (reclaimNodes.Any() && spirit.Discard.NumberOfCards > 0)
             {
                 // Numbers from all uncovered reclaim nodes add up. For example, nodes numbered 1
                 // and 2 give a selection count of 3.
-                int total = nodes2.Sum(n => n.Number).Value;
+                int total = reclaimNodes.Sum(n => n.Number).Value;
                 routine2 = this.GameController.SelectCardsAndDoAction(
                     this,
                     spirit.Discard.CardControllers,

@@ -751,30 +751,30 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         /// </summary>
         public bool GetPowerSpeed(BaseController source, PowerController power)
         {
-            bool doesContain = power.Power.Speed;
+            bool isFast = power.Power.Speed;
             bool? question = AskForPowerSpeed(source, power);
 
             if (question != null)
             {
-                doesContain = question.Value;
+                isFast = question.Value;
             }
 
-            return doesContain;
+            return isFast;
         }
 
         public bool IsLandInPlay(BaseController source, LandController land)
         {
             // By default ocean lands are out of play, and controllers can override this either
             // way.
-            bool doesContain = !land.IsOcean;
+            bool isInPlay = !land.IsOcean;
             bool? question = AskIfLandIsInPlay(source, land);
 
             if (question != null)
             {
-                doesContain = question.Value;
+                isInPlay = question.Value;
             }
 
-            return doesContain;
+            return isInPlay;
         }
 
         /// <summary>
@@ -798,15 +798,15 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         /// </summary>
         public bool DoesSpiritOwnPresence(SpiritController spirit, PresenceController presence, bool forPowerTargeting = false)
         {
-            bool doesContain = spirit == presence.OwnerSpiritController;
+            bool ownsPresence = spirit == presence.OwnerSpiritController;
             bool? question = AskIfSpiritOwnsPresence(spirit, presence, forPowerTargeting);
 
             if (question != null)
             {
-                doesContain = question.Value;
+                ownsPresence = question.Value;
             }
 
-            return doesContain;
+            return ownsPresence;
         }
 
         /// <summary>

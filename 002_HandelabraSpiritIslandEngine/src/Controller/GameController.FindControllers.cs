@@ -176,9 +176,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         public IEnumerable<PowerController> FindPowerControllers(IEnumerable<Power> powers)
         {
             List<PowerController> controllers = new List<PowerController>();
-            foreach (var card in powers)
+            foreach (var power in powers)
             {
-                controllers.Add(FindPowerController(card));
+                controllers.Add(FindPowerController(power));
             }
 
             return controllers;
@@ -519,9 +519,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         public IEnumerable<PresenceController> FindPresenceControllers(IEnumerable<Presence> presences)
         {
             List<PresenceController> controllers = new List<PresenceController>();
-            foreach (var card in presences)
+            foreach (var presence in presences)
             {
-                controllers.Add(_pieceControllers[card] as PresenceController);
+                controllers.Add(_pieceControllers[presence] as PresenceController);
             }
 
             return controllers;

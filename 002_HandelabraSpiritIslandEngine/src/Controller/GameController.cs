@@ -622,9 +622,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         {
             get
             {
-                // Despite its name this is true while the game is not over, and that is what the
-                // check below needs.
-                bool gameOver = !IsGameOver;
+                bool gameNotOver = !IsGameOver;
                 bool actionsResolved = !_unresolvedGameActions.Any();
                 // Persistent activations stay available for the whole game, so they never hold up
                 // the change of state. Any other activation that is enabled or ready to proceed
@@ -634,7 +632,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 // With no current state, nothing in the state can block entering the next one.
                 bool stateAllowsNextState = StateController != null ? StateController.IsAllowedToEnterNextState() : true;
 
-                bool isReadyToEnter = gameOver && DidRunCurrentState && actionsResolved && noOptionalStateActivationsPossible && notCurrentlyResolvingActivations &&stateAllowsNextState;
+                bool isReadyToEnter = gameNotOver && DidRunCurrentState && actionsResolved && noOptionalStateActivationsPossible && notCurrentlyResolvingActivations &&stateAllowsNextState;
                     
                 return isReadyToEnter;
             }

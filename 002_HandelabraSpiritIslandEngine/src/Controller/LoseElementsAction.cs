@@ -19,13 +19,10 @@ namespace Handelabra.SpiritIsland.Engine.Controller
 
         public override bool ShouldCallAfterAction { get { return true; } }
 
-        /// <summary>
-        /// The parameter name says gain, but these elements are removed.
-        /// </summary>
-        public LoseElementsAction(GameController gameController, BaseController source, SpiritController spirit, IEnumerable<ElementType> elementsToGain) : base(gameController, source)
+        public LoseElementsAction(GameController gameController, BaseController source, SpiritController spirit, IEnumerable<ElementType> elementsToLose) : base(gameController, source)
         {
             SpiritLosingElements = spirit;
-            ElementsToLose = elementsToGain;
+            ElementsToLose = elementsToLose;
         }
 
         public override void DoAction()

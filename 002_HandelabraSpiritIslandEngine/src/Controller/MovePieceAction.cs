@@ -90,14 +90,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         {
             IslandPieceController ip = PieceBeingMoved.ToIslandPiece();
             // A null or zero adjustment skips the health change entirely.
-            int? p = GameController.GetIslandPieceHealthAdjustmentsForMove(ip, this.FromLocationController, this.ToLocationController);
-            if (p != null && p != 0)
+            int? healthAdjustment = GameController.GetIslandPieceHealthAdjustmentsForMove(ip, this.FromLocationController, this.ToLocationController);
+            if (healthAdjustment != null && healthAdjustment != 0)
             {
                 // A null source is passed for the health change rather than this action.
-                ModifyMaxHealthAction mod = GameController.ModifyMaxHealth(null, ip.ToEnumerable(), p.Value);
-                IEnumerator coroutine2 = GameController.DoAction(mod);
-                GameController.ExhaustCoroutine(coroutine2);
-                yield return GameController.StartCoroutine(coroutine2);
+                ModifyMaxHealthAction mod = GameController.ModifyMaxHealth(null, ip.ToEnumerable(), healthAdjustment.Value);
+                IEnumerator coroutine = GameController.DoAction(mod);
+                GameController.ExhaustCoroutine(coroutine);
+                yield return GameController.StartCoroutine(coroutine);
             }
 
             List<IslandPieceController> movers = new List<IslandPieceController>();
@@ -105,14 +105,14 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             // play, each unless it is out of the game.
             if (!this.FromLocationController.IsOutOfGame)
             {
-                IEnumerable<IslandPieceController> newcomers = from ipc in this.FromLocationController.AllIslandPieceControllers where !ipc.IsInPlay select ipc;
-                movers.AddRange(newcomers);
+                IEnumerable<IslandPieceController> strandedAtOrigin = from ipc in this.FromLocationController.AllIslandPieceControllers where !ipc.IsInPlay select ipc;
+                movers.AddRange(strandedAtOrigin);
             }
 
             if (!this.ToLocationController.IsOutOfGame)
             {
-                IEnumerable<IslandPieceController> departures = from ipc in this.ToLocationController.AllIslandPieceControllers where !ipc.IsInPlay select ipc;
-                movers.AddRange(departures);
+                IEnumerable<IslandPieceController> strandedAtDestination = from ipc in this.ToLocationController.AllIslandPieceControllers where !ipc.IsInPlay select ipc;
+                movers.AddRange(strandedAtDestination);
             }
             foreach (IslandPieceController piece in movers)
             {
@@ -136,9 +136,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                                       "");
                 // Each selection is run exclusively and finished before the next piece is handled,
                 // so pieces are placed one at a time.
-                IEnumerator coroutine2 = GameController.ActivateExclusive(this, new Activation[] { selectActivation }, null, false);
-                GameController.ExhaustCoroutine(coroutine2);
-                yield return GameController.StartCoroutine(coroutine2);
+                IEnumerator coroutine = GameController.ActivateExclusive(this, new Activation[] { selectActivation }, null, false);
+                GameController.ExhaustCoroutine(coroutine);
+                yield return GameController.StartCoroutine(coroutine);
             }
         }
     }

@@ -30,8 +30,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         }
         public override string ToFriendlyString(bool pastTense = true)
         {
-            var past = pastTense ? "Removed" : "Removing";
-            return $"{past} {AmountOfBlight} from {LandRemovingBlight.Title}.";
+            var verb = pastTense ? "Removed" : "Removing";
+            return $"{verb} {AmountOfBlight} from {LandRemovingBlight.Title}.";
         }
 	}
 }

@@ -145,12 +145,12 @@ namespace Handelabra.SpiritIsland.Engine.Controller
         /// </summary>
         public void RemoveCardsFromDiscard(IEnumerable<PowerCardController> cardsToRemove)
         {
-            var val = PowerCardsBeingDiscarded.ToList();
+            var remainingCards = PowerCardsBeingDiscarded.ToList();
             foreach(var card in cardsToRemove)
             {
-                val.Remove(card);
+                remainingCards.Remove(card);
             }
-            PowerCardsBeingDiscarded = val;
+            PowerCardsBeingDiscarded = remainingCards;
         }
     }
 }

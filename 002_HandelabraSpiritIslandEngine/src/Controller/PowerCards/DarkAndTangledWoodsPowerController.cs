@@ -17,18 +17,18 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
         public override IEnumerator UsePower(BaseController source, PowerTargetController target, Dictionary<ElementType, int> elementsInUse)
         {
             var targetLand = target as LandController;
-            var stuff = GameController.GenerateFear(source, 2, targetLand);
+            var coroutine = GameController.GenerateFear(source, 2, targetLand);
 
-            GameController.ExhaustCoroutine(stuff);
-            yield return GameController.StartCoroutine(stuff);
+            GameController.ExhaustCoroutine(coroutine);
+            yield return GameController.StartCoroutine(coroutine);
 
             // Defend 3 is added only for Mountain or Jungle; other lands get the Fear alone.
             if (targetLand.IsMountain || targetLand.IsJungle)
             {
                 var defend = GameController.DefendLand(source, targetLand, 3);
-                stuff = GameController.DoAction(defend);
-                GameController.ExhaustCoroutine(stuff);
-                yield return GameController.StartCoroutine(stuff);
+                coroutine = GameController.DoAction(defend);
+                GameController.ExhaustCoroutine(coroutine);
+                yield return GameController.StartCoroutine(coroutine);
             }
         }
 

@@ -21,9 +21,9 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
                 amount = 4;
 
             var defend = GameController.DefendLand(source, targetLand, amount);
-            var stuff = GameController.DoAction(defend);
-            GameController.ExhaustCoroutine(stuff);
-            yield return GameController.StartCoroutine(stuff);
+            var coroutine = GameController.DoAction(defend);
+            GameController.ExhaustCoroutine(coroutine);
+            yield return GameController.StartCoroutine(coroutine);
         }
 
     }

@@ -18,23 +18,23 @@ namespace Handelabra.SpiritIsland.Engine.Controller.PowerCards
             // The target spirit picks 3 elements, and the exclusive activation finishes before
             // ElementsChosen is read below.
             var elementAct = GameController.CreateChooseElementsActivation(source, targetSpirit, 3);
-            var stuff = GameController.ActivateExclusive(source, elementAct.ToEnumerable());
-            GameController.ExhaustCoroutine(stuff);
-            yield return GameController.StartCoroutine(stuff);
+            var coroutine = GameController.ActivateExclusive(source, elementAct.ToEnumerable());
+            GameController.ExhaustCoroutine(coroutine);
+            yield return GameController.StartCoroutine(coroutine);
 
             var gainElementsAction = GameController.GainElements(source, targetSpirit, elementAct.ElementsChosen);
-            stuff = GameController.DoAction(gainElementsAction);
-            GameController.ExhaustCoroutine(stuff);
-            yield return GameController.StartCoroutine(stuff);
+            coroutine = GameController.DoAction(gainElementsAction);
+            GameController.ExhaustCoroutine(coroutine);
+            yield return GameController.StartCoroutine(coroutine);
 
             // The owner also gains the same chosen elements, but only when another spirit is
             // targeted. Targeting oneself grants them once, not twice.
             if (targetSpirit != OwnerSpiritController)
             {
                 gainElementsAction = GameController.GainElements(source, OwnerSpiritController, elementAct.ElementsChosen);
-                stuff = GameController.DoAction(gainElementsAction);
-                GameController.ExhaustCoroutine(stuff);
-                yield return GameController.StartCoroutine(stuff);
+                coroutine = GameController.DoAction(gainElementsAction);
+                GameController.ExhaustCoroutine(coroutine);
+                yield return GameController.StartCoroutine(coroutine);
             }
         }
 

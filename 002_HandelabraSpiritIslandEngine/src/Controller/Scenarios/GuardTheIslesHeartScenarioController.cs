@@ -117,8 +117,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Scenarios
         else
         {
           SpiritController spirit = null;
-          int shortestDistance = System.Int32.MaxValue;
-          int tieBreaker = -1;
+          int fewestNearestLands = System.Int32.MaxValue;
+          int bestDistance = -1;
           List<LandController> nearestLands = null;
           // find the spirit with the closest lands to their starting island
           foreach (SpiritController remainingSpirit in remainingSpirits)
@@ -128,21 +128,21 @@ namespace Handelabra.SpiritIsland.Engine.Controller.Scenarios
             // Ranks first by how many equally near inner lands a spirit has, so the spirit with
             // the fewest choices places first; distance only breaks ties. Example: a spirit with 1
             // candidate at distance 3 goes before one with 2 candidates at distance 0.
-            if (theLands.Count() < shortestDistance)
+            if (theLands.Count() < fewestNearestLands)
             {
               spirit = remainingSpirit;
               nearestLands = theLands;
-              tieBreaker = distance;
-              shortestDistance = theLands.Count();
+              bestDistance = distance;
+              fewestNearestLands = theLands.Count();
             }
-            else if (theLands.Count() == shortestDistance)
+            else if (theLands.Count() == fewestNearestLands)
             {
               // tie breaker--whoever's inner land distance to their island is closer than the other
-              if (distance < tieBreaker)
+              if (distance < bestDistance)
               {
                 spirit = remainingSpirit;
                 nearestLands = theLands;
-                tieBreaker = distance;
+                bestDistance = distance;
               }
             }
           }
