@@ -379,14 +379,14 @@ namespace Handelabra.SpiritIsland.View
 		/// </summary>
 		protected string GetPieceText(IEnumerable<PieceController> pieces, bool useThe = false, bool useA = true)
 		{
-			string strThe = "";
+			string article = "";
 			if (useThe)
 			{
-				strThe = "the ";
+				article = "the ";
 			}
 			else if (useA)
 			{
-				strThe = "a ";
+				article = "a ";
 			}
 
 			string type = "piece";
@@ -398,18 +398,18 @@ namespace Handelabra.SpiritIsland.View
 				}
 				else if (pieces.All(p => p is IslandPieceController))
 				{
-					var idsIT = pieces.Cast<IslandPieceController>().Select(p => p.IslandPieceType).Distinct();
+					var pieceTypes = pieces.Cast<IslandPieceController>().Select(p => p.IslandPieceType).Distinct();
 
-					if (idsIT.Count() == 1)
+					if (pieceTypes.Count() == 1)
 					{
-						var idIT = idsIT.First();
-						type = string.Format("{{{0}}}", idIT);
+						var pieceType = pieceTypes.First();
+						type = string.Format("{{{0}}}", pieceType);
 
 						// "an" only appears when useA is false, so the default "a {Explorer}" is
 						// kept as is.
-						if (idIT == IslandPieceType.Explorer && !useA)
+						if (pieceType == IslandPieceType.Explorer && !useA)
 						{
-							strThe = "an ";
+							article = "an ";
 						}
 					}
 				}
@@ -419,7 +419,7 @@ namespace Handelabra.SpiritIsland.View
 				}
 			}
 
-			return strThe + type;
+			return article + type;
 		}
 	}
 }

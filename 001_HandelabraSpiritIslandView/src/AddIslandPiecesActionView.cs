@@ -24,11 +24,11 @@ namespace Handelabra.SpiritIsland.View
         /// </summary>
         public override IEnumerator DidPerformAction(GameAction action)
         {
-            AddIslandPiecesAction wda = action as AddIslandPiecesAction;
+            AddIslandPiecesAction addPieces = action as AddIslandPiecesAction;
            
-            if(wda.IsSuccessful)
+            if(addPieces.IsSuccessful)
             {
-                foreach(var movement in wda.PieceMovements)
+                foreach(var movement in addPieces.PieceMovements)
                 {
                     var piece = movement.Item1;
                     var fromLoc = movement.Item2;

@@ -104,7 +104,7 @@ namespace Handelabra.SpiritIsland.View
         /// <summary>
         /// Any type other than FullCardFront, small variants included, gets the back panel prefab.
         /// </summary>
-        public static SpiritView CreateSpiritView(SpiritController ttc, CardViewType type, Transform parent, FullCardPanel fullCardPanel, bool showHand = true)
+        public static SpiritView CreateSpiritView(SpiritController spirit, CardViewType type, Transform parent, FullCardPanel fullCardPanel, bool showHand = true)
         {
             // Load Prefabs
             if (CardViewPrefabs == null)
@@ -127,11 +127,11 @@ namespace Handelabra.SpiritIsland.View
             {
                 var newView = Object.Instantiate<SpiritView>(prefab, parent);
                 newView.gameObject.SetActive(true);
-                if (ttc != null)
+                if (spirit != null)
                 {
                     // The third Configure argument is always null from this factory.
-                    newView.Configure(ttc, fullCardPanel, null, showHand);
-                    newView.name = "SpiritView " + ttc.Identifier;
+                    newView.Configure(spirit, fullCardPanel, null, showHand);
+                    newView.name = "SpiritView " + spirit.Identifier;
                 }
                 return newView;
             }

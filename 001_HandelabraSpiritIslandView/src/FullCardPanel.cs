@@ -110,14 +110,14 @@ namespace Handelabra.SpiritIsland.View
             ConnectActivations();
         }
 
-        public void ShowSpirit(SpiritController tt, bool showFront, Func<SpiritController, IEnumerable<SpiritController>> contextSpirits = null)
+        public void ShowSpirit(SpiritController spirit, bool showFront, Func<SpiritController, IEnumerable<SpiritController>> contextSpirits = null)
         {
-            Debug.Log("ShowSpirit: " + tt.Identifier, this);
+            Debug.Log("ShowSpirit: " + spirit.Identifier, this);
 
             Clear();
 
             var cardViewType = showFront ? CardViewFactory.CardViewType.FullCardFront : CardViewFactory.CardViewType.FullCardBack;
-            FullSpiritView = CreateSpiritView(tt, cardViewType);
+            FullSpiritView = CreateSpiritView(spirit, cardViewType);
             // The spirit view starts at the panel offset; ToggleShowingHand tweens between this
             // and the hand-mode offset.
             FullSpiritView.transform.localPosition = SpiritViewOffset;
@@ -129,13 +129,13 @@ namespace Handelabra.SpiritIsland.View
             UpdateFlipButton();
 
             // PowerProgressionToggle
-            var show = NewGameDataContainer.Instance != null && tt.Spirit.SpiritDefinition.PowerProgressionIdentifiers?.Any() == true;
+            var show = NewGameDataContainer.Instance != null && spirit.Spirit.SpiritDefinition.PowerProgressionIdentifiers?.Any() == true;
             PowerProgressionToggle.gameObject.SetActive(show);
             if (show)
             {
                 // Setting without notify keeps the stored preference from firing
                 // PowerProgressionChanged and re-adding or removing the progression.
-                PowerProgressionToggle.SetIsOnWithoutNotify(PlayerPrefsX.GetBool("PowerProgression-" + tt.Identifier));
+                PowerProgressionToggle.SetIsOnWithoutNotify(PlayerPrefsX.GetBool("PowerProgression-" + spirit.Identifier));
             }
 
             ShowHandButton.gameObject.SetActive(true);
@@ -363,9 +363,9 @@ namespace Handelabra.SpiritIsland.View
             return CardViewFactory.CreateCardView(card, type, CardParent);
         }
 
-        private SpiritView CreateSpiritView(SpiritController tt, CardViewFactory.CardViewType type)
+        private SpiritView CreateSpiritView(SpiritController spirit, CardViewFactory.CardViewType type)
         {
-            return CardViewFactory.CreateSpiritView(tt, type, CardParent, this, true);
+            return CardViewFactory.CreateSpiritView(spirit, type, CardParent, this, true);
         }
 
         private IslandBoardView CreateIslandBoardView(IslandBoardController board, CardViewFactory.CardViewType type)

@@ -151,8 +151,8 @@ namespace Handelabra.SpiritIsland.View
         protected override void ShowThing(IslandBoardController thing)
         {
             // Unless overridden, the flip side is offered.
-            bool showFiend = OverrideShowFrontSide ?? true;
-            FullCardPanel.ShowIslandBoard(thing, showFiend, Context);
+            bool showFront = OverrideShowFrontSide ?? true;
+            FullCardPanel.ShowIslandBoard(thing, showFront, Context);
         }
     }
 
@@ -167,8 +167,8 @@ namespace Handelabra.SpiritIsland.View
         {
             // Plays the spirit's own effect each time it is opened full size.
             EffectsHelper.PlayEffect("Spirit-" + thing.Identifier);
-            bool showFiend = OverrideShowFrontSide ?? true;
-            FullCardPanel.ShowSpirit(thing, showFiend, Context);
+            bool showFront = OverrideShowFrontSide ?? true;
+            FullCardPanel.ShowSpirit(thing, showFront, Context);
         }
     }
 }

@@ -174,8 +174,8 @@ namespace Handelabra.SpiritIsland.View
 				}
 				if (!string.IsNullOrEmpty(NoActivation))
 				{
-					bool hasActivation = !gc.Activations.Any(a => a.Identifier?.Contains(NoActivation) == true);
-					result &= hasActivation;
+					bool lacksActivation = !gc.Activations.Any(a => a.Identifier?.Contains(NoActivation) == true);
+					result &= lacksActivation;
 					Debug.Log($"No activation: wanted={NoActivation} actual={gc.Activations.Select(a => a.Identifier).ToRecursiveString(", ")}");
 				}
 
