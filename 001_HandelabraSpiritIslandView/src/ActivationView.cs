@@ -210,7 +210,7 @@ namespace Handelabra.SpiritIsland.View
 					var locationView = GameViewController.FindLocationView(loc);
 					if (locationView != null) {
 						bool highlight = locationView.AcceptsDroppedView(draggedView, activation);
-						locationView.SetHighlighted(highlight, 1);
+						locationView.SetHighlighted(highlight, LocationView.CanDropHighlightIndex);
 					}
 				}
 			}
@@ -222,7 +222,7 @@ namespace Handelabra.SpiritIsland.View
 					var spiritViews = GameViewController.FindSpiritViews(spirit);
 					foreach(var spiritView in spiritViews) {
 						bool highlight = spiritView.AcceptsDroppedView(draggedView, activation);
-						spiritView.SetHighlighted(highlight, 1);
+						spiritView.SetHighlighted(highlight, SpiritView.CanDropHighlightIndex);
 					}
 				}
 			}

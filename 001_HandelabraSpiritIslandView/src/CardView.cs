@@ -329,10 +329,10 @@ namespace Handelabra.SpiritIsland.View
             {
                 // The first tap waits 0.35 s before HandleClick runs. A second tap inside that
                 // window cancels the pending call, so a double tap never selects the card.
-                if (_lastClickTime == null || Time.time - _lastClickTime > 0.35f)
+                if (_lastClickTime == null || Time.time - _lastClickTime > GameConstants.MobileDoubleTapDelay)
                 {
                     _lastClickTime = Time.time;
-                    Invoke(nameof(HandleClick), 0.35f);
+                    Invoke(nameof(HandleClick), GameConstants.MobileDoubleTapDelay);
                 }
                 else
                 {

@@ -257,7 +257,7 @@ namespace Handelabra.SpiritIsland.View
             // before the view is moved to the full card.
             yield return new WaitForEndOfFrame();
             Vector3 smallViewPosition = smallView.transform.position;
-            smallView.SetInFront(true, 200, false, "Front");
+            smallView.SetInFront(true, GameConstants.FullCardAnimationDepth, false, GameConstants.SortingLayerFront);
             smallView.IgnoreLayout(true);
             smallView.transform.position = fullView.transform.position;
             // 4.4 starts the small card at about the size of the full card, which itself shrinks

@@ -307,12 +307,12 @@ namespace Handelabra.SpiritIsland.View
                     // Index 2 is the drop-hover colour and 1 the drop-available colour. For click
                     // targets, 3 is hover and 0 is idle. Leaving the land restores the idle index
                     // instead of clearing the highlight.
-                    SetHighlighted(true, 2);
+                    SetHighlighted(true, DragOverHighlightIndex);
                     HandleDragEnter(BaseView.DraggingView);
                 } 
                 else if (_clickActivations.Any(a => a.CanBeUsedByView))
                 {
-                    SetHighlighted(true, 3);
+                    SetHighlighted(true, ClickMouseOverHighlightIndex);
                 }
             }
         }
@@ -323,12 +323,12 @@ namespace Handelabra.SpiritIsland.View
             {
                 if (_dropActivations.Any(a => AcceptsDroppedView(BaseView.DraggingView, a)))
                 {
-                    SetHighlighted(true, 1);
+                    SetHighlighted(true, CanDropHighlightIndex);
                     HandleDragExit(BaseView.DraggingView);
                 }
                 else if (_clickActivations.Any(a => a.CanBeUsedByView))
                 {
-                    SetHighlighted(true, 0);
+                    SetHighlighted(true, CanClickHighlightIndex);
                 }
             }
             

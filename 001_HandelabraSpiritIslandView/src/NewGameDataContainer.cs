@@ -170,12 +170,12 @@ namespace Handelabra.SpiritIsland.View
                     Adversary = GameConstants.AvailableAdversaries[random];
                     // Level 0 means the adversary's base rules and counts as difficulty 1; levels
                     // 1 to 6 use that level's difficulty.
-                    int level2 = rng.Next(0, 7);
-                    if (level2 > 0)
+                    int adversaryLevel = rng.Next(0, GameConstants.MaxAdversaryLevel + 1);
+                    if (adversaryLevel > 0)
                     {
-                        AdversaryLevel = level2;
+                        AdversaryLevel = adversaryLevel;
                         // Level definitions are indexed from 0, so level 3 reads element 2.
-                        var chosenLevel = DefinitionCache.FindDefinitionByIdentifier<AdversaryDefinition>(Adversary).AdversaryLevelDefinitions.ElementAt(level2 - 1);
+                        var chosenLevel = DefinitionCache.FindDefinitionByIdentifier<AdversaryDefinition>(Adversary).AdversaryLevelDefinitions.ElementAt(adversaryLevel - 1);
                         difficulty += chosenLevel.Difficulty;
                     }
                     else

@@ -454,7 +454,7 @@ namespace Handelabra.SpiritIsland.View
             // becomes 7, which is reset to null.
             int? level = container.AdversaryLevel.GetValueOrDefault(0) + 1;
 
-            if (level > 6)
+            if (level > GameConstants.MaxAdversaryLevel)
             {
                 level = null;
             }

@@ -223,7 +223,7 @@ namespace Handelabra.SpiritIsland.View
 								SocialHelper.ReportHashsetProgress(Achievement_WinCoreAdversaries, adversary, 3, 1);
 
 								// Only level 6 counts towards the max-level adversary achievement.
-								if (game.AdversaryController.Level == 6)
+								if (game.AdversaryController.Level == GameConstants.MaxAdversaryLevel)
 								{
 									SocialHelper.ReportHashsetProgress(Achievement_WinCoreAdversariesMax, adversary, 3, 1);
 								}

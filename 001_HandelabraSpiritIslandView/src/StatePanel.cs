@@ -72,11 +72,11 @@ namespace Handelabra.SpiritIsland.View
 			{
                 // Requiring a click is modelled as a near-endless pause; such banners slide to the
                 // centre and stay there.
-                pauseDuration = 9999999f;
+                pauseDuration = GameConstants.ForeverDuration;
 			}
             // The timed path moves left-of-centre, drifts to right-of-centre during the pause,
             // then exits; for example a 50-unit jump each way gives a 100-unit drift.
-            if (pauseDuration >= 9999999f)
+            if (pauseDuration >= GameConstants.ForeverDuration)
 			{
                 _sequence.Append(rt.DOAnchorPos(centerPosition, moveDuration).SetEase(Ease.Linear));
             }
@@ -98,7 +98,7 @@ namespace Handelabra.SpiritIsland.View
 
             // If the banner is still on screen, either a timed slide was cut short or a click
             // banner is parked in the centre, it is sent off to the right and waited for.
-            if (_sequence.IsPlaying() || pauseDuration >= 9999999f)
+            if (_sequence.IsPlaying() || pauseDuration >= GameConstants.ForeverDuration)
             {
                 _sequence.Kill();
                 rt.DOAnchorPos(RightOffscreenPosition, moveDuration).SetEase(Ease.Linear);

@@ -27,7 +27,7 @@ namespace Handelabra.SpiritIsland.View
             {
                 // Invoke needs the method name as a string; renaming ShowTooltip breaks this and
                 // the CancelInvoke below.
-                Invoke("ShowTooltip", 0.5f);
+                Invoke("ShowTooltip", GameConstants.TooltipShowDelay);
             }
         }
 

@@ -105,7 +105,7 @@ namespace Handelabra.SpiritIsland.View
                     var landView = GameViewController.FindLandView(landId);
                     if (landView != null)
                     {
-                        landView.SetHighlighted(true, 5, true);
+                        landView.SetHighlighted(true, LocationView.TutorialHighlightIndex, true);
                     }
                     else
                     {
@@ -123,7 +123,7 @@ namespace Handelabra.SpiritIsland.View
                     var landView = GameViewController.FindLandView(landId);
                     if (landView != null)
                     {
-                        landView.SetHighlighted(false, 5, true);
+                        landView.SetHighlighted(false, LocationView.TutorialHighlightIndex, true);
                     }
                     else
                     {
@@ -138,7 +138,7 @@ namespace Handelabra.SpiritIsland.View
                     var pieceView = GameViewController.FindPieceView(pieceId);
                     if (pieceView != null)
                     {
-                        pieceView.SetHighlighted(true, 2, true);
+                        pieceView.SetHighlighted(true, PieceView.TutorialHighlightIndex, true);
                     }
                     else
                     {
@@ -154,7 +154,7 @@ namespace Handelabra.SpiritIsland.View
                     var pieceView = GameViewController.FindPieceView(pieceId);
                     if (pieceView != null)
                     {
-                        pieceView.SetHighlighted(false, 2, true);
+                        pieceView.SetHighlighted(false, PieceView.TutorialHighlightIndex, true);
                     }
                     else
                     {
