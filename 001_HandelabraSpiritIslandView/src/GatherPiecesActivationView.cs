@@ -171,11 +171,7 @@ namespace Handelabra.SpiritIsland.View
 
 			if (readyToContinue)
 			{
-				var parameters = state.SelectedPieces.ToArray();
-				Activation activation = gather;
-				bool proceed = allowProceed;
-				object[] prms = parameters;
-				IntendActivation(activation, proceed, prms);
+				IntendActivation(gather, allowProceed, state.SelectedPieces.ToArray());
 			}
 
 			UpdateFinishButton(gather);

@@ -216,7 +216,7 @@ namespace Handelabra.SpiritIsland.View
         {
             var restrictedChoices = GetRestrictedChoiceList(activation);
             // When "skip" is the only allowed choice, no hint is shown.
-            if (restrictedChoices != null && restrictedChoices.All(c => ((string)c) == "skip"))
+            if (restrictedChoices != null && restrictedChoices.All(c => c == "skip"))
             {
                 // We only need it to show the button
                 return null;

@@ -74,8 +74,7 @@ namespace Handelabra
         {
             get
             {
-                IUserProfile[] output = _friends.ToArray();
-                return output;
+                return _friends.ToArray();
             }
         }
 

@@ -169,7 +169,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
             {
                 PowerCardController powerCard = selectActivation.SelectedCard as PowerCardController;
                 // The selection activation is passed in as the cause of the forget action.
-                ForgetPowerCardAction forget = ForgetPowerCard(selectActivation as SelectCardActivation, powerCard);
+                ForgetPowerCardAction forget = ForgetPowerCard(selectActivation, powerCard);
                 if (storedResults != null)
                     storedResults.Add(forget);
                 coroutine = DoAction(forget);

@@ -52,8 +52,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
         {
             // each Coastal land Defends the given amount
             IEnumerable<LandController> landControllers = FindLandControllers(l => l.IsCoastal(this));
-            DefendAction defendAction = GameController.DefendLands(source, landControllers, amount);
-            return defendAction;
+            return GameController.DefendLands(source, landControllers, amount);
         }
     }
 }
