@@ -32,11 +32,11 @@ namespace Handelabra.SpiritIsland.View
                 StageIIEscalationLabel.text = TextHelper.ReplaceTemplates("<b>" + adversary.StageIIEscalationTitle + ":</b> " + adversary.StageIIEscalationBody);
             }
 
-            // Levels are filled only when there are at least as many views as levels. Each view
-            // indexes a level, so a view count above the level count would make ElementAt throw.
+            // Levels are filled only when there are at least as many views as levels. Each level
+            // fills the view at its index; views past the last level are left as they are.
             if (LevelViews != null && LevelViews.Length >= adversary.AdversaryLevelControllers.Count())
             {
-                for (int i = 0; i < LevelViews.Length; i++)
+                for (int i = 0; i < adversary.AdversaryLevelControllers.Count(); i++)
                 {
                     LevelViews[i].Configure(adversary.AdversaryLevelControllers.ElementAt(i), adversary.Level);
                 }
