@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
+using Handelabra.SpiritIsland.Engine.Controller.FearCards;
 using Handelabra.SpiritIsland.Engine.Model;
 using Xunit;
 
@@ -110,6 +111,34 @@ namespace Handelabra.SpiritIsland.Tests
 
             GatherPiecesActivation gather = _gc.CreateGatherPiecesActivation(_spirit, new[] { _spirit }, from, 1, 1, p => p is IslandPieceController ip && ip.IsDahan);
             Assert.Equal(adjacent.OrderBy(l => l.Identifier), gather.PieceChoices.Select(p => p.OwnerLandController).Distinct().OrderBy(l => l.Identifier));
+        }
+
+        /// <summary>
+        /// Retreat at terror level III offers each player only inland lands with Explorers or
+        /// Towns to push from.
+        /// </summary>
+        [Fact]
+        public void RetreatPushesFromInlandLandsOnly()
+        {
+            Table t = Table.Start(new Game(new List<string> { "A" }, null, new List<string> { "RiverSurgesInSunlight" }, includeFearCardIdentifiers: new[] { "Retreat" }, randomSeed: 1));
+            GameController gc = t.GC;
+            SpiritController spirit = gc.SpiritControllers.First();
+            t.PlayUntil(() => gc.IsCurrentState(StateType.FastPower));
+            t.Run(gc.DoAction(gc.AddIslandPieces(spirit, IslandPieceType.Explorer, gc.FindLandControllers(spirit, l => !l.IsOcean))));
+            List<LandController> offered = null;
+            t.Choose = a =>
+            {
+                if (a is SelectLocationActivation s && s.SelectLocationReason == SelectLocationReason.Push)
+                {
+                    offered = s.GetChoices().Cast<LandController>().ToList();
+                }
+                return null;
+            };
+
+            t.Run(gc.FearDeck.CardControllers.OfType<RetreatFearCardController>().First().TerrorLevel3Effect(spirit));
+
+            Assert.NotEmpty(offered);
+            Assert.All(offered, l => Assert.True(l.IsInland(spirit), l.Identifier + " is coastal"));
         }
 
         /// <summary>

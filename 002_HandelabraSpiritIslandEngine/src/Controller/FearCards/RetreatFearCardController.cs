@@ -5,8 +5,8 @@ using Handelabra.SpiritIsland.Engine.Model;
 namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
 {
     /// <summary>
-    /// Fear card where each player pushes Invaders. Levels 1 and 2 limit it to inland lands and
-    /// raise the piece types and the upper bound.
+    /// Fear card where each player pushes Invaders from inland lands. Each level raises the piece
+    /// types or the upper bound.
     /// </summary>
     public class RetreatFearCardController : FearCardController
     {
@@ -38,9 +38,8 @@ namespace Handelabra.SpiritIsland.Engine.Controller.FearCards
 
         public override IEnumerator TerrorLevel3Effect(BaseController source)
         {
-            // Level 3 passes null for both count bounds and for the land filter, unlike levels 1
-            // and 2. The prompt text drops "inland" to match.
-            IEnumerator enumerator = GameController.EachPlayerPushesIslandPieces(source, (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown, null, null, RuleActionType.FearAction, true, false, null, null, "lands with {Explorer}/{Town}");
+            // Level 3 passes null for both count bounds, so any number may be pushed.
+            IEnumerator enumerator = GameController.EachPlayerPushesIslandPieces(source, (SpiritController s, IslandPieceController p) => p.IsExplorer || p.IsTown, null, null, RuleActionType.FearAction, true, false, (SpiritController s, LandController l) => l.IsInland(source), null, "inland lands with {Explorer}/{Town}");
             GameController.ExhaustCoroutine(enumerator);
             yield return GameController.StartCoroutine(enumerator);
             yield break;
