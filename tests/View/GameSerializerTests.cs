@@ -1,4 +1,5 @@
 using System.Linq;
+using Handelabra.SpiritIsland.Engine;
 using Handelabra.SpiritIsland.Engine.Controller;
 using Handelabra.SpiritIsland.Engine.Model;
 using Handelabra.SpiritIsland.View;
@@ -54,6 +55,32 @@ namespace Handelabra.SpiritIsland.Tests.View
             Assert.Equal(ViewGames.Snapshot(gc.Game), ViewGames.Snapshot(loaded));
             GameController continued = Coroutines.Start(loaded, true);
             Assert.Equal(gc.StateController.StateType, continued.StateController.StateType);
+        }
+
+        /// <summary>
+        /// A game saved as the spirit chooses its growth group continues with that group: the
+        /// spirit is still growing and is not offered the choice again.
+        /// </summary>
+        [Fact]
+        public void ContinueAfterAGrowthGroupIsChosenResumesIt()
+        {
+            Table t = Table.Start(ViewGames.NewGame(c =>
+            {
+                c.Spirits.Add("RiverSurgesInSunlight");
+                c.Boards.Add("A");
+            }));
+            GameController gc = t.GC;
+            t.PlayUntil(() => gc.TurnIndex > 0 && t.Waiting.OfType<SelectGrowthGroupActivation>().Any());
+            SelectGrowthGroupActivation select = t.Waiting.OfType<SelectGrowthGroupActivation>().Single();
+            gc.OnSuggestSaveInvoker += () => GameSerializer.SaveForContinue(gc.Game, null);
+            t.Use(select, select.GrowthGroupChoices.First());
+
+            Table continued = new Table(GameSerializer.LoadContinueGame());
+            continued.Run(continued.GC.StartGame(true));
+            continued.Use(continued.Waiting.OfType<StartOfGameActivation>().Single());
+
+            Assert.Equal(SpiritPhaseStatus.Grow, continued.GC.SpiritControllers.First().SpiritPhaseStatus);
+            Assert.DoesNotContain(continued.Waiting, a => a is SelectGrowthGroupActivation);
         }
 
         /// <summary>

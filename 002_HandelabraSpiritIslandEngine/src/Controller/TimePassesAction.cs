@@ -93,15 +93,15 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                 GameController.ExhaustCoroutine(coroutine);
                 yield return GameController.StartCoroutine(coroutine);
 
-                // Marks every growth option, including the always-available group, as used for
-                // this turn.
+                // Resets every growth option, including the always-available group, for the next
+                // turn.
                 if (spiritController.AlwaysGrowthGroupController != null)
                     foreach (var growthOption in spiritController.AlwaysGrowthGroupController.GrowthOptionControllers)
-                        growthOption.GrowthOption.SetUsedThisTurn(true);
+                        growthOption.GrowthOption.SetUsedThisTurn(null);
 
                 foreach (var growthGroup in spiritController.GrowthGroupControllers)
                     foreach (var growthOption in growthGroup.GrowthOptionControllers)
-                        growthOption.GrowthOption.SetUsedThisTurn(true);
+                        growthOption.GrowthOption.SetUsedThisTurn(null);
             }
 
             // Persistent activations are deactivated only after all spirits are processed.
