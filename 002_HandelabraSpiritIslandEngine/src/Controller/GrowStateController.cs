@@ -487,7 +487,7 @@ namespace Handelabra.SpiritIsland.Engine.Controller
                                 {
                                     var indexOfFirst = storedResults.IndexOf(startedFromDeckActivation.First());
 
-                                    activations.Insert(indexOfFirst, selectFromDeckActivation);
+                                    storedResults.Insert(indexOfFirst, selectFromDeckActivation);
                                 }
                                 else if (selectFromDeckActivation != null) // If we had both power deck activations disabled (empty), cancel the whole thing.
                                 {
